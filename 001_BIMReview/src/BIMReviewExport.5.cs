@@ -1,0 +1,537 @@
+using AC.ACELibrary.TeklaStructures;
+using AC.Applications.StruWalker.Controls;
+using AC.Shared.Geometry;
+using AC.Shared.StruCad;
+using AC.Shared.Utility;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Tekla.Structures.Datatype;
+using ModelObject = Tekla.Structures.Model.ModelObject;
+using ModelObjectEnumerator = Tekla.Structures.Model.ModelObjectEnumerator;
+using MSAssembly = Tekla.Structures.Model.Assembly;
+using MSModel = Tekla.Structures.Model.Model;
+using MSObject = Tekla.Structures.Model.Object;
+using MSPart = Tekla.Structures.Model.Part;
+using MSPhase = Tekla.Structures.Model.Phase;
+using MSPointList = Tekla.Structures.Geometry3d.PointList;
+using MSPolycurve = Tekla.Structures.Geometry3d.Polycurve;
+using MSReinforcingBar = Tekla.Structures.Model.Reinforcing;
+using Phase = Tekla.Structures.Model.Phase;
+using Polycurve = Tekla.Structures.Geometry3d.Polycurve;
+using StruWalkerModel = AC.Applications.StruWalker.Controls.Model;
+
+namespace BIMReview
+{
+    internal sealed partial class BIMReviewExport
+    {
+        /// <summary>
+		///     Performs attribute mapping for assemblies.
+		///     This function retrieves report properties in addition to user and cost properties for
+		///     Tekla assemblies, and maps them to the struwalker assemblies.
+		/// </summary>
+		/// <param name="teklaAssembly">Tekla Structures assembly to retrieve attributes from</param>
+		/// <param name="struwalkerAssembly">struWalker entity to attach attributes to</param>
+        private void ApplyAttributes(MSAssembly teklaAssembly, AC.Applications.StruWalker.Controls.Assembly struwalkerAssembly)
+        {
+            //Retrieve report properties
+            Hashtable stringReportProperties = new Hashtable();
+            Hashtable doubleReportProperties = new Hashtable();
+            Hashtable intReportProperties = new Hashtable();
+
+			// Each Get...ReportProperties call fills its table with the requested keys it could
+			// resolve. Every later read checks both the returned flag and the individual key, so a
+			// missing value is skipped rather than written as 0.
+			bool stringReportPropertiesExist =
+				teklaAssembly.GetStringReportProperties(TeklaAttributes.AssemblyStringReportProperties,
+					ref stringReportProperties);
+			bool doubleReportPropertiesExist =
+				teklaAssembly.GetDoubleReportProperties(TeklaAttributes.AssemblyDoubleReportProperties,
+					ref doubleReportProperties);
+			bool intReportPropertiesExist =
+				teklaAssembly.GetIntegerReportProperties(TeklaAttributes.AssemblyIntegerReportProperties,
+					ref intReportProperties);
+
+            //Retrieve user attributes
+			Hashtable intUserProperties = new Hashtable();
+			if (teklaAssembly.GetIntegerUserProperties(ref intUserProperties))
+			{
+				if (intUserProperties.ContainsKey("EN1090_EXC_ASSEMBLY"))
+				{
+					// EN1090_EXC_ASSEMBLY is stored as an integer and used as an index into
+					// ExecutionClassStrings. The value must lie inside that table's range.
+					struwalkerAssembly.SetAttribute<string>(ExecutionClassAttributeKey,
+						ExecutionClassStrings[(int) intUserProperties["EN1090_EXC_ASSEMBLY"]]);
+				}
+			}
+
+            //Retrieve string user attributes
+			Hashtable stringUserProperties = new Hashtable();
+            bool stringReportPropertiesTest = teklaAssembly.GetStringUserProperties(ref stringUserProperties);
+            if(stringReportPropertiesTest && stringUserProperties.ContainsKey("W_FINISH"))
+            {
+                // Paint code is stored under a literal key rather than a named constant. It is
+                // copied from W_FINISH when that user attribute exists.
+                struwalkerAssembly.SetAttribute("Paint Code", stringUserProperties["W_FINISH"]);
+            }
+            if (stringReportPropertiesTest && stringUserProperties.ContainsKey("USER_PHASE"))
+                {
+                    struwalkerAssembly.Attributes[struwalkerAssembly.ParentModel.GetAttributeDefinitionByName(PhaseNameAttributeKey)] = stringUserProperties["USER_PHASE"];
+                }
+
+           if (stringReportPropertiesTest && stringUserProperties.ContainsKey("cambering"))
+                {
+                    struwalkerAssembly.SetAttribute<double>(CamberingAttributeKey, Convert.ToDouble(stringUserProperties["cambering"]));
+                }
+
+            //Basic ModelObject properties
+            struwalkerAssembly.SetAttribute<string>(UniqueIdentifierAttributeKey, teklaAssembly.Identifier.GUID.ToString());
+            struwalkerAssembly.SetAttribute<int>(IdentifierAttributeKey, teklaAssembly.Identifier.ID);
+            // The assembly GUID serves as the instance ID, so two exports of the same assembly map
+            // to the same instance.
+            struwalkerAssembly.InstanceID = teklaAssembly.Identifier.GUID.ToString();
+            if (stringReportPropertiesExist && stringReportProperties.ContainsKey(TeklaAttributes.AssemblyPositionReportKey))
+            {
+                // The same cleaned position string becomes both the assembly number and the mark.
+                // A mark suffix that differs only in freshness does not split otherwise equal
+                // assemblies.
+                struwalkerAssembly.SetAttribute<string>(AssemblyNumberAttributeKey,
+                    RemoveOutOfDateMarkSuffix(stringReportProperties[TeklaAttributes.AssemblyPositionReportKey].ToString()));
+                struwalkerAssembly.SetAttribute<string>(MarkAttributeKey,
+                    RemoveOutOfDateMarkSuffix(stringReportProperties[TeklaAttributes.AssemblyPositionReportKey].ToString()));
+                // Groups every exported assembly by its cleaned mark. Assemblies sharing a mark
+                // are appended to one list, so the map holds one entry per mark, not one per
+                // assembly.
+                if (PositionAssemblyMap.ContainsKey(RemoveOutOfDateMarkSuffix(stringReportProperties[TeklaAttributes.AssemblyPositionReportKey].ToString())))
+                {
+                    PositionAssemblyMap[RemoveOutOfDateMarkSuffix(stringReportProperties[TeklaAttributes.AssemblyPositionReportKey].ToString())].Add(struwalkerAssembly);
+                }
+                else
+                {
+                    PositionAssemblyMap.Add(RemoveOutOfDateMarkSuffix(stringReportProperties[TeklaAttributes.AssemblyPositionReportKey].ToString()), new List<AC.Applications.StruWalker.Controls.Assembly> { struwalkerAssembly });
+                }
+            }
+
+            string prelimMark = null;
+            // A preliminary mark is only written when the user property exists on the assembly.
+            if (teklaAssembly.GetUserProperty(TeklaAttributes.PrelimMarkUserPropertyKey, ref prelimMark))
+            {
+                struwalkerAssembly.SetAttribute<string>(PreliminaryMarkAttributeKey, prelimMark);
+            }
+            // The assembly type value returned by Tekla is used as a key into AssemblyTypeStrings,
+            // so every type that can occur needs an entry there.
+            struwalkerAssembly.SetAttribute<string>(AssemblyTypeAttributeKey, AssemblyTypeStrings[teklaAssembly.GetAssemblyType()]);
+
+            // Girders exported in merged mode take the main part number from the assembly
+            // position. All other assemblies read it from the main part's own position report.
+            if(mMergeGriders && teklaAssembly.Name == "GIRDER")
+			{
+                struwalkerAssembly.SetAttribute<string>(MainPartNumberAttributeKey, RemoveOutOfDateMarkSuffix((stringReportProperties[TeklaAttributes.AssemblyPositionReportKey]).ToString()));
+			}
+			else
+			{
+                string teklaMarkString = null;
+                MSPart mainPart = teklaAssembly.GetMainPart() as MSPart;
+                // GetMainPart may return something other than a Part. In that case, or when the
+                // report value is missing, no main part number is written.
+                if(mainPart != null && mainPart.GetReportProperty(TeklaAttributes.PartPositionReportKey, ref teklaMarkString))
+				{
+                    struwalkerAssembly.SetAttribute<string>(MainPartNumberAttributeKey, RemoveOutOfDateMarkSuffix(teklaMarkString));
+				}
+			}
+
+            struwalkerAssembly.SetAttribute<string>(NameAttributeKey, teklaAssembly.Name);
+
+			if (doubleReportPropertiesExist && doubleReportProperties.ContainsKey(TeklaAttributes.LengthReportKey))
+            {
+                struwalkerAssembly.SetAttribute<Length>(LengthAttributeKey, (double)doubleReportProperties[TeklaAttributes.LengthReportKey]);
+            }
+            if (doubleReportPropertiesExist && doubleReportProperties.ContainsKey(TeklaAttributes.GrossLengthReportKey))
+            {
+                struwalkerAssembly.SetAttribute<Length>(GrossLengthAttributeKey, (double)doubleReportProperties[TeklaAttributes.GrossLengthReportKey]);
+            }
+            if (doubleReportPropertiesExist && doubleReportProperties.ContainsKey(TeklaAttributes.WidthReportKey))
+            {
+                struwalkerAssembly.SetAttribute<Length>(WidthAttributeKey, (double)doubleReportProperties[TeklaAttributes.WidthReportKey]);
+            }
+            if (doubleReportPropertiesExist && doubleReportProperties.ContainsKey(TeklaAttributes.HeightReportKey))
+            {
+                struwalkerAssembly.SetAttribute<Length>(HeightAttributeKey, (double)doubleReportProperties[TeklaAttributes.HeightReportKey]);
+            }
+            if (doubleReportPropertiesExist && doubleReportProperties.ContainsKey(TeklaAttributes.RadiusReportKey))
+            {
+                struwalkerAssembly.SetAttribute<Length>(RadiusAttributeKey, (double)doubleReportProperties[TeklaAttributes.RadiusReportKey]);
+            }
+            if (doubleReportPropertiesExist && doubleReportProperties.ContainsKey(TeklaAttributes.AreaReportKey))
+            {
+                struwalkerAssembly.SetAttribute<Area>(AreaAttributeKey, (double)doubleReportProperties[TeklaAttributes.AreaReportKey]);
+            }
+            if (doubleReportPropertiesExist && doubleReportProperties.ContainsKey(TeklaAttributes.VolumeReportKey))
+            {
+                struwalkerAssembly.SetAttribute<Volume>(VolumeAttributeKey, (double)doubleReportProperties[TeklaAttributes.VolumeReportKey]);
+            }
+            if (doubleReportPropertiesExist && doubleReportProperties.ContainsKey(TeklaAttributes.WeightReportKey))
+            {
+                struwalkerAssembly.SetAttribute<Mass>(WeightAttributeKey, (double)doubleReportProperties[TeklaAttributes.WeightReportKey]);
+            }
+            if (doubleReportPropertiesExist && doubleReportProperties.ContainsKey(TeklaAttributes.GrossWeightReportKey))
+            {
+                struwalkerAssembly.SetAttribute<Mass>(GrossWeightAttributeKey, (double)doubleReportProperties[TeklaAttributes.GrossWeightReportKey]);
+            }
+
+			// The centre of gravity is only set when all three coordinates are present. A partial
+			// point is never written.
+			if (doubleReportPropertiesExist && doubleReportProperties.ContainsKey(TeklaAttributes.CogXReportKey) && doubleReportProperties.ContainsKey(TeklaAttributes.CogYReportKey) && doubleReportProperties.ContainsKey(TeklaAttributes.CogZReportKey))
+			{
+				double cogx = (double) doubleReportProperties[TeklaAttributes.CogXReportKey];
+				double cogy = (double) doubleReportProperties[TeklaAttributes.CogYReportKey];
+				double cogz = (double) doubleReportProperties[TeklaAttributes.CogZReportKey];
+                struwalkerAssembly.SetAttribute<Vector3>(CentreOfGravityAttributeKey, new Vector3(cogx, cogy, cogz));
+            }
+
+			var assemblyPhase = new MSPhase();
+			// This runs after the USER_PHASE user attribute was written. When the assembly has a
+			// phase, its name overwrites the USER_PHASE value, so USER_PHASE only survives where
+			// GetPhase fails. Keep this order if both sources are meant to be used.
+			if (teklaAssembly.GetPhase(out assemblyPhase))
+			{
+			    struwalkerAssembly.Attributes[struwalkerAssembly.ParentModel.GetAttributeDefinitionByName(PhaseNumberAttributeKey)] = assemblyPhase.PhaseNumber;
+                // Phase number and name are written through the model's attribute definitions. The
+                // definitions for these keys must exist in the parent model.
+                struwalkerAssembly.Attributes[struwalkerAssembly.ParentModel.GetAttributeDefinitionByName(PhaseNameAttributeKey)] = assemblyPhase.PhaseName;
+			}
+
+			if(intReportPropertiesExist && intReportProperties.ContainsKey(TeklaAttributes.LotNumberReportKey))
+			{
+                // The lot number is stored as the raw boxed integer from the report table.
+                struwalkerAssembly.Attributes[struwalkerAssembly.ParentModel.GetAttributeDefinitionByName(LotNumberAttributeKey)] = intReportProperties[TeklaAttributes.LotNumberReportKey];
+			}
+			if(stringReportPropertiesExist && stringReportProperties.ContainsKey(TeklaAttributes.LotNameReportKey))
+			{
+			    struwalkerAssembly.Attributes[struwalkerAssembly.ParentModel.GetAttributeDefinitionByName(LotNameAttributeKey)] = stringReportProperties[TeklaAttributes.LotNameReportKey];
+			}
+
+			if(stringReportPropertiesExist && intReportProperties.ContainsKey(TeklaAttributes.DrawingRevisionNumberReportKey))
+			{
+                struwalkerAssembly.SetAttribute<object>(DrawingRevisionNumberAttributeKey, intReportProperties[TeklaAttributes.DrawingRevisionNumberReportKey]);
+			}
+			if(stringReportPropertiesExist && stringReportProperties.ContainsKey(TeklaAttributes.DrawingRevisionReportKey))
+			{
+                struwalkerAssembly.SetAttribute<object>(DrawingRevisionAttributeKey, stringReportProperties[TeklaAttributes.DrawingRevisionReportKey]);
+			}
+			if(intReportPropertiesExist && intReportProperties.ContainsKey(TeklaAttributes.DrawingRevisionDateReportKey))
+			{
+                //Unix epoch time is in seconds (obviously)
+                struwalkerAssembly.SetAttribute<DateTime>(DrawingRevisionDateAttributeKey, UserAttributeLogic.UnixEpochTIme.AddSeconds((int)intReportProperties[TeklaAttributes.DrawingRevisionDateReportKey]));
+			}
+			if(intReportPropertiesExist && intReportProperties.ContainsKey(TeklaAttributes.DrawingCreateDateReportKey))
+			{
+                //Unix epoch time is in seconds (obviously)
+                struwalkerAssembly.SetAttribute<DateTime>(DrawingDateCreatedAttributeKey, UserAttributeLogic.UnixEpochTIme.AddSeconds((int)intReportProperties[TeklaAttributes.DrawingCreateDateReportKey]));
+			}
+			if(intReportPropertiesExist && intReportProperties.ContainsKey(TeklaAttributes.DrawingModifyDateReportKey))
+			{
+                //Unix epoch time is in seconds (obviously)
+                struwalkerAssembly.SetAttribute<DateTime>(DrawingDateModifiedAttributeKey, UserAttributeLogic.UnixEpochTIme.AddSeconds((int)intReportProperties[TeklaAttributes.DrawingModifyDateReportKey]));
+			}
+			if(intReportPropertiesExist && intReportProperties.ContainsKey(TeklaAttributes.DrawingIssueDateReportKey))
+			{
+                //Unix epoch time is in seconds (obviously)
+                struwalkerAssembly.SetAttribute<DateTime>(DrawingDateIssuedAttributeKey, UserAttributeLogic.UnixEpochTIme.AddSeconds((int)intReportProperties[TeklaAttributes.DrawingIssueDateReportKey]));
+			}
+		}
+
+        /// <summary>
+		///     Performs attribute mapping for a merged plate girder.
+		///     This function retrieves report and user properties of the Tekla girder assembly and its main part,
+		///     sums the quantities of the girder items and maps the results to the complete girder entity.
+		/// </summary>
+		/// <param name="teklaAssembly">Tekla Structures girder assembly to retrieve attributes from</param>
+		/// <param name="completeGirderEntity">struWalker entity representing the whole girder</param>
+		/// <param name="girderItems">struWalker entities of the girder's flanges and web</param>
+		/// <param name="teklaModel">Tekla Structures model</param>
+        private void ApplyPlateGirderAttributes(MSAssembly teklaAssembly, Entity completeGirderEntity, List<Entity> girderItems, MSModel teklaModel)
+        {
+            //Retrieve report properties
+            Hashtable stringAssemblyReportProperties = new Hashtable();
+            Hashtable doubleAssemblyReportProperties = new Hashtable();
+            Hashtable intAssemblyReportProperties = new Hashtable();
+
+            bool stringAssemblyReportPropertiesExist = teklaAssembly.GetStringReportProperties(TeklaAttributes.AssemblyStringReportProperties,
+                    ref stringAssemblyReportProperties);
+            bool doubleAssemblyReportPropertiesExist = teklaAssembly.GetDoubleReportProperties(TeklaAttributes.AssemblyDoubleReportProperties,
+                    ref doubleAssemblyReportProperties);
+            bool intAssemblyReportPropertiesExist = teklaAssembly.GetIntegerReportProperties(TeklaAttributes.AssemblyIntegerReportProperties,
+                    ref intAssemblyReportProperties);
+            Hashtable stringPartReportProperties = new Hashtable();
+            Hashtable doublePartReportProperties = new Hashtable();
+            Hashtable intPartReportProperties = new Hashtable();
+
+            // Class, finish and material come from the main part because the assembly report does
+            // not supply them. Every merged girder is expected to have a main part of Part type.
+            MSPart mainPart = (MSPart)teklaAssembly.GetMainPart();
+            mainPart.GetStringReportProperties(TeklaAttributes.PartStringReportProperties,
+                    ref stringPartReportProperties);
+            mainPart.GetDoubleReportProperties(TeklaAttributes.PartDoubleReportProperties,
+                    ref doublePartReportProperties);
+            mainPart.GetIntegerReportProperties(TeklaAttributes.PartIntegerReportProperties,
+                    ref intPartReportProperties);
+            // retrieve attributes not included in report properties 
+            // class, finish, materia, name
+
+            completeGirderEntity.SetAttribute<string>(ClassAttributeKey, mainPart.Class);
+            // The main part finish is kept separately from the assembly paint code.
+            completeGirderEntity.SetAttribute<string>(FinishAttributeKey, mainPart.Finish);
+            completeGirderEntity.SetAttribute<string>(MaterialAttributeKey, mainPart.Material.MaterialString);
+
+            //Retrieve user attributes
+            Hashtable intAssemblyUserProperties = new Hashtable();
+            // These integer user properties are read, but nothing below takes a value from them.
+            teklaAssembly.GetIntegerUserProperties(ref intAssemblyUserProperties);
+
+            //Retrieve string user attributes
+            Hashtable stringUserProperties = new Hashtable();
+            bool stringReportPropertiesTest = teklaAssembly.GetStringUserProperties(ref stringUserProperties);
+            if (stringReportPropertiesTest && stringUserProperties.ContainsKey("W_FINISH"))
+            {
+                // Paint code for the merged girder comes from the assembly's W_FINISH user
+                // attribute, not from the main part's finish.
+                completeGirderEntity.SetAttribute("Paint Code", stringUserProperties["W_FINISH"]);
+            }
+            if (stringReportPropertiesTest && stringUserProperties.ContainsKey("USER_PHASE"))
+            {
+                completeGirderEntity.Attributes[completeGirderEntity.ParentModel.GetAttributeDefinitionByName(PhaseNameAttributeKey)] = stringUserProperties["USER_PHASE"];
+            }
+
+            if (stringReportPropertiesTest && stringUserProperties.ContainsKey("cambering"))
+            {
+                // Same culture-dependent parse as for assemblies. Non-numeric cambering text
+                // throws.
+                completeGirderEntity.SetAttribute<double>(CamberingAttributeKey, Convert.ToDouble(stringUserProperties["cambering"]));
+            }
+
+            //Basic ModelObject properties
+            completeGirderEntity.SetAttribute<string>(UniqueIdentifierAttributeKey, mainPart.Identifier.GUID.ToString());
+            completeGirderEntity.SetAttribute<int>(IdentifierAttributeKey, mainPart.Identifier.ID);
+            completeGirderEntity.SetInstanceID(mainPart.Identifier.GUID.ToString());
+            if (stringAssemblyReportPropertiesExist && stringAssemblyReportProperties.ContainsKey(TeklaAttributes.AssemblyPositionReportKey))
+            {
+                completeGirderEntity.SetAttribute<string>(AssemblyNumberAttributeKey,
+                    RemoveOutOfDateMarkSuffix(stringAssemblyReportProperties[TeklaAttributes.AssemblyPositionReportKey].ToString()));
+
+                // For a merged girder, the assembly position also stands as the part number and
+                // the mark.
+                completeGirderEntity.SetAttribute<string>(PartNumberAttributeKey,
+                    RemoveOutOfDateMarkSuffix(stringAssemblyReportProperties[TeklaAttributes.AssemblyPositionReportKey].ToString()));
+
+                    completeGirderEntity.SetAttribute<string>(MarkAttributeKey,
+                    RemoveOutOfDateMarkSuffix(stringAssemblyReportProperties[TeklaAttributes.AssemblyPositionReportKey].ToString()));
+                // Merged girders are grouped by cleaned mark in PositionEntityMap, separately from
+                // the assembly map. An identical mark adds to the existing list.
+                if (PositionEntityMap.ContainsKey(RemoveOutOfDateMarkSuffix(stringAssemblyReportProperties[TeklaAttributes.AssemblyPositionReportKey].ToString())))
+                {
+                    PositionEntityMap[RemoveOutOfDateMarkSuffix(stringAssemblyReportProperties[TeklaAttributes.AssemblyPositionReportKey].ToString())].Add(completeGirderEntity);
+                }
+                else
+                {
+                    PositionEntityMap.Add(RemoveOutOfDateMarkSuffix(stringAssemblyReportProperties[TeklaAttributes.AssemblyPositionReportKey].ToString()), new List<Entity> { completeGirderEntity });
+                }
+            }
+
+            string prelimMark = null;
+            if (teklaAssembly.GetUserProperty(TeklaAttributes.PrelimMarkUserPropertyKey, ref prelimMark))
+            {
+                completeGirderEntity.SetAttribute<string>(PreliminaryMarkAttributeKey, prelimMark);
+            }
+            completeGirderEntity.SetAttribute<string>(NameAttributeKey, teklaAssembly.Name);
+            double teklaGirderHeight = 0;
+            double teklawidth = 0;
+            double teklaheight = 0;
+            double teklatopflangewidth = 0;
+            double teklatopflangethickness = 0;
+            double teklawebthickness = 0;
+            double teklaarea = 0;
+            double teklavolume = 0;
+            double teklaweight = 0;
+            double teklanetweight = 0;
+            double tekalgrossweight = 0;
+
+            // Each girder item contributes area, volume and the three weights to the totals
+            // whatever its name, as long as it has a name. An item without a NameAttributeKey
+            // value adds neither dimensions nor quantities. An empty list leaves every total and
+            // profile size at 0.
+            foreach (var beam in girderItems)
+            {
+                string memberType = string.Empty;
+                if (beam.GetAttribute<string>(NameAttributeKey, ref memberType))
+                {
+                    Length tekalLenght = new Length();
+                    Length tekalWidth = new Length();
+                    // The item name decides which dimension it supplies. On TOP, Width is the
+                    // flange width and Height is its thickness. On WEB, Width is the web
+                    // thickness. On BOTTOM, Width and Height feed the bottom flange segments. If
+                    // several items share a name, the last one read wins.
+                    switch (memberType)
+                    {
+                        case "TOP":
+                            if (beam.GetAttribute<Length>(WidthAttributeKey, ref tekalWidth))
+                            {
+                                teklatopflangewidth = tekalWidth;
+                            }
+                            if (beam.GetAttribute<Length>(HeightAttributeKey, ref tekalLenght))
+                            {
+                                teklatopflangethickness = tekalLenght;
+                            }
+                            break;
+                        case "WEB":
+                            if (beam.GetAttribute<Length>(WidthAttributeKey, ref tekalLenght))
+                            {
+                                teklawebthickness = tekalLenght;
+                            }
+                            break;
+                        case "BOTTOM":
+                            if (beam.GetAttribute<Length>(WidthAttributeKey, ref tekalLenght))
+                            {
+                                teklawidth = tekalLenght;
+                            }
+                            if (beam.GetAttribute<Length>(HeightAttributeKey, ref tekalWidth))
+                            {
+                                teklaheight = tekalWidth;
+                            }
+                            break;
+                        default:
+                            break;
+                    }
+                    // Quantities are summed over the flange and web items rather than read from
+                    // the assembly report. This makes the merged girder carry the total of the
+                    // pieces exported for it.
+                    Area tekaArea = 0;
+                    if (beam.GetAttribute<Area>(AreaAttributeKey, ref tekaArea))
+                    {
+                        teklaarea += tekaArea;
+                    }
+                    Volume tekavolume = 0;
+                    if (beam.GetAttribute<Volume>(VolumeAttributeKey, ref tekavolume))
+                    {
+                        teklavolume += tekavolume;
+                    }
+                    Mass tekaweight = 0;
+                    if (beam.GetAttribute<Mass>(WeightAttributeKey, ref tekaweight))
+                    {
+                        teklaweight += tekaweight;
+                    }
+                    Mass tekanetweight = 0;
+                    if (beam.GetAttribute<Mass>(NetWeightAttributeKey, ref tekanetweight))
+                    {
+                        teklanetweight += tekanetweight;
+                    }
+                    Mass tekagrossweight = 0;
+                    if (beam.GetAttribute<Mass>(GrossWeightAttributeKey, ref tekagrossweight))
+                    {
+                        tekalgrossweight += tekagrossweight;  
+                    }   
+                }
+            }
+            if(doubleAssemblyReportPropertiesExist && doubleAssemblyReportProperties.ContainsKey(TeklaAttributes.LengthReportKey))
+            {
+                completeGirderEntity.SetAttribute<Length>(LengthAttributeKey, (double)doubleAssemblyReportProperties[TeklaAttributes.LengthReportKey]);
+            }
+            if(doubleAssemblyReportPropertiesExist && doubleAssemblyReportProperties.ContainsKey(TeklaAttributes.GrossLengthReportKey))
+            {
+                completeGirderEntity.SetAttribute<Length>(GrossLengthAttributeKey, (double)doubleAssemblyReportProperties[TeklaAttributes.GrossLengthReportKey]);
+            }
+            if(doubleAssemblyReportPropertiesExist && doubleAssemblyReportProperties.ContainsKey(TeklaAttributes.WidthReportKey))
+            {
+                completeGirderEntity.SetAttribute<Length>(WidthAttributeKey, (double)doubleAssemblyReportProperties[TeklaAttributes.WidthReportKey]);
+            }
+            // The overall height is kept in teklaGirderHeight for the profile code. Without the
+            // report value, the first profile segment is 0.
+            if (doubleAssemblyReportPropertiesExist && doubleAssemblyReportProperties.ContainsKey(TeklaAttributes.HeightReportKey))
+            {
+                teklaGirderHeight = (double)doubleAssemblyReportProperties[TeklaAttributes.HeightReportKey];
+                completeGirderEntity.SetAttribute<Length>(HeightAttributeKey, teklaGirderHeight);
+            }
+            // Builds the girder profile code from rounded sizes in this order: overall height, top
+            // flange thickness, top flange width, bottom flange height, bottom flange width, web
+            // thickness. For example, 1200.4, 25.5, 400, 30, 450 and 12 give
+            // "PG1200-26-400-30-450-12", because MidpointRounding.AwayFromZero turns 25.5 into 26,
+            // not 25. Any size that was not found stays 0, so its segment reads 0.
+            var profileString = string.Format("PG{0}-{1}-{2}-{3}-{4}-{5}",
+                   (int)Math.Round(teklaGirderHeight, MidpointRounding.AwayFromZero),
+                   (int)Math.Round(teklatopflangethickness, MidpointRounding.AwayFromZero),
+                   (int)Math.Round(teklatopflangewidth, MidpointRounding.AwayFromZero),
+                   (int)Math.Round(teklaheight, MidpointRounding.AwayFromZero),
+                   (int)Math.Round(teklawidth, MidpointRounding.AwayFromZero),
+                   (int)Math.Round(teklawebthickness, MidpointRounding.AwayFromZero));
+
+            // The generated profile replaces any profile value taken from the girder parts.
+            completeGirderEntity.SetAttribute<string>(ProfileAttributeKey, profileString);
+            
+            // The summed totals are always written, even when they are 0, because no item supplied
+            // a value.
+            completeGirderEntity.SetAttribute<Area>(AreaAttributeKey, teklaarea);
+            completeGirderEntity.SetAttribute<Volume>(VolumeAttributeKey, teklavolume);
+            completeGirderEntity.SetAttribute<Mass>(WeightAttributeKey, teklaweight);
+            completeGirderEntity.SetAttribute<Mass>(NetWeightAttributeKey, teklanetweight);   
+            completeGirderEntity.SetAttribute<Mass>(GrossWeightAttributeKey, tekalgrossweight);
+            // As for assemblies, all three centre of gravity coordinates must exist before the
+            // vector is written.
+            if(doubleAssemblyReportPropertiesExist && doubleAssemblyReportProperties.ContainsKey(TeklaAttributes.CogXReportKey) && doubleAssemblyReportProperties.ContainsKey(TeklaAttributes.CogYReportKey) && doubleAssemblyReportProperties.ContainsKey(TeklaAttributes.CogZReportKey))
+            {
+                double cogx = (double)doubleAssemblyReportProperties[TeklaAttributes.CogXReportKey];
+                double cogy = (double)doubleAssemblyReportProperties[TeklaAttributes.CogYReportKey];
+                double cogz = (double)doubleAssemblyReportProperties[TeklaAttributes.CogZReportKey];
+                completeGirderEntity.SetAttribute<Vector3>(CentreOfGravityAttributeKey, new Vector3(cogx, cogy, cogz));
+            }
+
+            var assemblyPhase = new MSPhase();
+            // As in the assembly mapping, a model phase overwrites the USER_PHASE name set
+            // earlier. USER_PHASE is only a fallback.
+            if (teklaAssembly.GetPhase(out assemblyPhase))
+            {
+                completeGirderEntity.Attributes[completeGirderEntity.ParentModel.GetAttributeDefinitionByName(PhaseNumberAttributeKey)] = assemblyPhase.PhaseNumber;
+                completeGirderEntity.Attributes[completeGirderEntity.ParentModel.GetAttributeDefinitionByName(PhaseNameAttributeKey)] = assemblyPhase.PhaseName;
+            }
+
+            if (intAssemblyReportPropertiesExist && intAssemblyReportProperties.ContainsKey(TeklaAttributes.LotNumberReportKey))
+            {
+                completeGirderEntity.Attributes[completeGirderEntity.ParentModel.GetAttributeDefinitionByName(LotNumberAttributeKey)] = intAssemblyReportProperties[TeklaAttributes.LotNumberReportKey];
+            }
+            if (stringAssemblyReportPropertiesExist && stringAssemblyReportProperties.ContainsKey(TeklaAttributes.LotNameReportKey))
+            {
+                completeGirderEntity.Attributes[completeGirderEntity.ParentModel.GetAttributeDefinitionByName(LotNameAttributeKey)] = stringAssemblyReportProperties[TeklaAttributes.LotNameReportKey];
+            }
+
+            if (stringAssemblyReportPropertiesExist && intAssemblyReportProperties.ContainsKey(TeklaAttributes.DrawingRevisionNumberReportKey))
+            {
+                completeGirderEntity.SetAttribute<object>(DrawingRevisionNumberAttributeKey, intAssemblyReportProperties[TeklaAttributes.DrawingRevisionNumberReportKey]);
+            }
+            if (stringAssemblyReportPropertiesExist && stringAssemblyReportProperties.ContainsKey(TeklaAttributes.DrawingRevisionReportKey))
+            {
+                completeGirderEntity.SetAttribute<object>(DrawingRevisionAttributeKey, stringAssemblyReportProperties[TeklaAttributes.DrawingRevisionReportKey]);
+            }
+            if (intAssemblyReportPropertiesExist && intAssemblyReportProperties.ContainsKey(TeklaAttributes.DrawingRevisionDateReportKey))
+            {
+                //Unix epoch time is in seconds (obviously)
+                completeGirderEntity.SetAttribute<DateTime>(DrawingRevisionDateAttributeKey, UserAttributeLogic.UnixEpochTIme.AddSeconds((int)intAssemblyReportProperties[TeklaAttributes.DrawingRevisionDateReportKey]));
+            }
+            if (intAssemblyReportPropertiesExist && intAssemblyReportProperties.ContainsKey(TeklaAttributes.DrawingCreateDateReportKey))
+            {
+                //Unix epoch time is in seconds (obviously)
+                completeGirderEntity.SetAttribute<DateTime>(DrawingDateCreatedAttributeKey, UserAttributeLogic.UnixEpochTIme.AddSeconds((int)intAssemblyReportProperties[TeklaAttributes.DrawingCreateDateReportKey]));
+            }
+            if (intAssemblyReportPropertiesExist && intAssemblyReportProperties.ContainsKey(TeklaAttributes.DrawingModifyDateReportKey))
+            {
+                //Unix epoch time is in seconds (obviously)
+                completeGirderEntity.SetAttribute<DateTime>(DrawingDateModifiedAttributeKey, UserAttributeLogic.UnixEpochTIme.AddSeconds((int)intAssemblyReportProperties[TeklaAttributes.DrawingModifyDateReportKey]));
+            }
+            if (intAssemblyReportPropertiesExist && intAssemblyReportProperties.ContainsKey(TeklaAttributes.DrawingIssueDateReportKey))
+            {
+                //Unix epoch time is in seconds (obviously)
+                completeGirderEntity.SetAttribute<DateTime>(DrawingDateIssuedAttributeKey, UserAttributeLogic.UnixEpochTIme.AddSeconds((int)intAssemblyReportProperties[TeklaAttributes.DrawingIssueDateReportKey]));
+            }
+
+        }
+    }
+}
