@@ -1,0 +1,21 @@
+// Stand-in for host namespaces that the plug-ins import but use nothing from (a namespace exists only with a type in it).
+namespace Tekla.Structures.Datatype
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Tekla.Structures.Drawing
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Tekla.Structures.Drawing.UI
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
