@@ -1,7 +1,6 @@
 namespace BIMReview
 {
     using AC.Applications.StruWalker.Controls;
-    using AC.Models.StruCad.Shared;
     using AC.Shared.Geometry;
     using AC.Shared.Utility;
     using Tekla.Structures.Model;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Tekla.Structures.Model;
 using Tekla.Structures.Geometry3d;
-using StruCad.Model;
 
 namespace BIMReview
 {
