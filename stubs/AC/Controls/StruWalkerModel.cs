@@ -81,6 +81,11 @@ namespace AC.Applications.StruWalker.Controls
             Assemblies.Add(assembly);
         }
 
+        /// <summary>Definitions, entities and assemblies in file order (index = position) while the model is written or read.</summary>
+        internal RefList<AttributeDefinition> FileDefinitions;
+        internal RefList<Entity> FileEntities;
+        internal RefList<Assembly> FileAssemblies;
+
         partial void WriteExtra(XElement e);
         partial void ReadExtra(XElement e);
 
@@ -113,7 +118,9 @@ namespace AC.Applications.StruWalker.Controls
                     assemblies.Reach(entities[i].ParentAssembly);
                 }
             }
-            var defs = new RefList<AttributeDefinition>(AttributeDefinitions);
+            var defs = FileDefinitions = new RefList<AttributeDefinition>(AttributeDefinitions);
+            FileEntities = entities;
+            FileAssemblies = assemblies;
             foreach (var x in entities) e.Add(x.ToXml(defs, entities, assemblies));
             foreach (var a in assemblies) e.Add(a.ToXml(defs, entities, assemblies));
             WriteExtra(e);
@@ -136,6 +143,9 @@ namespace AC.Applications.StruWalker.Controls
             var assemblyElements = e.Elements("Assembly").ToList();
             var entities = entityElements.Select(x => Entity.Create(m, x)).ToList();
             var assemblies = assemblyElements.Select(x => new Assembly(m)).ToList();
+            m.FileDefinitions = new RefList<AttributeDefinition>(m.AttributeDefinitions);
+            m.FileEntities = new RefList<Entity>(entities);
+            m.FileAssemblies = new RefList<Assembly>(assemblies);
             for (int i = 0; i < assemblies.Count; i++) assemblies[i].ReadXml(assemblyElements[i], m.AttributeDefinitions, entities, assemblies);
             for (int i = 0; i < entities.Count; i++) entities[i].ReadXml(entityElements[i], m.AttributeDefinitions, entities, assemblies);
             for (int i = 0; i < entities.Count; i++) if ((bool?)entityElements[i].Attribute("Listed") != false) m.Entities.Add(entities[i]);
