@@ -11,7 +11,7 @@ namespace AC.Applications.StruWalker.Controls
     /// <summary>Names an attribute; values are set and read by its Key (user definitions may have none).</summary>
     public class AttributeDefinition
     {
-        public AttributeDefinition(string name, Type dataType, bool user)
+        internal AttributeDefinition(string name, Type dataType, bool user)
         {
             Name = name;
             DataType = dataType;
@@ -29,7 +29,7 @@ namespace AC.Applications.StruWalker.Controls
     public partial class StruWalkerModel
     {
         /// <summary>Where the model came from; TeklaStructures and Tekla are one value.</summary>
-        public enum ModelSource { Unknown = 0, TeklaStructures = 1, Tekla = TeklaStructures }
+        public enum ModelSource { TeklaStructures, Tekla = TeklaStructures }
 
         public StruWalkerModel(ModelSource source) { Source = source; }
 

@@ -15,7 +15,7 @@ namespace AC.Shared.Utility
     {
         public static readonly Length Zero = new Length();
 
-        public Length(double millimeters) { Millimeters = millimeters; }
+        Length(double millimeters) { Millimeters = millimeters; }
 
         public double Millimeters { get; }
 
@@ -48,7 +48,7 @@ namespace AC.Shared.Utility
 
     public struct Area : IUnit
     {
-        public Area(double millimetersSquared) { MillimetersSquared = millimetersSquared; }
+        Area(double millimetersSquared) { MillimetersSquared = millimetersSquared; }
         public double MillimetersSquared { get; }
         public static implicit operator Area(double millimetersSquared) { return new Area(millimetersSquared); }
         public static implicit operator double(Area area) { return area.MillimetersSquared; }
@@ -56,7 +56,7 @@ namespace AC.Shared.Utility
 
     public struct Volume : IUnit
     {
-        public Volume(double millimetersCubed) { MillimetersCubed = millimetersCubed; }
+        Volume(double millimetersCubed) { MillimetersCubed = millimetersCubed; }
         public double MillimetersCubed { get; }
         public static implicit operator Volume(double millimetersCubed) { return new Volume(millimetersCubed); }
         public static implicit operator double(Volume volume) { return volume.MillimetersCubed; }
@@ -64,7 +64,7 @@ namespace AC.Shared.Utility
 
     public struct Mass : IUnit
     {
-        public Mass(double kilograms) { Kilograms = kilograms; }
+        Mass(double kilograms) { Kilograms = kilograms; }
         public double Kilograms { get; }
         public static implicit operator Mass(double kilograms) { return new Mass(kilograms); }
         public static implicit operator double(Mass mass) { return mass.Kilograms; }
