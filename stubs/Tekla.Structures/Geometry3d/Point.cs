@@ -26,6 +26,28 @@ namespace Tekla.Structures.Geometry3d
             Y = point.Y;
             Z = point.Z;
         }
+
+        public static Point operator +(Point a, Point b) { return new Point(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }
+        public static Point operator -(Point a, Point b) { return new Point(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }
+        public static Point operator *(double d, Point a) { return new Point(d * a.X, d * a.Y, d * a.Z); }
+        public static Point operator *(Point a, double d) { return d * a; }
+
+        public override bool Equals(object obj)
+        {
+            var p = obj as Point;
+            return p != null && p.X == X && p.Y == Y && p.Z == Z;
+        }
+
+        // + 0.0 turns -0.0 into 0.0 so that equal points hash alike.
+        public override int GetHashCode()
+        {
+            return ((X + 0.0).GetHashCode() * 397 ^ (Y + 0.0).GetHashCode()) * 397 ^ (Z + 0.0).GetHashCode();
+        }
+
+        public override string ToString()
+        {
+            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:0.000}, {1:0.000}, {2:0.000})", X, Y, Z);
+        }
     }
 
     public class Vector : Point
@@ -44,9 +66,38 @@ namespace Tekla.Structures.Geometry3d
         {
         }
 
+        public static Vector operator *(double d, Vector a) { return new Vector(d * a.X, d * a.Y, d * a.Z); }
+        public static Vector operator *(Vector a, double d) { return d * a; }
+
         public double GetLength()
         {
             return Math.Sqrt(X * X + Y * Y + Z * Z);
+        }
+
+        public static Vector Cross(Vector a, Vector b)
+        {
+            return new Vector(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
+        }
+
+        public Vector Cross(Vector b) { return Cross(this, b); }
+
+        public static double Dot(Vector a, Vector b) { return a.X * b.X + a.Y * b.Y + a.Z * b.Z; }
+
+        public double Dot(Vector b) { return Dot(this, b); }
+
+        public Vector GetNormal()
+        {
+            double l = GetLength();
+            return l == 0.0 ? new Vector(this) : new Vector(X / l, Y / l, Z / l);
+        }
+
+        /// <summary>Scales this vector to unit length in place; returns the new length.</summary>
+        public double Normalize()
+        {
+            double l = GetLength();
+            if (l == 0.0) return 0.0;
+            X /= l; Y /= l; Z /= l;
+            return 1.0;
         }
     }
 
