@@ -6,13 +6,6 @@ namespace Tekla.Structures.Datatype
     }
 }
 
-namespace Tekla.Structures.Drawing
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
 namespace Tekla.Structures.Drawing.UI
 {
     internal static class NamespaceMarker

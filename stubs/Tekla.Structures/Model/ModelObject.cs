@@ -13,8 +13,8 @@ namespace Tekla.Structures.Model
         internal ModelData Data;
         internal ModelObject Father;
         private Phase mPhase;
-        private readonly Dictionary<string, object> mUserProperties = new Dictionary<string, object>();
-        private readonly Dictionary<string, object> mReportProperties = new Dictionary<string, object>();
+        private readonly Dictionary<string, object> mOwnUserProperties = new Dictionary<string, object>();
+        private readonly Dictionary<string, object> mOwnReportProperties = new Dictionary<string, object>();
 
         public Identifier Identifier { get; set; } = new Identifier();
 
@@ -137,7 +137,11 @@ namespace Tekla.Structures.Model
             Finish = (string)e.Attribute("Finish") ?? "";
             Profile.ProfileString = (string)e.Attribute("Profile") ?? "";
             Material.MaterialString = (string)e.Attribute("Material") ?? "";
+            ReadGeometry(e);
         }
+
+        partial void ReadGeometry(XElement e);
+        partial void WriteGeometry(XElement e);
 
         internal override void WriteXml(XElement e)
         {
@@ -147,6 +151,7 @@ namespace Tekla.Structures.Model
             e.SetAttributeValue("Finish", Finish);
             e.SetAttributeValue("Profile", Profile.ProfileString);
             e.SetAttributeValue("Material", Material.MaterialString);
+            WriteGeometry(e);
         }
     }
 

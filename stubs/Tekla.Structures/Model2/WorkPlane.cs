@@ -20,7 +20,7 @@ namespace Tekla.Structures.Model
         }
     }
 
-    public class WorkPlaneHandler
+    public partial class WorkPlaneHandler
     {
         static TransformationPlane msCurrent = new TransformationPlane();
 
