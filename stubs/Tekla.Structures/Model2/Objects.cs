@@ -15,9 +15,21 @@ namespace Tekla.Structures.Geometry3d
     }
 }
 
+namespace Tekla.Structures.Model.Reinforcing
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
 namespace Tekla.Structures.Model
 {
-    public abstract partial class ModelObject
+    /// <summary>Base of the model's objects (named by the callers' aliases).</summary>
+    public abstract class Object
+    {
+    }
+
+    public abstract partial class ModelObject : Object
     {
         public enum ModelObjectEnum { UNKNOWN, BEAM, POLYBEAM, CONTOURPLATE, BOLT_ARRAY, BOLT_CIRCLE, WELD, POLYGON_WELD, GRID, GRID_PLANE, SINGLEREBAR, REBARGROUP, TASK, TASK_DEPENDENCY }
 
