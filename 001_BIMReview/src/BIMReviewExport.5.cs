@@ -1,4 +1,3 @@
-using AC.ACELibrary.TeklaStructures;
 using AC.Applications.StruWalker.Controls;
 using AC.Shared.Geometry;
 using AC.Shared.StruCad;
