@@ -99,6 +99,17 @@ namespace Tekla.Structures.Model
             return new Vector(up - up.Dot(x) * x).GetNormal();
         }
 
+        /// <summary>v turned by the rotation that takes direction a to direction b (frames follow the path without twisting).</summary>
+        static Vector Turn(Vector v, Vector a, Vector b)
+        {
+            Vector k = a.Cross(b);
+            double sin = k.GetLength(), cos = a.Dot(b);
+            if (sin < 1e-12)
+                return v;
+            k = k.GetNormal();
+            return new Vector(cos * v + sin * k.Cross(v) + (k.Dot(v) * (1 - cos)) * k);
+        }
+
         /// <summary>The section swept along the path with mitred joints (global coordinates).</summary>
         internal static Solid Sweep(List<List<double[]>> section, IList<Point> path)
         {
@@ -109,7 +120,7 @@ namespace Tekla.Structures.Model
             for (int j = 0; j + 1 < n; j++)
             {
                 d.Add(new Vector(path[j + 1] - path[j]).GetNormal());
-                y.Add(Up(d[j]));
+                y.Add(j == 0 ? Up(d[0]) : Turn(y[j - 1], d[j - 1], d[j]));
                 z.Add(d[j].Cross(y[j]));
             }
             var rings = new List<List<Point>>();
