@@ -26,7 +26,7 @@ namespace BIMReview
     /// status program in colour mode.
     /// </summary>
     [Plugin("BrivoRixColourByAttribute"), InputObjectDependency(InputObjectDependency.INDEPENDENT)]
-    [PluginUserInterface("BIMReview.ColourPluginForm")]
+    [PluginUserInterface("BIMReview.StatusPluginForm")]
     public class BrivoRixColourByAttributePlugin : PluginBase
     {
         #region Plugin functions

@@ -28,7 +28,7 @@ namespace BIMReview
     /// Takes no picked input; running it only starts the companion status program in enquiry mode.
     /// </summary>
     [Plugin("BrivoRixQuickEnquire"), InputObjectDependency(InputObjectDependency.INDEPENDENT)]
-    [PluginUserInterface("BIMReview.EnquirePluginForm")]
+    [PluginUserInterface("BIMReview.StatusPluginForm")]
     public class BrivoRixQuickEnquirePlugin : PluginBase
     {
         #region Plugin functions
