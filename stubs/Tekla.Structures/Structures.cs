@@ -30,6 +30,17 @@ namespace Tekla.Structures
         {
             GUID = guid;
         }
+
+        public override bool Equals(object obj)
+        {
+            var other = obj as Identifier;
+            return other != null && other.ID == ID && other.GUID == GUID;
+        }
+
+        public override int GetHashCode()
+        {
+            return ID ^ GUID.GetHashCode();
+        }
     }
 
     public static class TeklaStructuresSettings
