@@ -1,4 +1,4 @@
-// Stand-in for the host's drawings (Tekla.Structures.Drawing): the drawing list of model.xml (<DrawingData Kind= Name= Mark= Title1=…>).
+// Stand-in for the host's drawings (Tekla.Structures.Drawing): the drawing list of model.xml (<DrawingData Kind= Name=>, its properties as any object's).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -36,13 +36,7 @@ namespace Tekla.Structures.Drawing
 
         internal Identifier Identifier { get { return Data.Identifier; } }
 
-        string Text(string name) { return (string)Data.Element.Attribute(name) ?? ""; }
-
-        public string Name { get { return Text("Name"); } }
-        public string Mark { get { return Text("Mark"); } }
-        public string Title1 { get { return Text("Title1"); } }
-        public string Title2 { get { return Text("Title2"); } }
-        public string Title3 { get { return Text("Title3"); } }
+        public string Name { get { return (string)Data.Element.Attribute("Name") ?? ""; } }
     }
 
     public class GADrawing : Drawing { }
@@ -87,7 +81,5 @@ namespace Tekla.Structures.Drawing
         public bool MoveNext() { return ++mIndex < mDrawings.Count; }
 
         public void Reset() { mIndex = -1; }
-
-        public int GetSize() { return mDrawings.Count; }
     }
 }

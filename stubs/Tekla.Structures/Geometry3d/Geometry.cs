@@ -122,10 +122,5 @@ namespace Tekla.Structures.Geometry3d
         {
             return new Vector(v.Dot(mX), v.Dot(mY), v.Dot(mZ));
         }
-
-        internal Vector DirToGlobal(Vector v)
-        {
-            return new Vector(v.X * mX + v.Y * mY + v.Z * mZ);
-        }
     }
 }

@@ -31,7 +31,7 @@ namespace Tekla.Structures.Model
 
     public abstract partial class ModelObject : Object
     {
-        public enum ModelObjectEnum { UNKNOWN, BEAM, POLYBEAM, CONTOURPLATE, BOLT_ARRAY, BOLT_CIRCLE, WELD, POLYGON_WELD, GRID, GRID_PLANE, SINGLEREBAR, REBARGROUP, TASK, TASK_DEPENDENCY }
+        public enum ModelObjectEnum { UNKNOWN, GRID }
 
         internal Guid ParseGuid(XElement e, string name)
         {
@@ -49,7 +49,7 @@ namespace Tekla.Structures.Model
     {
         public ModelObjectEnumerator GetAllObjectsWithType(ModelObject.ModelObjectEnum type)
         {
-            return new ModelObjectEnumerator(mData.Objects.Where(o => o.GetType().Name.Replace("_", "").Equals(type.ToString().Replace("_", ""), StringComparison.OrdinalIgnoreCase)));
+            return new ModelObjectEnumerator(mData.Objects.Where(o => o.GetType().Name.Equals(type.ToString(), StringComparison.OrdinalIgnoreCase)));
         }
     }
 

@@ -25,7 +25,8 @@ namespace Tekla.Structures.Model
             if (item != null)
             {
                 kind = ((string)item.Attribute("Type")).Substring(8);
-                h = p("HEIGHT"); b = p("WIDTH"); tw = p("WEB_THICKNESS"); tf = p("FLANGE_THICKNESS");
+                h = p("HEIGHT") + p("DIAMETER"); b = p("WIDTH"); tw = p("WEB_THICKNESS"); tf = p("FLANGE_THICKNESS");
+                if (b == 0) b = h;
                 if (tw == 0) tw = p("PLATE_THICKNESS");
                 if (tf == 0) tf = tw;
             }

@@ -41,12 +41,6 @@ namespace Tekla.Structures.Model
             return msCurrent.Frame.ToLocal(global);
         }
 
-        /// <summary>Current plane point → global.</summary>
-        internal static Point ToGlobal(Point local)
-        {
-            return msCurrent.Frame.ToGlobal(local);
-        }
-
         internal static Vector DirToCurrent(Vector global)
         {
             return msCurrent.Frame.DirToLocal(global);
