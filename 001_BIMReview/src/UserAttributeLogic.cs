@@ -1314,8 +1314,8 @@ namespace BIMReview
                         }
                         else if (teklaAttr.DataType == typeof (bool))
                         {
-                            // Written as 1 for true and 0 for false.
-                            teklaPart.SetUserProperty(userAttribute.Key, (bool) result ? 1 : 0);
+                            // Written as 0 for true and 1 for false, as the rest of the code reads flags.
+                            teklaPart.SetUserProperty(userAttribute.Key, (bool) result ? 0 : 1);
                         }
                         else if (teklaAttr.DataType == typeof (DateTime))
                         {
@@ -1368,8 +1368,8 @@ namespace BIMReview
                         }
                         else if (teklaAttr.DataType == typeof (bool))
                         {
-                            // Written as 1 for true and 0 for false.
-                            teklaAssembly.SetUserProperty(userAttribute.Key, (bool) result ? 1 : 0);
+                            // Written as 0 for true and 1 for false, as the rest of the code reads flags.
+                            teklaAssembly.SetUserProperty(userAttribute.Key, (bool) result ? 0 : 1);
                         }
                         else if (teklaAttr.DataType == typeof (DateTime))
                         {
