@@ -221,7 +221,7 @@ namespace BIMReview
 		/// A string value takes precedence over a double or integer with the same key. Keys found
 		/// in none of the three tables are left out.
 		/// </summary>
-		private Dictionary<string, string> GetUserAttributes(ModelObject selectedObject, List<string> attributeKeys)
+		internal static Dictionary<string, string> GetUserAttributes(ModelObject selectedObject, List<string> attributeKeys)
 		{
 			Hashtable strProps = new Hashtable();
 			bool strUserProperties = selectedObject.GetStringUserProperties(ref strProps);
@@ -292,7 +292,7 @@ namespace BIMReview
 				{
 					mGridView.Rows.Clear();
 				});
-				ModelObjectEnumerator selectedObjects = new ModelObjectSelector().GetSelectedObjects();
+				ModelObjectEnumerator selectedObjects = new Tekla.Structures.Model.UI.ModelObjectSelector().GetSelectedObjects();
 				// Only the first selected object is shown.
 				selectedObjects.MoveNext();
 				if (selectedObjects.Current is Assembly || selectedObjects.Current is Part)
