@@ -72,7 +72,7 @@ namespace BIMReview
 			while (parts.MoveNext())
 			{
 				Part part = (Part)parts.Current;
-				Dictionary<string, string> values = BrivoRixQuickEnquireForm.GetUserAttributes(assemblyKey ? part.GetAssembly() : part, new List<string> { key });
+				Dictionary<string, string> values = BrivoRixQuickEnquireForm.GetUserAttributes(assemblyKey ? (ModelObject)part.GetAssembly() : part, new List<string> { key });
 				if (values.ContainsKey(key))
 				{
 					if (!partsByValue.ContainsKey(values[key]))

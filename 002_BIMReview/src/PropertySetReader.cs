@@ -9,12 +9,12 @@ namespace BIMReview
 	/// Reads an enquiry set file (.sps). The file is plain text: a line "[Group]" starts a group
 	/// and each following line is one checked user property key (SM_...) of that group.
 	/// </summary>
-	internal static class PropertySetReader
+	public static class PropertySetReader
 	{
 		/// <summary>
 		/// The groups of a set, in the order the enquiry window shows them.
 		/// </summary>
-		internal static readonly string[] GroupNames = { "Progress", "AssemblyCategories", "MaterialandPurchasingDetails", "DocumentManagement" };
+		public static readonly string[] GroupNames = { "Progress", "AssemblyCategories", "MaterialandPurchasingDetails", "DocumentManagement" };
 
 		/// <summary>
 		/// Checked keys of each group that belong to assemblies. Every group is returned, empty
