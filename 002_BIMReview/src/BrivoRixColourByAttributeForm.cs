@@ -54,6 +54,11 @@ namespace BIMReview
 		{
 			base.OnLoad(e);
 			mTeklaModel = new Model();
+			if (!mTeklaModel.GetConnectionStatus())
+			{
+				MessageBox.Show(this, "No model is open.", Text);
+				Close();
+			}
 		}
 
 		/// <summary>

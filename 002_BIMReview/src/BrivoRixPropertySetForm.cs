@@ -238,7 +238,7 @@ namespace BIMReview
 			mPurchasingPage.Controls.Add(mPurchasingPanel);
 			mPurchasingPage.Name = "mPurchasingPage";
 			mPurchasingPage.TabIndex = 2;
-			mPurchasingPage.Text = "Material & Purchasing Details";
+			mPurchasingPage.Text = "Material && Purchasing Details";
 			mDocumentManagementPage.Controls.Add(mDocumentManagementPanel);
 			mDocumentManagementPage.Name = "mDocumentManagementPage";
 			mDocumentManagementPage.TabIndex = 3;
