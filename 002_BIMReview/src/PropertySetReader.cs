@@ -9,7 +9,7 @@ namespace BIMReview
 	/// Reads an enquiry set file (.sps). The file is plain text: a line "[Group]" starts a group
 	/// and each following line is one checked user property key (SM_...) of that group.
 	/// </summary>
-	public static class PropertySetReader
+	internal static class PropertySetReader
 	{
 		/// <summary>
 		/// The groups of a set, in the order the enquiry window shows them.
