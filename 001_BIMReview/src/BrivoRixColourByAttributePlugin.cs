@@ -8,10 +8,8 @@ using Tekla.Structures.Dialog;
 using Tekla.Structures.Plugins;
 using Tekla.Structures;
 
-using DFD = Tekla.Structures.Datatype;
 
 using TSD = Tekla.Structures.Drawing;
-using TSDUI = Tekla.Structures.Drawing.UI;
 
 using TSM = Tekla.Structures.Model;
 

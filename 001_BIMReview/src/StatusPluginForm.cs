@@ -6,7 +6,6 @@ using Tekla.Structures.Plugins;
 using Tekla.Structures;
 
 using TSD = Tekla.Structures.Drawing;
-using TSDUI = Tekla.Structures.Drawing.UI;
 
 using TSM = Tekla.Structures.Model;
 

@@ -5,10 +5,3 @@ namespace Tekla.Structures.Datatype
     {
     }
 }
-
-namespace Tekla.Structures.Drawing.UI
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
