@@ -403,10 +403,10 @@ namespace BIMReview {
                 struwalkerEntity.Attributes[struwalkerEntity.ParentModel.GetAttributeDefinitionByName(PhaseNameAttributeKey)] = phase.PhaseName;
             }
 
-            // Index 0 and index 1 of the centre line are used as its start and end points.
+            // The first and last points of the centre line are used as its start and end points.
             var centerLine = teklaPart.GetCenterLine(false);
             var clStartPoint = (Point)centerLine[0];
-            var clEndPoint = (Point)centerLine[1];
+            var clEndPoint = (Point)centerLine[centerLine.Count - 1];
             struwalkerEntity.SetAttribute<Vector3>(CenterLineStartPointAttributeKey, new Vector3(clStartPoint.X, clStartPoint.Y, clStartPoint.Z));
             struwalkerEntity.SetAttribute<Vector3>(CenterLineEndPointAttributeKey, new Vector3(clEndPoint.X, clEndPoint.Y, clEndPoint.Z));
 

@@ -16,8 +16,8 @@ using AC.Shared.Geometry.SolidModel.Engine;
 using AC.Shared.Utility;
 using AC.Shared.StruCad;
 using BIMReview.Common.Core.Logging;
-using BIMReview.Common.Core.Progress;
 using Assembly = AC.Applications.StruWalker.Controls.Assembly;
+using Grid = Tekla.Structures.Model.Grid;
 
 namespace BIMReview
 {

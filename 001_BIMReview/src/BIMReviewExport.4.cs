@@ -51,7 +51,7 @@ namespace BIMReview
                 {
                     // Create solid done manually since the rebar solid isn't guaranteed to be closed which can cause
                     // a virtual machine exception on the AC 'StitchSolid' call.
-                    CreateRebarSolid(ref rebarSolid, singleRebarGeometry.Shape.Points, (singleRebarGeometry.Diameter / 2).ToString());
+                    CreateRebarSolid(ref rebarSolid, singleRebarGeometry.Shape.Points, singleRebarGeometry.Diameter.ToString());
                 }
             }
 
