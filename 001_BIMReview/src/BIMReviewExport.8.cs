@@ -503,6 +503,7 @@ namespace BIMReview
                             warningMessage += fileName + Environment.NewLine;
                         }
                     }
+                    AddUserWarningMessage(warningMessage);
                 }
             }
 

@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using AC.Applications.StruWalker.Controls;
+using Xunit;
+
+namespace BIMReview.Tests
+{
+    /// <summary>Job 1: the open model exported to a review file.</summary>
+    public class ExportJobTests
+    {
+        /// <summary>A beam assembly, a bolted and welded splice, a concrete beam with three bars, a grid, drawings and a task.</summary>
+        const string ModelXml = @"<Model>
+  <ProjectInfo Guid='6F1A2C3D-0000-4000-8000-0000000000E1' />
+  <AdvancedOption Name='XS_DRAWING_PLOT_FILE_NAME_W' Value='%PART_POS%' />
+  <AdvancedOption Name='XS_DRAWING_PLOT_FILE_NAME_C' Value='%PART_POS%' />
+  <AdvancedOption Name='XS_DRAWING_PLOT_FILE_NAME_A' Value='%ASSEMBLY_POS%-%REV?R%' />
+  <AdvancedOption Name='XS_DRAWING_PLOT_FILE_NAME_G' Value='%NAME%' />
+  <AdvancedOption Name='XS_DRAWING_PLOT_FILE_NAME_M' Value='%NAME%' />
+  <AdvancedOption Name='XS_UNIQUE_NUMBERS' Value='TRUE' />
+  <MaterialItem Name='S355JR' Type='MATERIAL_STEEL' />
+  <MaterialItem Name='C30/37' Type='MATERIAL_CONCRETE' />
+  <ProfileItem Name='HEA300' Type='PROFILE_I' HEIGHT='290' WIDTH='300' WEB_THICKNESS='8.5' FLANGE_THICKNESS='14' ROUNDING_RADIUS_1='27' />
+  <Assembly Guid='A0000001-0000-4000-8000-0000000000E1' Name='BEAM' MainPart='B0000001-0000-4000-8000-0000000000E1'>
+    <ReportProperty Name='ASSEMBLY_POS' Type='string' Value='B1' />
+    <ReportProperty Name='WEIGHT' Type='double' Value='529.8' />
+    <ReportProperty Name='DRAWING.REVISION.NUMBER' Type='int' Value='2' />
+    <Beam Guid='B0000001-0000-4000-8000-0000000000E1' Name='BEAM' Profile='HEA300' Material='S355JR' Class='3' StartPoint='0 0 4000' EndPoint='6000 0 4000'>
+      <UserProperty Name='SM_PART_FAB_BY' Type='string' Value='Shop 1' />
+      <ReportProperty Name='PART_POS' Type='string' Value='b1' />
+      <ReportProperty Name='PROFILE' Type='string' Value='HEA300' />
+      <ReportProperty Name='PROFILE_TYPE' Type='string' Value='I' />
+      <ReportProperty Name='WEIGHT' Type='double' Value='529.8' />
+    </Beam>
+  </Assembly>
+  <Assembly Guid='A0000002-0000-4000-8000-0000000000E1' Name='SPLICE' MainPart='D0000001-0000-4000-8000-0000000000E1'>
+    <ReportProperty Name='ASSEMBLY_POS' Type='string' Value='S1' />
+    <ContourPlate Guid='D0000001-0000-4000-8000-0000000000E1' Name='PLATE' Profile='PL20' Material='S355JR' Class='4'>
+      <ContourPoint>10000 -100 1010</ContourPoint><ContourPoint>10300 -100 1010</ContourPoint>
+      <ContourPoint>10300 100 1010</ContourPoint><ContourPoint>10000 100 1010</ContourPoint>
+      <ReportProperty Name='PART_POS' Type='string' Value='p1' />
+      <ReportProperty Name='PROFILE' Type='string' Value='PL20*200' />
+      <ReportProperty Name='PROFILE_TYPE' Type='string' Value='B' />
+      <ReportProperty Name='LENGTH' Type='double' Value='300' />
+      <ReportProperty Name='WIDTH' Type='double' Value='200' />
+      <ReportProperty Name='HEIGHT' Type='double' Value='20' />
+    </ContourPlate>
+    <ContourPlate Guid='D0000002-0000-4000-8000-0000000000E1' Name='PLATE' Profile='PL20' Material='S355JR' Class='4'>
+      <ContourPoint>10200 -100 1030</ContourPoint><ContourPoint>10500 -100 1030</ContourPoint>
+      <ContourPoint>10500 100 1030</ContourPoint><ContourPoint>10200 100 1030</ContourPoint>
+      <ReportProperty Name='PART_POS' Type='string' Value='P1' />
+      <ReportProperty Name='PROFILE' Type='string' Value='PL20*200' />
+      <ReportProperty Name='PROFILE_TYPE' Type='string' Value='B' />
+    </ContourPlate>
+    <ContourPlate Guid='D0000003-0000-4000-8000-0000000000E1' Name='STIFFENER' Profile='PL10' Material='S355JR' Class='4'>
+      <ContourPoint>10100 -80 1020</ContourPoint><ContourPoint>10100 80 1020</ContourPoint>
+      <ContourPoint>10100 80 1120</ContourPoint><ContourPoint>10100 -80 1120</ContourPoint>
+      <ReportProperty Name='PART_POS' Type='string' Value='p3' />
+      <ReportProperty Name='PROFILE' Type='string' Value='PL10*160' />
+      <ReportProperty Name='PROFILE_TYPE' Type='string' Value='B' />
+    </ContourPlate>
+  </Assembly>
+  <BoltArray Guid='E0000001-0000-4000-8000-0000000000E1' BoltSize='20' Tolerance='2' CutLength='100' BoltStandard='8.8XOX' BoltType='BOLT_TYPE_SITE'
+      Bolt='true' Washer1='true' Nut1='true' FirstPosition='10250 -50 1040' SecondPosition='10250 50 1040' Normal='0 0 1' BoltDistX='100' BoltDistY='0'
+      PartToBoltTo='D0000001-0000-4000-8000-0000000000E1' PartToBeBolted='D0000002-0000-4000-8000-0000000000E1'>
+    <ReportProperty Name='NAME' Type='string' Value='M20x70 8.8XOX' />
+    <ReportProperty Name='WASHER.NAME' Type='string' Value='WASHER M20' />
+    <ReportProperty Name='NUT.NAME' Type='string' Value='NUT M20' />
+    <ReportProperty Name='BOLT_STANDARD' Type='string' Value='8.8XOX' />
+    <ReportProperty Name='LENGTH' Type='double' Value='70' />
+    <ReportProperty Name='DIAMETER' Type='double' Value='20' />
+  </BoltArray>
+  <Weld Guid='F0000001-0000-4000-8000-0000000000E1' MainObject='D0000001-0000-4000-8000-0000000000E1' SecondaryObject='D0000003-0000-4000-8000-0000000000E1'
+      TypeAbove='WELD_TYPE_FILLET' TypeBelow='WELD_TYPE_FILLET' SizeAbove='6' SizeBelow='6' ShopWeld='true' />
+  <Assembly Guid='A0000003-0000-4000-8000-0000000000E1' Name='CONCRETE BEAM' Type='PRECAST_ASSEMBLY' MainPart='C0000001-0000-4000-8000-0000000000E1'>
+    <ReportProperty Name='ASSEMBLY_POS' Type='string' Value='CB1' />
+    <Beam Guid='C0000001-0000-4000-8000-0000000000E1' Name='CONCRETE BEAM' Profile='500*300' Material='C30/37' Class='7' StartPoint='0 8000 0' EndPoint='6000 8000 0'>
+      <ReportProperty Name='PART_POS' Type='string' Value='cb1' />
+      <RebarGroup Guid='C0000002-0000-4000-8000-0000000000E1' Name='BOTTOM BARS' Class='5' Grade='B500B' Size='20' Spacings='100 100' SpacingDirection='0 1 0'>
+        <Point>50 7900 -200</Point><Point>5950 7900 -200</Point>
+        <ReportProperty Name='REBAR_POS' Type='string' Value='r1' />
+      </RebarGroup>
+    </Beam>
+  </Assembly>
+  <Grid Guid='F0000002-0000-4000-8000-0000000000E1' CoordinateX='0 6000' LabelX='A B' CoordinateY='0 8000' LabelY='1 2' CoordinateZ='0 4000' LabelZ='+0 +4000'
+      ExtensionLeftX='2000' ExtensionLeftY='2000' ExtensionRightX='2000' ExtensionRightY='2000' />
+  <DrawingData Guid='F0000010-0000-4000-8000-0000000000E1' Kind='GADrawing' Name='G1' Mark='[G1]'>
+    <ReportProperty Name='DRAWING.NAME_BASE' Type='string' Value='[G1]' />
+  </DrawingData>
+  <DrawingData Guid='F0000011-0000-4000-8000-0000000000E1' Kind='MultiDrawing' Name='S1.1' Mark='[S1.1]'>
+    <ReportProperty Name='DRAWING.NAME_BASE' Type='string' Value='[S1.1]' />
+  </DrawingData>
+  <TaskScenario Guid='F0000020-0000-4000-8000-0000000000E1' Id='900' Name='Erection' />
+  <Task Guid='F0000021-0000-4000-8000-0000000000E1' Name='Beams' Scenario='F0000020-0000-4000-8000-0000000000E1'
+      PlannedStartDate='2026-01-05T07:00:00' PlannedEndDate='2026-01-06T16:00:00' Completeness='50' Members='A0000001-0000-4000-8000-0000000000E1'>
+    <UserProperty Name='PLAN_WORK' Type='double' Value='16' />
+  </Task>
+</Model>";
+
+        static TestModel Model()
+        {
+            return new TestModel(XElement.Parse(ModelXml).Elements());
+        }
+
+        /// <summary>
+        /// Runs the export, answering its boxes as a user would (Yes to the numbering prompt, OK
+        /// elsewhere); returns their texts.
+        /// </summary>
+        static List<string> Answering(Func<bool> export)
+        {
+            var boxes = new List<string>();
+            using (var timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                    {
+                        if (form.GetType().Name == "MessageBoxForm")
+                        {
+                            boxes.Add((string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form));
+                            var buttons = form.Controls.OfType<Button>().ToList();
+                            (buttons.FirstOrDefault(b => b.Text.Replace("&", "") == "Yes") ?? buttons.First()).PerformClick();
+                        }
+                        else if (form.GetType().Name == "MessageScrollBox")
+                        {
+                            boxes.Add(form.Controls.Find("messageTextBox", true)[0].Text);
+                            ((Button)form.Controls.Find("okButton", true)[0]).PerformClick();
+                        }
+                    }
+                };
+                timer.Start();
+                Assert.True(export());
+            }
+            return boxes;
+        }
+
+        /// <summary>Exports with the given options (the others 0 or empty) into the model folder; returns the boxes' texts.</summary>
+        static List<string> Export(TestModel model, params object[] options)
+        {
+            var values = new Dictionary<string, object> { { "output_file_path", Path.Combine(model.Folder, "Model.bswx") } };
+            for (int i = 0; i < options.Length; i += 2)
+                values[(string)options[i]] = options[i + 1];
+            return Answering(() => PluginHost.Program.Start("BIMReviewExport", values));
+        }
+
+        static StruWalkerModel Read(TestModel model)
+        {
+            return StruWalkerDocument.DeserializeFromFile(Path.Combine(model.Folder, "Model.bswx"), new AdditionalSerialisedData()).Models.First();
+        }
+
+        static T Attribute<T>(AttributeOwner owner, string key)
+        {
+            T value = default(T);
+            owner.GetAttribute(key, ref value);
+            return value;
+        }
+
+        static Entity Entity(StruWalkerModel model, string guid)
+        {
+            return model.Entities.Single(e => e.InstanceID == guid.ToLower());
+        }
+
+        [Fact]
+        public void MissingNCFilesAreListedAmongTheWarnings()
+        {
+            using (var model = Model())
+            {
+                string nc = Path.Combine(model.Folder, "nc");
+                Directory.CreateDirectory(Path.Combine(nc, "sub"));
+                File.WriteAllText(Path.Combine(nc, "sub", "b1.nc1"), "ST");
+                File.WriteAllText(Path.Combine(nc, "x9.nc1"), "ST");
+                var boxes = Export(model, "export_cam_files", 1, "cam_file_folder", nc);
+                StruWalkerModel file = Read(model);
+                Assert.Equal("b1.nc1", Attribute<string>(Entity(file, "B0000001-0000-4000-8000-0000000000E1").Body, "CamFile"));
+                string completion = boxes.Last();
+                Assert.Contains(string.Format(BIMReviewStrings.MissingNCFilesSingleCaption, "p3"), completion);
+                Assert.Contains(Path.Combine(nc, "x9.nc1"), completion);
+            }
+        }
+    }
+}
