@@ -71,6 +71,9 @@ namespace BIMReview.Tests
     <ReportProperty Name='WASHER.NAME' Type='string' Value='WASHER M20' />
     <ReportProperty Name='NUT.NAME' Type='string' Value='NUT M20' />
     <ReportProperty Name='BOLT_STANDARD' Type='string' Value='8.8XOX' />
+    <ReportProperty Name='TYPE1' Type='string' Value='8.8XOX' />
+    <ReportProperty Name='WASHER.TYPE' Type='string' Value='WASHER' />
+    <ReportProperty Name='NUT.TYPE' Type='string' Value='NUT' />
     <ReportProperty Name='LENGTH' Type='double' Value='70' />
     <ReportProperty Name='DIAMETER' Type='double' Value='20' />
   </BoltArray>
@@ -144,7 +147,9 @@ namespace BIMReview.Tests
             var values = new Dictionary<string, object> { { "output_file_path", Path.Combine(model.Folder, "Model.bswx") } };
             for (int i = 0; i < options.Length; i += 2)
                 values[(string)options[i]] = options[i + 1];
-            return Answering(() => PluginHost.Program.Start("BIMReviewExport", values));
+            List<string> boxes = Answering(() => PluginHost.Program.Start("BIMReviewExport", values));
+            Assert.StartsWith(BIMReviewStrings.ExportCompleteCaption, boxes.Last());
+            return boxes;
         }
 
         static StruWalkerModel Read(TestModel model)
@@ -162,6 +167,93 @@ namespace BIMReview.Tests
         static Entity Entity(StruWalkerModel model, string guid)
         {
             return model.Entities.Single(e => e.InstanceID == guid.ToLower());
+        }
+
+        static double Extent(Entity entity, Func<AC.Shared.Geometry.Vector3, double> axis)
+        {
+            var positions = entity.Body.ExtractBrepSolid().FaceList.SelectMany(f => f.LoopList).SelectMany(l => l.CoedgeList).Select(c => axis(c.StartVertex.Position)).ToList();
+            return positions.Max() - positions.Min();
+        }
+
+        [Fact]
+        public void ExportThroughItsDialogWritesTheModelIntoTheReviewFileAndTheLog()
+        {
+            using (var model = Model())
+            {
+                File.WriteAllText(Path.Combine(model.Folder, "BIMReviewExportReportProperties.xml"),
+                    "<Attributes><Attribute Key='PROFILE_TYPE' DisplayName='Section Type' DataType='Text' /></Attributes>");
+                string output = Path.Combine(model.Folder, "Model.bswx");
+                List<string> boxes;
+                using (var timer = new Timer { Interval = 100 })
+                {
+                    timer.Tick += (s, e) =>
+                    {
+                        var form = Application.OpenForms.OfType<ExportPluginForm>().FirstOrDefault(f => f.Tag == null);
+                        if (form != null)
+                        {
+                            form.Tag = "filled";
+                            form.Controls.Find("mOutputFileTextBox", true)[0].Text = output;
+                            ((CheckBox)form.Controls.Find("mCompleteAssembliesCheckBox", true)[0]).Checked = true;
+                            var ok = (Button)form.Controls.Find("okButton", true)[0];
+                            form.BeginInvoke(new Action(ok.PerformClick));
+                        }
+                    };
+                    timer.Start();
+                    boxes = Answering(() => PluginHost.Program.ShowDialog("BIMReviewExport"));
+                }
+                Assert.Equal(BIMReviewStrings.NumberingPromptCaption, boxes.First());
+                Assert.StartsWith(BIMReviewStrings.ExportCompleteCaption + " : " + output, boxes.Last());
+
+                StruWalkerModel file = Read(model);
+                Entity beam = Entity(file, "B0000001-0000-4000-8000-0000000000E1");
+                Assert.Equal("b0000001-0000-4000-8000-0000000000e1", Attribute<string>(beam, "GUID"));
+                Assert.Equal("b1 HEA300 S355JR Shop 1 I", string.Join(" ", new[] { "Mark", "Profile", "Material", "Fabricated By", "Section Type" }.Select(k => Attribute<string>(beam, k))));
+                Assert.Equal(529.8, Attribute<AC.Shared.Utility.Mass>(beam, "Weight").Kilograms);
+                Assert.Equal(8.5, Attribute<AC.Shared.Utility.Length>(beam, "Web Thickness").Millimeters);
+                var beamAssembly = file.Assemblies.Single(a => Attribute<string>(a, "Mark") == "B1");
+                Assert.Same(beam, beamAssembly.Entities.Single());
+
+                // Both lapped plates are drilled; the bolts come with their washers and nuts.
+                foreach (string plate in new[] { "D0000001-0000-4000-8000-0000000000E1", "D0000002-0000-4000-8000-0000000000E1" })
+                    Assert.True(Entity(file, plate).Body.ExtractBrepSolid().FaceList.Count() > 6);
+                Assert.Equal(8, Entity(file, "E0000001-0000-4000-8000-0000000000E1").Body.ExtractBrepSolid().Lumps.Count);
+                Assert.IsType<AC.Applications.StruWalker.Controls.Welding.Weld>(Entity(file, "F0000001-0000-4000-8000-0000000000E1"));
+                Assert.Equal("A B 1 2", string.Join(" ", file.Grid.Lines.Select(l => l.Label)));
+                Entity bars = Entity(file, "C0000002-0000-4000-8000-0000000000E1");
+                Assert.Equal(20.0, Extent(bars, p => p.Z), 1);
+
+                string log = File.ReadAllText(Path.Combine(model.Folder, "Model_Log.txt"));
+                Assert.Contains("Complete_Assemblies".PadRight(64, '.') + " Yes", log);
+                Assert.Contains("XS_UNIQUE_NUMBERS".PadRight(64, '.') + " TRUE", log);
+            }
+        }
+
+        [Fact]
+        public void OptionsChangeTheFileAsTheySay()
+        {
+            using (var model = Model())
+            {
+                Assert.True(PluginHost.Program.Select(new[] { "B0000001-0000-4000-8000-0000000000E1" }));
+                Export(model, "selected_parts_only", 1);
+                Assert.Equal("b1", Attribute<string>(Read(model).Entities.Single(), "Mark"));
+
+                Export(model, "exclude_bolts", 1, "exclude_holes", 1, "exclude_welds", 1, "exclude_cuts", 1);
+                StruWalkerModel file = Read(model);
+                Assert.Equal(6, Entity(file, "D0000001-0000-4000-8000-0000000000E1").Body.ExtractBrepSolid().FaceList.Count());
+                Assert.DoesNotContain(file.Entities, e => e.InstanceID.StartsWith("e") || e.InstanceID.StartsWith("f"));
+                Assert.All(file.Assemblies, a => Assert.Empty(a.Entities));
+
+                // Split bolts: the bolt, its washer and its nut are entities of their own.
+                Export(model, "complete_assemblies", 1, "split_bolts", 1);
+                file = Read(model);
+                Entity bolts = Entity(file, "E0000001-0000-4000-8000-0000000000E1");
+                Assert.Equal(4, bolts.Body.ExtractBrepSolid().Lumps.Count);
+                Assert.Equal(2, file.Entities.Count(e => e.ParentEntity == bolts));
+                Assert.Equal(7, file.Assemblies.Single(a => Attribute<string>(a, "Mark") == "S1").Entities.Count);
+
+                Export(model, "plates_us_style", 1, "plate_prefixes", "PL", "new_prefix", "FL");
+                Assert.Equal("FL200.0", Attribute<string>(Entity(Read(model), "D0000001-0000-4000-8000-0000000000E1"), "Profile"));
+            }
         }
 
         [Fact]
