@@ -796,7 +796,7 @@ namespace BIMReview
                 }
 
                 // This search for the (i.e. "GUID"), is just backup logic in case tokenValue is both a template name map value, and an input property name.
-                if (!string.IsNullOrWhiteSpace(tokenValue) && TemplateNameReportKeyMap.Get(tokenValue) != null ||
+                if (!string.IsNullOrWhiteSpace(tokenValue) && TemplateNameReportKeyMap.Get(tokenOption) != null ||
                     (templateInputValues.Contains(tokenValue) && !templatePartValues.ContainsKey(tokenValue)) ||
                     (templateInputValues.Contains(tokenArrayIndex) && !templatePartValues.ContainsKey(tokenArrayIndex)))
                 {

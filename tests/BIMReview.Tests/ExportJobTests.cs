@@ -16,9 +16,9 @@ namespace BIMReview.Tests
         /// <summary>A beam assembly, a bolted and welded splice, a concrete beam with three bars, a grid, drawings and a task.</summary>
         const string ModelXml = @"<Model>
   <ProjectInfo Guid='6F1A2C3D-0000-4000-8000-0000000000E1' />
-  <AdvancedOption Name='XS_DRAWING_PLOT_FILE_NAME_W' Value='%PART_POS%' />
-  <AdvancedOption Name='XS_DRAWING_PLOT_FILE_NAME_C' Value='%PART_POS%' />
-  <AdvancedOption Name='XS_DRAWING_PLOT_FILE_NAME_A' Value='%ASSEMBLY_POS%-%REV?R%' />
+  <AdvancedOption Name='XS_DRAWING_PLOT_FILE_NAME_W' Value='%NAME%' />
+  <AdvancedOption Name='XS_DRAWING_PLOT_FILE_NAME_C' Value='%NAME%' />
+  <AdvancedOption Name='XS_DRAWING_PLOT_FILE_NAME_A' Value='%NAME%-%REV?R%' />
   <AdvancedOption Name='XS_DRAWING_PLOT_FILE_NAME_G' Value='%NAME%' />
   <AdvancedOption Name='XS_DRAWING_PLOT_FILE_NAME_M' Value='%NAME%' />
   <AdvancedOption Name='XS_UNIQUE_NUMBERS' Value='TRUE' />
@@ -28,10 +28,12 @@ namespace BIMReview.Tests
   <Assembly Guid='A0000001-0000-4000-8000-0000000000E1' Name='BEAM' MainPart='B0000001-0000-4000-8000-0000000000E1'>
     <ReportProperty Name='ASSEMBLY_POS' Type='string' Value='B1' />
     <ReportProperty Name='WEIGHT' Type='double' Value='529.8' />
+    <ReportProperty Name='DRAWING.NAME_BASE' Type='string' Value='[B1]' />
     <ReportProperty Name='DRAWING.REVISION.NUMBER' Type='int' Value='2' />
     <Beam Guid='B0000001-0000-4000-8000-0000000000E1' Name='BEAM' Profile='HEA300' Material='S355JR' Class='3' StartPoint='0 0 4000' EndPoint='6000 0 4000'>
       <UserProperty Name='SM_PART_FAB_BY' Type='string' Value='Shop 1' />
       <ReportProperty Name='PART_POS' Type='string' Value='b1' />
+      <ReportProperty Name='DRAWING.NAME_BASE' Type='string' Value='[b1]' />
       <ReportProperty Name='PROFILE' Type='string' Value='HEA300' />
       <ReportProperty Name='PROFILE_TYPE' Type='string' Value='I' />
       <ReportProperty Name='WEIGHT' Type='double' Value='529.8' />
@@ -253,6 +255,25 @@ namespace BIMReview.Tests
 
                 Export(model, "plates_us_style", 1, "plate_prefixes", "PL", "new_prefix", "FL");
                 Assert.Equal("FL200.0", Attribute<string>(Entity(Read(model), "D0000001-0000-4000-8000-0000000000E1"), "Profile"));
+            }
+        }
+
+        [Fact]
+        public void DrawingFilesNamedByThePlotTemplatesAreAttached()
+        {
+            using (var model = Model())
+            {
+                string folder = Path.Combine(model.Folder, "drawings");
+                Directory.CreateDirectory(Path.Combine(folder, "sub"));
+                foreach (string name in new[] { "b1.pdf", "sub/B1-R.dxf", "G1.pdf", "S1_1.dwg" })
+                    File.WriteAllText(Path.Combine(folder, name), "");
+                Export(model, "export_drawings", 1, "drawing_file_folder", folder, "include_gas", 1, "include_multi", 1);
+                StruWalkerModel file = Read(model);
+                Assert.Equal("b1.pdf", Attribute<string>(Entity(file, "B0000001-0000-4000-8000-0000000000E1").Body, "Drawing"));
+                Assert.Equal(new[] { "B1-R.dxf", "S1_1.dwg", null }, file.Assemblies.Select(a => Attribute<string>(a, "Drawing")));
+                Assert.Equal("View Assembly GeneralArrangement Multi", string.Join(" ", file.DrawingsContainer.Files.Select(f => f.Type)));
+                // The concrete beam's assembly has neither name nor revision: its drawing is missing.
+                Assert.Contains("MISSING DRAWING FILES:" + Environment.NewLine + "Drawing= -" + Environment.NewLine, File.ReadAllText(Path.Combine(model.Folder, "Model_Log.txt")));
             }
         }
 
