@@ -278,6 +278,25 @@ namespace BIMReview.Tests
         }
 
         [Fact]
+        public void TasksBecomeAGanttChartInWorkingDaysOfTheNonWorkingDaysFile()
+        {
+            using (var model = Model())
+            {
+                Func<string, string, string, string> shift = (start, end, summary) => string.Join(Environment.NewLine, "BEGIN:VEVENT",
+                    "DTSTART:20260105T" + start, "DTEND:20260105T" + end, "SUMMARY:" + summary, "ISWORKINGDAY=True", "ISDAYOFWEEKSCHEDULE=True", "END:VEVENT", "");
+                File.WriteAllText(Path.Combine(model.Folder, "nonworkingdays.nwd"), shift("070000", "120000", "Morning") + shift("130000", "160000", "Afternoon"));
+                Export(model, "export_gantt_charts", 1, "complete_assemblies", 1);
+                StruWalkerModel file = Read(model);
+                GanttChartDocument chart = file.GanttCharts.Values.Single();
+                string name = "Erection - " + BIMReviewStrings.PlannedCaption;
+                Assert.Equal(name, chart.Definition.Name);
+                // PLAN_WORK of 16 hours in days of 8 working hours.
+                Assert.Equal(TimeSpan.FromDays(2), chart.Data.Tables["Tasks"].Rows.Cast<System.Data.DataRow>().Single()["TaskDuration"]);
+                Assert.Equal("Beams", Attribute<string>(Entity(file, "B0000001-0000-4000-8000-0000000000E1"), "EUA" + name));
+            }
+        }
+
+        [Fact]
         public void MissingNCFilesAreListedAmongTheWarnings()
         {
             using (var model = Model())
