@@ -205,6 +205,8 @@ namespace BIMReview.Tests
                 }
                 Assert.Equal(BIMReviewStrings.NumberingPromptCaption, boxes.First());
                 Assert.StartsWith(BIMReviewStrings.ExportCompleteCaption + " : " + output, boxes.Last());
+                // Marks p1 and P1 differ only in case.
+                Assert.Contains(BIMReviewStrings.CaseInsensitiveMarksWarningCaption, boxes.Last());
 
                 StruWalkerModel file = Read(model);
                 Entity beam = Entity(file, "B0000001-0000-4000-8000-0000000000E1");
@@ -294,6 +296,46 @@ namespace BIMReview.Tests
                 Assert.Equal(TimeSpan.FromDays(2), chart.Data.Tables["Tasks"].Rows.Cast<System.Data.DataRow>().Single()["TaskDuration"]);
                 Assert.Equal("Beams", Attribute<string>(Entity(file, "B0000001-0000-4000-8000-0000000000E1"), "EUA" + name));
             }
+        }
+
+        [Fact]
+        public void AnEmptyOutputPathAsksForTheFileAndTheChosenVersionIsTheFiles()
+        {
+            using (var model = Model())
+            {
+                string output = Path.Combine(model.Folder, "Model.bswx");
+                Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", model.Folder);
+                using (var timer = new Timer { Interval = 100 })
+                {
+                    timer.Tick += (s, e) =>
+                    {
+                        // As a user: the name typed in the dialog's folder (the desktop) and the V6 type chosen.
+                        Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Save As" && f.Tag == null);
+                        if (dialog != null)
+                        {
+                            dialog.Tag = "typed";
+                            var boxes = dialog.Controls.OfType<ComboBox>().ToList();
+                            boxes[0].SelectedIndex = 1;
+                            boxes[1].Text = "Model.bswx";
+                            dialog.Controls.OfType<Button>().Single(b => b.Text == "Save").PerformClick();
+                        }
+                    };
+                    timer.Start();
+                    Assert.StartsWith(BIMReviewStrings.ExportCompleteCaption + " : " + output, Answering(() => PluginHost.Program.Start("BIMReviewExport", new Dictionary<string, object>())).Last());
+                }
+                Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", null);
+                BIMReviewExport.BIMReviewFileVersion = null;
+                Assert.Equal((byte)StruWalkerDocument.FileVersion.V6, StruWalkerDocument.DeserializeFromFile(output, new AdditionalSerialisedData()).DocumentFileVersion);
+            }
+        }
+
+        [Fact]
+        public void WithoutAModelFolderTheExportEndsWithNeitherFileNorMessage()
+        {
+            string output = Path.Combine(Path.GetTempPath(), "NoModel-" + Guid.NewGuid().ToString("N") + ".bswx");
+            Environment.SetEnvironmentVariable("HOST_MODEL_PATH", null);
+            Assert.Empty(Answering(() => PluginHost.Program.Start("BIMReviewExport", new Dictionary<string, object> { { "output_file_path", output } })));
+            Assert.False(File.Exists(output) || File.Exists(output.Replace(".bswx", "_Log.txt")));
         }
 
         [Fact]
