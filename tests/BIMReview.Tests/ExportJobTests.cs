@@ -6,6 +6,8 @@ using System.Reflection;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using AC.Applications.StruWalker.Controls;
+using Tekla.Structures;
+using Tekla.Structures.Model;
 using Xunit;
 
 namespace BIMReview.Tests
@@ -106,9 +108,9 @@ namespace BIMReview.Tests
   </Task>
 </Model>";
 
-        static TestModel Model()
+        static TestModel Model(string boltAttributes = "")
         {
-            return new TestModel(XElement.Parse(ModelXml).Elements());
+            return new TestModel(XElement.Parse(ModelXml.Replace("BoltDistY='0'", "BoltDistY='0' " + boltAttributes)).Elements());
         }
 
         /// <summary>
@@ -336,6 +338,27 @@ namespace BIMReview.Tests
             Environment.SetEnvironmentVariable("HOST_MODEL_PATH", null);
             Assert.Empty(Answering(() => PluginHost.Program.Start("BIMReviewExport", new Dictionary<string, object> { { "output_file_path", output } })));
             Assert.False(File.Exists(output) || File.Exists(output.Replace(".bswx", "_Log.txt")));
+        }
+
+        [Fact]
+        public void OnlyThePartOfTheHoleFlagCountedFromTheBoltHeadGetsTheSlot()
+        {
+            using (var model = Model("SlottedHoleX='30' Hole2='true' RotateSlots='ROTATE_SLOTS_ODD'"))
+            {
+                var host = new Tekla.Structures.Model.Model();
+                var manager = new BoltHoleManager(host);
+                // The upper plate is under the bolt head (the group's Z axis points up).
+                var holes = new[] { "D0000002-0000-4000-8000-0000000000E1", "D0000001-0000-4000-8000-0000000000E1" }.Select(guid =>
+                {
+                    var part = (Part)host.SelectModelObject(new Identifier(guid));
+                    return manager.CalculateHoles(part, part.GetSolid()).HoleCollections.Values.Single();
+                }).ToList();
+                manager.ResolveComplexHoles();
+                Assert.Null(holes[0].SlotDefinition);
+                Assert.Equal(30.0, holes[1].SlotDefinition.Length);
+                // Odd rotation turns the slot of the second part to the group's Y axis.
+                Assert.Equal(SlotDefinition.DirectionEnum.Y, holes[1].SlotDefinition.Direction);
+            }
         }
 
         [Fact]
