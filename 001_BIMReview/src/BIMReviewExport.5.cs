@@ -6,7 +6,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Tekla.Structures.Datatype;
 using ModelObject = Tekla.Structures.Model.ModelObject;
 using ModelObjectEnumerator = Tekla.Structures.Model.ModelObjectEnumerator;
 using MSAssembly = Tekla.Structures.Model.Assembly;
