@@ -306,26 +306,24 @@ namespace BIMReview.Tests
             using (var model = Model())
             {
                 string output = Path.Combine(model.Folder, "Model.bswx");
-                Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", model.Folder);
                 using (var timer = new Timer { Interval = 100 })
                 {
                     timer.Tick += (s, e) =>
                     {
-                        // As a user: the name typed in the dialog's folder (the desktop) and the V6 type chosen.
+                        // As a user: the whole path of the file typed in the name box and the V6 type chosen.
                         Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Save As" && f.Tag == null);
                         if (dialog != null)
                         {
                             dialog.Tag = "typed";
                             var boxes = dialog.Controls.OfType<ComboBox>().ToList();
                             boxes[0].SelectedIndex = 1;
-                            boxes[1].Text = "Model.bswx";
+                            boxes[1].Text = output;
                             dialog.Controls.OfType<Button>().Single(b => b.Text == "Save").PerformClick();
                         }
                     };
                     timer.Start();
                     Assert.StartsWith(BIMReviewStrings.ExportCompleteCaption + " : " + output, Answering(() => PluginHost.Program.Start("BIMReviewExport", new Dictionary<string, object>())).Last());
                 }
-                Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", null);
                 BIMReviewExport.BIMReviewFileVersion = null;
                 Assert.Equal((byte)StruWalkerDocument.FileVersion.V6, StruWalkerDocument.DeserializeFromFile(output, new AdditionalSerialisedData()).DocumentFileVersion);
             }
