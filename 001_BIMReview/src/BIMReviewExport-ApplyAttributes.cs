@@ -450,8 +450,7 @@ namespace BIMReview {
                 }
             }
 
-            // This check tests the string report flag but reads from the integer table.
-            if (hasStringReports && integerReportProperties.ContainsKey(TeklaAttributes.DrawingRevisionNumberReportKey)) {
+            if (hasIntegerReports && integerReportProperties.ContainsKey(TeklaAttributes.DrawingRevisionNumberReportKey)) {
                 struwalkerEntity.SetAttribute<object>(DrawingRevisionNumberAttributeKey, integerReportProperties[TeklaAttributes.DrawingRevisionNumberReportKey]);
             }
             if (hasStringReports && objectStringReportProperties.ContainsKey(TeklaAttributes.DrawingRevisionReportKey)) {

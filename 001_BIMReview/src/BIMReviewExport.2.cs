@@ -531,7 +531,7 @@ namespace BIMReview
 
                         Assembly assembly = null;
                         // Entities built for girder merging are not added to the model or the part
-                        // map; only the merged plate is added later.
+                        // map; only the merged plate is added later, and mapped to their parts.
                         if (addToModel)
                         {
                             struwalkerModel.AddEntity(entity);
@@ -616,6 +616,12 @@ namespace BIMReview
                             if (Directory.Exists(DrawingOutputFolder) && !string.IsNullOrWhiteSpace(plotFileName))
                             {
                                 bool miss = true;
+                                // As for assemblies, characters not allowed in paths or file names
+                                // are replaced with '_'.
+                                foreach (char invChar in Path.GetInvalidPathChars().Concat(Path.GetInvalidFileNameChars()))
+                                {
+                                    plotFileName = plotFileName.Replace(invChar, '_');
+                                }
                                 FileInfo[] files = new FileInfo[0];
                                 DirectoryInfo drawingsDirectory = new DirectoryInfo(DrawingOutputFolder);
 
@@ -763,6 +769,8 @@ namespace BIMReview
                         {
                             entities.Add(ProcessPart(part, struwalkerModel, teklaModel, false));
                         }
+                        // A part that gives no solid has no entity and is left out of the plate.
+                        entities.RemoveAll(entity => entity == null);
 
                         // Now we've got our list of seperate parts, lets try to merge these together.
 
@@ -793,6 +801,12 @@ namespace BIMReview
                         ApplyPlateGirderAttributes(teklaAssembly,plateEntity, entities, teklaModel);
                         assembly.AddEntity(plateEntity);
                         struwalkerModel.AddEntity(plateEntity);
+                        // The girder's parts map to the plate, so they are not exported again on
+                        // their own.
+                        foreach (Entity girderEntity in entities)
+                        {
+                            mPartMap[new Guid(girderEntity.InstanceID)] = plateEntity;
+                        }
                     }
                     else
                     {

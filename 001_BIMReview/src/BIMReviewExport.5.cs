@@ -122,10 +122,14 @@ namespace BIMReview
             struwalkerAssembly.SetAttribute<string>(AssemblyTypeAttributeKey, AssemblyTypeStrings[teklaAssembly.GetAssemblyType()]);
 
             // Girders exported in merged mode take the main part number from the assembly
-            // position. All other assemblies read it from the main part's own position report.
+            // position, when it is reported. All other assemblies read it from the main part's own
+            // position report.
             if(mMergeGriders && teklaAssembly.Name == "GIRDER")
 			{
-                struwalkerAssembly.SetAttribute<string>(MainPartNumberAttributeKey, RemoveOutOfDateMarkSuffix((stringReportProperties[TeklaAttributes.AssemblyPositionReportKey]).ToString()));
+                if (stringReportPropertiesExist && stringReportProperties.ContainsKey(TeklaAttributes.AssemblyPositionReportKey))
+                {
+                    struwalkerAssembly.SetAttribute<string>(MainPartNumberAttributeKey, RemoveOutOfDateMarkSuffix((stringReportProperties[TeklaAttributes.AssemblyPositionReportKey]).ToString()));
+                }
 			}
 			else
 			{
@@ -210,7 +214,7 @@ namespace BIMReview
 			    struwalkerAssembly.Attributes[struwalkerAssembly.ParentModel.GetAttributeDefinitionByName(LotNameAttributeKey)] = stringReportProperties[TeklaAttributes.LotNameReportKey];
 			}
 
-			if(stringReportPropertiesExist && intReportProperties.ContainsKey(TeklaAttributes.DrawingRevisionNumberReportKey))
+			if(intReportPropertiesExist && intReportProperties.ContainsKey(TeklaAttributes.DrawingRevisionNumberReportKey))
 			{
                 struwalkerAssembly.SetAttribute<object>(DrawingRevisionNumberAttributeKey, intReportProperties[TeklaAttributes.DrawingRevisionNumberReportKey]);
 			}
@@ -501,7 +505,7 @@ namespace BIMReview
                 completeGirderEntity.Attributes[completeGirderEntity.ParentModel.GetAttributeDefinitionByName(LotNameAttributeKey)] = stringAssemblyReportProperties[TeklaAttributes.LotNameReportKey];
             }
 
-            if (stringAssemblyReportPropertiesExist && intAssemblyReportProperties.ContainsKey(TeklaAttributes.DrawingRevisionNumberReportKey))
+            if (intAssemblyReportPropertiesExist && intAssemblyReportProperties.ContainsKey(TeklaAttributes.DrawingRevisionNumberReportKey))
             {
                 completeGirderEntity.SetAttribute<object>(DrawingRevisionNumberAttributeKey, intAssemblyReportProperties[TeklaAttributes.DrawingRevisionNumberReportKey]);
             }

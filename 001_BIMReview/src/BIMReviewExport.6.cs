@@ -300,8 +300,8 @@ namespace BIMReview
             // Bolt Standard is used to look up the material as it is recognised.
             // If this is not recognised, then it refers to the the first part of a slash (/) seperated
             // list of possibilities.
-            var nutMapStandard = stringReportPropertiesOut[TeklaAttributes.BoltStandardReportKey].ToString();
-            string boltType = stringReportPropertiesOut[TeklaAttributes.BoltTypeOneReportKey].ToString();
+            var nutMapStandard = Convert.ToString(stringReportPropertiesOut[TeklaAttributes.BoltStandardReportKey]);
+            string boltType = Convert.ToString(stringReportPropertiesOut[TeklaAttributes.BoltTypeOneReportKey]);
             if (!NutMaterialMap.ContainsKey(nutMapStandard))
             {
                 // In the case that the string is seperated: Use the first split as the Material populator.
@@ -451,8 +451,8 @@ namespace BIMReview
             // Bolt Standard is used to look up the material as it is recognised.
             // If this is not recognised, then it refers to the the first part of a slash (/) seperated
             // list of possibilities.
-            var washerMapStandard = stringReportPropertiesOut[TeklaAttributes.BoltStandardReportKey].ToString();
-            string boltType = stringReportPropertiesOut[TeklaAttributes.BoltTypeOneReportKey].ToString();
+            var washerMapStandard = Convert.ToString(stringReportPropertiesOut[TeklaAttributes.BoltStandardReportKey]);
+            string boltType = Convert.ToString(stringReportPropertiesOut[TeklaAttributes.BoltTypeOneReportKey]);
             if (!WasherMaterialMap.ContainsKey(washerMapStandard))
             {
                 // In the case that the string is seperated: Use the first split as the Material populator.

@@ -106,7 +106,7 @@ namespace BIMReview
                 // only be a point at the beginnging and a point at the end, but for non-convex shapes
                 // there can be many points, let's skip those cases for now.
                 if (intersections.Count % 2 != 0)
-                    break;
+                    continue;
 
                 // Intersections come in entry/exit pairs. Each pair gives one material thickness,
                 // so a position can add several depths.
@@ -224,7 +224,7 @@ namespace BIMReview
                     // only be a point at the beginnging and a point at the end, but for non-convex shapes
                     // there can be many points, let's skip those cases for now.
                     if (intersections.Count % 2 != 0)
-                        break;
+                        continue;
 
                     for (int i = 0; i < intersections.Count; i = i + 2)
                     {
@@ -388,9 +388,9 @@ namespace BIMReview
                             // This happens in cases where the first hole is past the first two parts being bolted together
                             // Example, with shims etc...
                             Vector diff = new Vector((Point)intersections[2 * i] - bp);
-                            // Only an exact dot product of −1 flips the sign. Entry points on the
-                            // far side of the first position then sort before it.
-                            if (Vector.Dot(boltVector.GetNormal(), diff.GetNormal()) == -1)
+                            // A negative dot product flips the sign. Entry points on the far side
+                            // of the first position then sort before it.
+                            if (Vector.Dot(boltVector.GetNormal(), diff.GetNormal()) < 0)
                                 dist = -dist;
 
                             // When two entries share a distance, the part seen first keeps the
@@ -493,8 +493,8 @@ namespace BIMReview
                     area = (widthSlot * heightSlot) - (4.0 - Math.PI) * tolerance;
                     volume = area * holeHeight;
 
-                    // perimiter of the rectangular difference along the FRONT of the slot
-                    double lrect = Math.Sqrt(slotDimensionX * slotDimensionX + slotDimensionY * slotDimensionY);
+                    // One straight side along each axis; the wall has two of each.
+                    double lrect = slotDimensionX + slotDimensionY;
 
                     // then account for the hole
                     area = (area * 2.0) - ((Math.PI * boltGroupDiameter) + (lrect * 2.0)) * holeHeight;
@@ -577,8 +577,8 @@ namespace BIMReview
             // Both patterns are searched recursively under the drawing directory.
             List<string> allDrawingFiles = GetMultipleFiles(drawingDirectory, "*.dwg|*.pdf").ToList<string>();
 
-            int drawingTypeCount_dwg = allDrawingFiles.Where(file => file.EndsWith(".dwg")).Count();
-            int drawingTypeCount_pdf = allDrawingFiles.Where(file => file.EndsWith(".pdf")).Count();
+            int drawingTypeCount_dwg = allDrawingFiles.Where(file => file.EndsWith(".dwg", StringComparison.OrdinalIgnoreCase)).Count();
+            int drawingTypeCount_pdf = allDrawingFiles.Where(file => file.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase)).Count();
 
             // With no DWG files the result is PDF, and with no files at all it is also PDF. A tie
             // goes to DWG.

@@ -116,7 +116,7 @@ namespace BIMReview
                     {
                         var times = new List<DateTime> { nonWorkingDay.Item2, nonWorkingDay.Item3 };
                         var nonWorkingTime = new Pair<bool, List<DateTime>>(nonWorkingDay.Item4, times);
-                        nonWorkingDaysDictionary.Add(nonWorkingDay.Item3.DayOfWeek.ToString(), nonWorkingTime);
+                        nonWorkingDaysDictionary.Add(nonWorkingDay.Item2.DayOfWeek.ToString(), nonWorkingTime);
                     }
                     else
                     {

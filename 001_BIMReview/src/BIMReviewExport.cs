@@ -221,9 +221,9 @@ namespace BIMReview
                 #region Start logging results
 
                 string logFilePath = options["output_file_path"].ToString();
-                // Every ".bswx" in the path is replaced, so "model.bswx" gives "model_Log.txt" in
-                // the same folder.
-                logFilePath = logFilePath.Replace(".bswx", "_Log.txt");
+                // Every ".bswx" in the path is replaced, in any case, so "model.bswx" gives
+                // "model_Log.txt" in the same folder.
+                logFilePath = System.Text.RegularExpressions.Regex.Replace(logFilePath, @"\.bswx", "_Log.txt", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
                 // If this is an empty string then where the file should be written...
                 var directory = Path.GetDirectoryName(logFilePath);

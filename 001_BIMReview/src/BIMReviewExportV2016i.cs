@@ -207,44 +207,42 @@ namespace BIMReview
                                 bool standardEqual = false;
                                 bool washerEqual = false;
                                 bool nutEqual = false;
-                                if (sp[TeklaAttributes.BoltStandardReportKey].ToString() == pair.Value.Item1)
+                                if (Convert.ToString(sp[TeklaAttributes.BoltStandardReportKey]) == pair.Value.Item1)
                                 {
                                     standardEqual = true;
                                     // Washer slots are tried in order 1, 2, 3, and only slots that
                                     // are enabled on the group can match, so the first enabled
                                     // slot with the set's washer type is chosen.
-                                    if (sp[TeklaAttributes.WasherTypeReportKey].ToString() == pair.Value.Item2 && teklaBoltGroup.Washer1)
+                                    if (Convert.ToString(sp[TeklaAttributes.WasherTypeReportKey]) == pair.Value.Item2 && teklaBoltGroup.Washer1)
                                     {
                                         washerNumber = 1;
                                         washerEqual = true;
                                     }
-                                    else if (sp[TeklaAttributes.WasherTwoTypeReportKey].ToString() == pair.Value.Item2 && teklaBoltGroup.Washer2)
+                                    else if (Convert.ToString(sp[TeklaAttributes.WasherTwoTypeReportKey]) == pair.Value.Item2 && teklaBoltGroup.Washer2)
                                     {
                                         washerNumber = 2;
                                         washerEqual = true;
                                     }
-                                    else if (sp[TeklaAttributes.WasherThreeTypeReportKey].ToString() == pair.Value.Item2 && teklaBoltGroup.Washer3)
+                                    else if (Convert.ToString(sp[TeklaAttributes.WasherThreeTypeReportKey]) == pair.Value.Item2 && teklaBoltGroup.Washer3)
                                     {
                                         washerNumber = 3;
                                         washerEqual = true;
                                     }
-                                    if (sp[TeklaAttributes.NutTypeReportKey].ToString() == pair.Value.Item3 && teklaBoltGroup.Nut1)
+                                    if (Convert.ToString(sp[TeklaAttributes.NutTypeReportKey]) == pair.Value.Item3 && teklaBoltGroup.Nut1)
                                     {
                                         nutNumber = 1;
                                         nutEqual = true;
                                     }
-                                    else if (sp[TeklaAttributes.NutTwoTypeReportKey].ToString() == pair.Value.Item3 && teklaBoltGroup.Nut2)
+                                    else if (Convert.ToString(sp[TeklaAttributes.NutTwoTypeReportKey]) == pair.Value.Item3 && teklaBoltGroup.Nut2)
                                     {
                                         nutNumber = 2;
                                         nutEqual = true;
                                     }
                                     if (standardEqual && nutEqual)
                                     {
-                                        // The set is accepted either when no washer slot matched,
-                                        // or when a washer matched and the set actually names a
-                                        // washer type. A match against a blank washer type on its
-                                        // own therefore does not qualify.
-                                        if (!washerEqual || (washerEqual && !string.IsNullOrWhiteSpace(pair.Value.Item2)))
+                                        // The set is accepted when a washer matched, or when the
+                                        // set names no washer type.
+                                        if (washerEqual || string.IsNullOrWhiteSpace(pair.Value.Item2))
                                         {
                                             setBolt = true;
                                             boltSet = pair.Key;
@@ -417,7 +415,7 @@ namespace BIMReview
                     Entity boltCompleteEntity = new Entity(struwalkerModel, body, Matrix4.Identity, Color.Blue);
                     // A bolt-set match puts the matched washer and nut attributes onto the
                     // complete bolt entity, because those items were merged into its solid rather
-                    // than split out. The washer report lists are the same for all three cases.
+                    // than split out. Each washer and nut slot has its own report list.
                     if (setBolt)
                     {
                         switch (washerNumber)
@@ -426,10 +424,10 @@ namespace BIMReview
                                 ApplyWasherAttributes(teklaBoltGroup, boltCompleteEntity, TeklaAttributes.WasherStringReportProperties, TeklaAttributes.WasherDoubleReportProperties);
                                 break;
                             case 2:
-                                ApplyWasherAttributes(teklaBoltGroup, boltCompleteEntity, TeklaAttributes.WasherStringReportProperties, TeklaAttributes.WasherDoubleReportProperties);
+                                ApplyWasherAttributes(teklaBoltGroup, boltCompleteEntity, TeklaAttributes.WasherTwoStringReportProperties, TeklaAttributes.WasherDoubleReportProperties);
                                 break;
                             case 3:
-                                ApplyWasherAttributes(teklaBoltGroup, boltCompleteEntity, TeklaAttributes.WasherStringReportProperties, TeklaAttributes.WasherDoubleReportProperties);
+                                ApplyWasherAttributes(teklaBoltGroup, boltCompleteEntity, TeklaAttributes.WasherThreeStringReportProperties, TeklaAttributes.WasherDoubleReportProperties);
                                 break;
                         }
                         switch (nutNumber)
@@ -438,7 +436,7 @@ namespace BIMReview
                                 ApplyNutAttributes(teklaBoltGroup, boltCompleteEntity, TeklaAttributes.NutStringReportProperties, TeklaAttributes.NutDoubleReportProperties);
                                 break;
                             case 2:
-                                ApplyNutAttributes(teklaBoltGroup, boltCompleteEntity, TeklaAttributes.NutStringReportProperties, TeklaAttributes.NutDoubleReportProperties);
+                                ApplyNutAttributes(teklaBoltGroup, boltCompleteEntity, TeklaAttributes.NutTwoStringReportProperties, TeklaAttributes.NutDoubleReportProperties);
                                 break;
                         }
                         boltCompleteEntity.SetAttribute<string>(BoltSetKey, boltSet);

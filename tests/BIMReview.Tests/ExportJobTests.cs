@@ -1,8 +1,10 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using AC.Applications.StruWalker.Controls;
@@ -106,6 +108,21 @@ namespace BIMReview.Tests
       PlannedStartDate='2026-01-05T07:00:00' PlannedEndDate='2026-01-06T16:00:00' Completeness='50' Members='A0000001-0000-4000-8000-0000000000E1'>
     <UserProperty Name='PLAN_WORK' Type='double' Value='16' />
   </Task>
+</Model>";
+
+        /// <summary>A girder of a web and a flange plate, with no position, and a third plate that gives no solid.</summary>
+        const string GirderXml = @"<Model>
+  <Assembly Guid='A0000009-0000-4000-8000-0000000000E1' Name='GIRDER' MainPart='D0000009-0000-4000-8000-0000000000E1'>
+    <ContourPlate Guid='D0000009-0000-4000-8000-0000000000E1' Name='WEB' Profile='PL10' Material='S355JR' Class='2'>
+      <ContourPoint>0 0 0</ContourPoint><ContourPoint>3000 0 0</ContourPoint><ContourPoint>3000 0 500</ContourPoint><ContourPoint>0 0 500</ContourPoint>
+    </ContourPlate>
+    <ContourPlate Guid='D000000A-0000-4000-8000-0000000000E1' Name='FLANGE' Profile='PL20' Material='S355JR' Class='2'>
+      <ContourPoint>0 -100 510</ContourPoint><ContourPoint>3000 -100 510</ContourPoint><ContourPoint>3000 100 510</ContourPoint><ContourPoint>0 100 510</ContourPoint>
+    </ContourPlate>
+    <ContourPlate Guid='D000000B-0000-4000-8000-0000000000E1' Name='FLANGE' Profile='PL20' Material='S355JR' Class='2'>
+      <ContourPoint>0 -100 -10</ContourPoint><ContourPoint>3000 -100 -10</ContourPoint>
+    </ContourPlate>
+  </Assembly>
 </Model>";
 
         static TestModel Model(string boltAttributes = "")
@@ -263,6 +280,47 @@ namespace BIMReview.Tests
         }
 
         [Fact]
+        public void AMergedGirderIsOnePlateAndItsPartsAreNotExportedAgain()
+        {
+            using (var model = new TestModel(XElement.Parse(GirderXml).Elements()))
+            {
+                Export(model, "merge_girder", 1);
+                Entity plate = Read(model).Entities.Single();
+                Assert.Equal("d0000009-0000-4000-8000-0000000000e1", plate.InstanceID);
+                Assert.Equal(2, plate.Body.ExtractBrepSolid().Lumps.Count);
+            }
+        }
+
+        [Fact]
+        public void SplitBoltsNeedNoReportedStandardAndABoltSetMustHaveTheGroupsWasher()
+        {
+            string bolts = "E0000001-0000-4000-8000-0000000000E1";
+            using (var model = new TestModel(XElement.Parse(Regex.Replace(ModelXml, "<ReportProperty Name='(BOLT_STANDARD|TYPE1)'[^>]*/>", "")).Elements()))
+            {
+                Export(model, "split_bolts", 1);
+                StruWalkerModel file = Read(model);
+                Assert.Equal(2, file.Entities.Count(e => e.ParentEntity == Entity(file, bolts)));
+            }
+            string sets = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "BrivoRix Ltd", "BIMReview", "Tekla", "Bolt.sets");
+            Directory.CreateDirectory(Path.GetDirectoryName(sets));
+            File.WriteAllText(sets, "<BoltSets><BoltSet Name='Plain' Type='8.8XOX,WASHER,NUT' /><BoltSet Name='Hardened' Type='8.8XOX,HARDENED,NUT' /></BoltSets>");
+            try
+            {
+                using (var model = Model())
+                {
+                    Export(model);
+                    Assert.Equal("Plain", Attribute<string>(Entity(Read(model), bolts), "Bolt Set"));
+                }
+            }
+            finally
+            {
+                File.Delete(sets);
+                // The loaded sets outlive the file.
+                ((IDictionary)typeof(BIMReviewExport).GetField("BoltSets", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+            }
+        }
+
+        [Fact]
         public void DrawingFilesNamedByThePlotTemplatesAreAttached()
         {
             using (var model = Model())
@@ -278,6 +336,14 @@ namespace BIMReview.Tests
                 Assert.Equal("View Assembly GeneralArrangement Multi", string.Join(" ", file.DrawingsContainer.Files.Select(f => f.Type)));
                 // The concrete beam's assembly has neither name nor revision: its drawing is missing.
                 Assert.Contains("MISSING DRAWING FILES:" + Environment.NewLine + "Drawing= -" + Environment.NewLine, File.ReadAllText(Path.Combine(model.Folder, "Model_Log.txt")));
+
+                // A character not allowed in a file name, in the part's template, is replaced with '_'.
+                XDocument host = model.Read();
+                host.Root.Elements("AdvancedOption").Single(o => (string)o.Attribute("Name") == "XS_DRAWING_PLOT_FILE_NAME_W").SetAttributeValue("Value", "%NAME%/W");
+                host.Save(model.FileName);
+                File.WriteAllText(Path.Combine(folder, "b1_W.pdf"), "");
+                Export(model, "export_drawings", 1, "drawing_file_folder", folder);
+                Assert.Equal("b1_W.pdf", Attribute<string>(Entity(Read(model), "B0000001-0000-4000-8000-0000000000E1").Body, "Drawing"));
             }
         }
 
@@ -287,13 +353,16 @@ namespace BIMReview.Tests
             using (var model = Model())
             {
                 Func<string, string, string, string> shift = (start, end, summary) => string.Join(Environment.NewLine, "BEGIN:VEVENT",
-                    "DTSTART:20260105T" + start, "DTEND:20260105T" + end, "SUMMARY:" + summary, "ISWORKINGDAY=True", "ISDAYOFWEEKSCHEDULE=True", "END:VEVENT", "");
-                File.WriteAllText(Path.Combine(model.Folder, "nonworkingdays.nwd"), shift("070000", "120000", "Morning") + shift("130000", "160000", "Afternoon"));
+                    "DTSTART:" + start, "DTEND:" + end, "SUMMARY:" + summary, "ISWORKINGDAY=True", "ISDAYOFWEEKSCHEDULE=True", "END:VEVENT", "");
+                File.WriteAllText(Path.Combine(model.Folder, "nonworkingdays.nwd"), shift("20260105T070000", "20260105T120000", "Morning")
+                    + shift("20260105T130000", "20260105T160000", "Afternoon") + shift("20260106T220000", "20260107T060000", "Night"));
                 Export(model, "export_gantt_charts", 1, "complete_assemblies", 1);
                 StruWalkerModel file = Read(model);
                 GanttChartDocument chart = file.GanttCharts.Values.Single();
                 string name = "Erection - " + BIMReviewStrings.PlannedCaption;
                 Assert.Equal(name, chart.Definition.Name);
+                // The night from Tuesday to Wednesday is filed under the day it starts.
+                Assert.Equal(new[] { "Monday", "Tuesday" }, chart.WeekdaySchedule.Keys);
                 // PLAN_WORK of 16 hours in days of 8 working hours.
                 Assert.Equal(TimeSpan.FromDays(2), chart.Data.Tables["Tasks"].Rows.Cast<System.Data.DataRow>().Single()["TaskDuration"]);
                 Assert.Equal("Beams", Attribute<string>(Entity(file, "B0000001-0000-4000-8000-0000000000E1"), "EUA" + name));

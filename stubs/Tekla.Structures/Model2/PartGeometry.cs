@@ -140,9 +140,10 @@ namespace Tekla.Structures.Model
             return Shapes.Sweep(Shapes.Section(Profile.ProfileString), GlobalPath());
         }
 
+        /// <summary>Null for a plate of fewer than three contour points, which the host cannot build.</summary>
         public Solid GetSolid()
         {
-            return GlobalSolid().ToCurrent();
+            return this is ContourPlate && GlobalPath().Count < 3 ? null : GlobalSolid().ToCurrent();
         }
 
         public Solid GetSolid(Solid.SolidCreationTypeEnum type)
