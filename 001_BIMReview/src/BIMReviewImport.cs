@@ -98,7 +98,7 @@ namespace BIMReview
             {
                 StruWalkerDocument struWalkerDocument = new StruWalkerDocument();
                 // The resolver is attached only while deserializing. If deserialization throws,
-                // the outer catch runs and the handler stays attached.
+                // the outer catch detaches it.
                 AppDomain.CurrentDomain.AssemblyResolve += CurrentDomain_AssemblyResolve;
                 struWalkerDocument = StruWalkerDocument.DeserializeFromFile(importFilePath, null);
                 AppDomain.CurrentDomain.AssemblyResolve -= CurrentDomain_AssemblyResolve;
@@ -155,6 +155,7 @@ namespace BIMReview
             }
             catch (Exception ex)
             {
+                AppDomain.CurrentDomain.AssemblyResolve -= CurrentDomain_AssemblyResolve;
                 MessageBox.Show(ex.ToString());
             }
         }
@@ -508,9 +509,8 @@ namespace BIMReview
             catch
             { }
 
-            // When nothing is found, this assembly is returned as the fallback answer for any
-            // request.
-            return System.Reflection.Assembly.GetExecutingAssembly();
+            // When nothing is found, the request is left unresolved.
+            return null;
         }
         #endregion
     }

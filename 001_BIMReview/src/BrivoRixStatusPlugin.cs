@@ -262,7 +262,7 @@ namespace BIMReview
         {
             // Mark type 2 is used for assemblies and 3 for parts in the status query.
             byte markTypeID = (byte)(selectedObject is Assembly ? 2 : 3);
-            string[] connStringArray = contractConnectionString.Split(new char[] { ',' },
+            string[] connStringArray = contractConnectionString.Split(new char[] { ',' }, 2,
                                                                       StringSplitOptions.RemoveEmptyEntries);
             ContractMark cm = new ContractMark("Admin", connStringArray[1]);
             // Only the first row of the first table is used; an empty result throws.
@@ -276,8 +276,8 @@ namespace BIMReview
         }
 
         /// <summary>
-        /// The caller splits on ',' with empty entries removed, so a contract or address that
-        /// contains a comma shifts the parts, and a missing part throws IndexOutOfRangeException.
+        /// The contract is split from the connection at the first ',', so a contract that contains
+        /// a comma shifts the parts, and a missing part throws IndexOutOfRangeException.
         /// </summary>
         private void GetBrivoRixStatusForSelectedItems(Model teklaModel, ArrayList selectedAssemblyIdentifiers, ArrayList selectedPartIdentifiers, string contractConnectionString)
         {
@@ -285,7 +285,7 @@ namespace BIMReview
             // that case.
             string selectedGuidXmlString = GetSelectedGuidXMLString(teklaModel, selectedAssemblyIdentifiers);
             byte markTypeID = 2;
-            string[] connStringArray = contractConnectionString.Split(new char[] { ',' },
+            string[] connStringArray = contractConnectionString.Split(new char[] { ',' }, 2,
                                                                       StringSplitOptions.RemoveEmptyEntries);
             ContractMark cm = new ContractMark("Admin", connStringArray[1]);
             if (selectedAssemblyIdentifiers.Count > 0)

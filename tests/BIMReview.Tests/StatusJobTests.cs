@@ -112,7 +112,8 @@ namespace BIMReview.Tests
         public void StatusThroughItsDialogWritesTheRowsOfAllPartsAndAssemblies()
         {
             using (var model = Model())
-            using (new Settings("TestModel", SqlDirect("C1", StatusTable(model.Folder), new XAttribute("SQLSecurity", "False"))))
+            // A comma in the server's name stays in the connection.
+            using (new Settings("TestModel", SqlDirect("C1", StatusTable(Directory.CreateDirectory(Path.Combine(model.Folder, "status,1")).FullName), new XAttribute("SQLSecurity", "False"))))
             {
                 Assert.True(PluginHost.Program.ShowDialog("BrivoRixStatus"));
 
