@@ -89,6 +89,11 @@ namespace BIMReview
 		{
 			base.OnLoad(e);
 			Model model = TeklaModel;
+			// Without a model (its creation failed and was reported) no sets are listed.
+			if (model == null)
+			{
+				return;
+			}
 			// The folder must be set before the combo is filled, because the set files are listed
 			// from it.
 			mModelAttributesFolder = Path.Combine(model.GetInfo().ModelPath, "attributes");
@@ -295,7 +300,7 @@ namespace BIMReview
 				ModelObjectEnumerator selectedObjects = new Tekla.Structures.Model.UI.ModelObjectSelector().GetSelectedObjects();
 				// Only the first selected object is shown.
 				selectedObjects.MoveNext();
-				if (selectedObjects.Current is Assembly || selectedObjects.Current is Part)
+				if (mActiveTemplateName != null && (selectedObjects.Current is Assembly || selectedObjects.Current is Part))
 				{
 					string filename = Path.Combine(mModelAttributesFolder, mActiveTemplateName + ".sps");
 					List<Tuple<string, List<string>>> checkedAssemblyProperties = PropertySetReader.ReadAssemblyKeys(filename);
@@ -310,8 +315,11 @@ namespace BIMReview
 			using (BrivoRixPropertySetForm brivoRixPropertySetForm = new BrivoRixPropertySetForm())
 			{
 				brivoRixPropertySetForm.ShowDialog(this);
-				// Reloads the list so that sets created or edited in the dialog appear.
+				// Reloads the list so that sets created or edited in the dialog appear, and
+				// chooses the active set again while its file is still there.
+				string activeTemplateName = mActiveTemplateName;
 				PopulatePropertySetCombo();
+				mTemplateCombo.SelectedItem = activeTemplateName;
 			}
 		}
 
@@ -319,6 +327,7 @@ namespace BIMReview
 		{
 			if (mTemplateCombo.SelectedItem == null)
 			{
+				mActiveTemplateName = null;
 				return;
 			}
 			mActiveTemplateName = mTemplateCombo.SelectedItem.ToString();
