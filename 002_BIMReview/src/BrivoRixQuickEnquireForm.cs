@@ -127,11 +127,16 @@ namespace BIMReview
 
 		/// <summary>
 		/// Items are file names without ".sps", and the selection handler adds the extension back.
-		/// Clearing the items also drops the current selection.
+		/// Clearing the items also drops the current selection. A model with no attributes folder
+		/// has no sets yet.
 		/// </summary>
 		private void PopulatePropertySetCombo()
 		{
 			mTemplateCombo.Items.Clear();
+			if (!Directory.Exists(mModelAttributesFolder))
+			{
+				return;
+			}
 			string[] files = Directory.GetFiles(mModelAttributesFolder, string.Format("*{0}", ".sps"));
 			foreach (string file in files)
 			{

@@ -46,6 +46,13 @@ namespace BIMReview.Tests
                 TestModel.UserProperty("SM_DATE_RELEASED", 86400.0 * 365), TestModel.UserProperty("SM_ON_SITE", 0),
                 TestModel.Object("Beam", beam, TestModel.UserProperty("SM_PART_FAB_BY", "Shop 1"), TestModel.UserProperty("SM_QS_UNIT", 2.5)))))
             {
+                // A model with no sets yet (no attributes folder) opens with none to choose.
+                using (var form = new BrivoRixQuickEnquireForm())
+                {
+                    form.Show();
+                    Assert.Empty(Find<ComboBox>(form, "mTemplateCombo").Items);
+                    form.Close();
+                }
                 Directory.CreateDirectory(Path.Combine(model.Folder, "attributes"));
                 File.WriteAllText(Path.Combine(model.Folder, "attributes", "Site.sps"),
                     "[Progress]\nSM_DATE_RELEASED\nSM_ON_SITE\nSM_PART_FAB_BY\n[AssemblyCategories]\nSM_QS_UNIT\n[MaterialandPurchasingDetails]\nSM_SUPPLIER_NAME\n[DocumentManagement]\n");
