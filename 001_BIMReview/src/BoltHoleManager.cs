@@ -12,7 +12,7 @@ namespace BIMReview
     {
         internal BoltHoleManager(Model model)
         {
-            PartHoleGroups = new Dictionary<System.Guid, HoleGroupCollection>();
+            PartHoleGroups = new Dictionary<Guid, HoleGroupCollection>();
             ComplexBoltGroups = new Dictionary<Guid, ComplexBoltGroup>();
             
             ModelInfo modelInfo = model.GetInfo();
@@ -43,7 +43,7 @@ namespace BIMReview
         /// Returns null for unknown parts. For known parts, overlapping holes are eliminated on
         /// every call.
         /// </summary>
-        internal HoleGroupCollection GetHoleGroupCollection(System.Guid partGuid)
+        internal HoleGroupCollection GetHoleGroupCollection(Guid partGuid)
         {
             HoleGroupCollection holeGroups = null;
             if (PartHoleGroups.TryGetValue(partGuid, out holeGroups))
@@ -54,7 +54,7 @@ namespace BIMReview
             return holeGroups;
         }
 
-        internal HoleCollection GetHoleCollection(System.Guid partGuid, Guid boltGroupGuid)
+        internal HoleCollection GetHoleCollection(Guid partGuid, Guid boltGroupGuid)
         {
             HoleCollection holes = null;
             HoleGroupCollection holeGroups = null;

@@ -79,7 +79,7 @@ namespace BIMReview
         /// <summary>
         /// Apply stores the dialog values before Modify hands them to the plug-in.
         /// </summary>
-        private void ControlsButtons_OkClicked(object sender, EventArgs e)
+        private void ControlButtons_OkClicked(object sender, EventArgs e)
         {
             Apply();
             Modify();
@@ -87,7 +87,7 @@ namespace BIMReview
             this.Close();
         }
 
-        private void ControlsButtons_CancelClicked(object sender, EventArgs e)
+        private void ControlButtons_CancelClicked(object sender, EventArgs e)
         {
             this.Close();
         }
@@ -186,8 +186,8 @@ namespace BIMReview
             this.mControlButtons.Name = "mControlButtons";
             this.mControlButtons.Size = new System.Drawing.Size(484, 30);
             this.mControlButtons.TabIndex = 0;
-            this.mControlButtons.OkClicked += new System.EventHandler(this.ControlsButtons_OkClicked);
-            this.mControlButtons.CancelClicked += new System.EventHandler(this.ControlsButtons_CancelClicked);
+            this.mControlButtons.OkClicked += new System.EventHandler(this.ControlButtons_OkClicked);
+            this.mControlButtons.CancelClicked += new System.EventHandler(this.ControlButtons_CancelClicked);
             // 
             // mTemplateButtons
             // 

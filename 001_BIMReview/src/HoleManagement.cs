@@ -63,8 +63,8 @@ namespace BIMReview
 
                     // Heights are measured along the group's Z axis from its origin, which decides
                     // which intersection point is passed first.
-                    double firstHeight = axisZ.Dot(TeklaExtensions.ToVector(first - BoltGroupCoords.Origin));
-                    double secondHeight = axisZ.Dot(TeklaExtensions.ToVector(second - BoltGroupCoords.Origin));
+                    double firstHeight = axisZ.Dot((first - BoltGroupCoords.Origin).ToVector());
+                    double secondHeight = axisZ.Dot((second - BoltGroupCoords.Origin).ToVector());
 
                     if (firstHeight > secondHeight)
                         Add(new BoltHole(first, second));
@@ -120,10 +120,10 @@ namespace BIMReview
                     // group is kept.
                     if (ht.Count > 0)
                     {
-                        ScrewItemType IType = boltHoleManager.GetBoltType(ht["NAME"].ToString());
+                        ScrewItemType boltType = boltHoleManager.GetBoltType(ht["NAME"].ToString());
 
                         // Studs make no holes through the part, so they are left out.
-                        if (IType == ScrewItemType.Stud)
+                        if (boltType == ScrewItemType.Stud)
                             continue;
                     }
 

@@ -30,12 +30,10 @@ namespace BIMReview
         /// </summary>
         protected override void OnHelpRequested(HelpEventArgs hevent)
         {
-            string strHelpHtmlPath = null;
+            string helpFilePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            helpFilePath = Path.Combine(helpFilePath, "BIMReviewPluginHelp.chm");
 
-            strHelpHtmlPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            strHelpHtmlPath = Path.Combine(strHelpHtmlPath, "BIMReviewPluginHelp.chm");
-
-            Help.ShowHelp(this, strHelpHtmlPath, HelpNavigator.TopicId, "2");
+            Help.ShowHelp(this, helpFilePath, HelpNavigator.TopicId, "2");
 
             hevent.Handled = true;
         }
@@ -57,7 +55,7 @@ namespace BIMReview
         /// Apply stores the dialog values before Modify sends them to the selected objects, so the
         /// order must stay as it is.
         /// </summary>
-        private void ControlsButtons_OkClicked(object sender, EventArgs e)
+        private void ControlButtons_OkClicked(object sender, EventArgs e)
         {
             Apply();
             Modify();
@@ -65,7 +63,7 @@ namespace BIMReview
             this.Close();
         }
 
-        private void ControlsButtons_CancelClicked(object sender, EventArgs e)
+        private void ControlButtons_CancelClicked(object sender, EventArgs e)
         {
             this.Close();
         }
@@ -78,13 +76,13 @@ namespace BIMReview
         /// </summary>
         private void BrowseButton_Click(object sender, EventArgs e)
         {
-            using (System.Windows.Forms.OpenFileDialog mBswFileDialog = new System.Windows.Forms.OpenFileDialog())
+            using (OpenFileDialog fileDialog = new OpenFileDialog())
             {
-                mBswFileDialog.Filter = "BIM-Review file (*.bswx)|*.bswx";
+                fileDialog.Filter = "BIM-Review file (*.bswx)|*.bswx";
 
-                if (mBswFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                if (fileDialog.ShowDialog() == DialogResult.OK)
                 {
-                    this.SetAttributeValue(mInputFileTextBox, mBswFileDialog.FileName);
+                    this.SetAttributeValue(mInputFileTextBox, fileDialog.FileName);
                 }
             }
         }
@@ -111,8 +109,8 @@ namespace BIMReview
             this.mControlButtons.Name = "mControlButtons";
             this.mControlButtons.Size = new System.Drawing.Size(484, 30);
             this.mControlButtons.TabIndex = 0;
-            this.mControlButtons.OkClicked += new System.EventHandler(this.ControlsButtons_OkClicked);
-            this.mControlButtons.CancelClicked += new System.EventHandler(this.ControlsButtons_CancelClicked);
+            this.mControlButtons.OkClicked += new System.EventHandler(this.ControlButtons_OkClicked);
+            this.mControlButtons.CancelClicked += new System.EventHandler(this.ControlButtons_CancelClicked);
             // 
             // mTemplateButtons
             // 

@@ -12,12 +12,12 @@ namespace BIMReview
         /// Cross product of the X and Y axes, normalised; CoordinateSystem axes need not be unit
         /// length or orthogonal, so this is the unit normal of their plane.
         /// </summary>
-        internal static Tekla.Structures.Geometry3d.Vector AxisZ(this CoordinateSystem coords)
+        internal static Vector AxisZ(this CoordinateSystem coords)
         {
             return coords.AxisX.Cross(coords.AxisY).GetNormal();
         }
 
-        internal static Tekla.Structures.Geometry3d.Vector ToVector(this Tekla.Structures.Geometry3d.Point point)
+        internal static Vector ToVector(this Point point)
         {
             return new Vector(point);
         }
