@@ -198,7 +198,7 @@ namespace BIMReview {
                                 }
                             }
                             if (!string.IsNullOrWhiteSpace(replacement)) {
-                                var tempStr = replacement;
+                                var profileText = replacement;
                                 // In US style, everything after the prefix is replaced by the
                                 // reported width, not by the original profile text.
                                 if (mExportUSStylePlateProfiles) {
@@ -206,7 +206,7 @@ namespace BIMReview {
                                     if (struwalkerEntity.ParentModel.ParentDocument.Units == UnitsOfMeasurement.Metric) {
                                         // Metric documents write the width in millimetres with one
                                         // decimal place, such as "PL300.0".
-                                        tempStr += plateWidthRaw.Millimeters.ToString("#0.0");
+                                        profileText += plateWidthRaw.Millimeters.ToString("#0.0");
                                     }
                                     else {
                                         var onlyInches = false;
@@ -241,21 +241,21 @@ namespace BIMReview {
                                             }
                                             widthSuffix += numerator.ToString() + "/" + denominator.ToString() + "\"";
                                         }
-                                        tempStr += widthSuffix;
+                                        profileText += widthSuffix;
 
                                         // The inch mark stays only when the show-inch-mark option
                                         // is active.
                                         if (!mShowInchMarkInProfileActive) {
-                                            tempStr = tempStr.Replace("\"", string.Empty);
+                                            profileText = profileText.Replace("\"", string.Empty);
                                         }
                                     }
                                 }
                                 else {
                                     // Without US style, only the prefix text is swapped, and the
                                     // rest of the profile string stays as it is.
-                                    tempStr = partProfile.Replace(prefix, replacement);
+                                    profileText = partProfile.Replace(prefix, replacement);
                                 }
-                                struwalkerEntity.SetAttribute<string>(ProfileAttributeKey, tempStr);
+                                struwalkerEntity.SetAttribute<string>(ProfileAttributeKey, profileText);
                             }
                         }
                     }
@@ -266,12 +266,12 @@ namespace BIMReview {
             // profile is never overwritten.
             if (!struwalkerEntity.GetAttribute<object>(ProfileAttributeKey, ref profileAttribute)) {
                 try {
-                    string showInches = null;
-                    TeklaStructuresSettings.GetAdvancedOption("XS_IMPERIAL", ref showInches);
+                    string imperialOption = null;
+                    TeklaStructuresSettings.GetAdvancedOption("XS_IMPERIAL", ref imperialOption);
                     // Profile text is converted to current units only when XS_IMPERIAL is "true",
                     // compared without case, and the inch mark option is on. Otherwise the raw
                     // profile is used.
-                    if (!string.IsNullOrEmpty(showInches) && showInches.ToLower() == "true" && mShowInchMarkInProfileActive) {
+                    if (!string.IsNullOrEmpty(imperialOption) && imperialOption.ToLower() == "true" && mShowInchMarkInProfileActive) {
                         ProfileConversion.ConvertToCurrentUnits(partProfile, ref formattedProfile);
                     }
                     else {
@@ -319,23 +319,23 @@ namespace BIMReview {
                 struwalkerEntity.SetAttribute<Length>(RadiusAttributeKey, (Length)(double)doubleReportProperties[TeklaAttributes.RadiusReportKey]);
             }
 
-            double partHole = 0;
-            double partCutout = 0;
+            double holeArea = 0;
+            double cutoutVolume = 0;
 
             // The hole area and cutout volume are computed for every part, but they are subtracted
             // only when mModifyWeights is on.
-            CalculateHoleAreaVolumes(teklaModel, teklaPart, out partHole, out partCutout);
+            CalculateHoleAreaVolumes(teklaModel, teklaPart, out holeArea, out cutoutVolume);
 
             // Net Area
             if (hasDoubleReports && doubleReportProperties.ContainsKey(TeklaAttributes.AreaReportKey)) {
                 double raw = (double)doubleReportProperties[TeklaAttributes.AreaReportKey];
-                struwalkerEntity.SetAttribute<Area>(AreaAttributeKey, (Area)(mModifyWeights ? (raw - partHole) : raw));
+                struwalkerEntity.SetAttribute<Area>(AreaAttributeKey, (Area)(mModifyWeights ? (raw - holeArea) : raw));
             }
 
             // Net Volume
             if (hasDoubleReports && doubleReportProperties.ContainsKey(TeklaAttributes.VolumeReportKey)) {
                 double raw = (double)doubleReportProperties[TeklaAttributes.VolumeReportKey];
-                struwalkerEntity.SetAttribute<Volume>(VolumeAttributeKey, (Volume)(mModifyWeights ? (raw - partCutout) : raw));
+                struwalkerEntity.SetAttribute<Volume>(VolumeAttributeKey, (Volume)(mModifyWeights ? (raw - cutoutVolume) : raw));
             }
 
             double material_densityKgM = 0;
@@ -353,7 +353,7 @@ namespace BIMReview {
             }
             // This converts cubic millimetres to cubic metres. For example, 2,000,000 mm³ becomes
             // 0.002 m³, and at a density of 7850 kg/m³ that removes 15.7 kg.
-            double holeVolumeM3 = partCutout / 1e+9;
+            double holeVolumeM3 = cutoutVolume / 1e+9;
 
             // Weight
             if (hasDoubleReports && doubleReportProperties.ContainsKey(TeklaAttributes.WeightReportKey)) {
@@ -395,7 +395,7 @@ namespace BIMReview {
                 struwalkerEntity.SetAttribute<Vector3>(CentreOfGravityAttributeKey, new Vector3(x, y, z));
             }
 
-            var phase = new Phase();
+            Phase phase;
             if (teklaPart.GetPhase(out phase)) {
                 // Phase is written straight into the attribute map by its definition, not through
                 // SetAttribute.
@@ -459,16 +459,16 @@ namespace BIMReview {
             if (hasIntegerReports && integerReportProperties.ContainsKey(TeklaAttributes.DrawingRevisionDateReportKey)) {
                 // Drawing dates are seconds counted from the Unix epoch, read as int. For example,
                 // 86400 gives the day after the epoch.
-                struwalkerEntity.SetAttribute<DateTime>(DrawingRevisionDateAttributeKey, UserAttributeLogic.UnixEpochTIme.AddSeconds((double)((int)integerReportProperties[TeklaAttributes.DrawingRevisionDateReportKey])));
+                struwalkerEntity.SetAttribute<DateTime>(DrawingRevisionDateAttributeKey, UserAttributeLogic.UnixEpochTIme.AddSeconds((int)integerReportProperties[TeklaAttributes.DrawingRevisionDateReportKey]));
             }
             if (hasIntegerReports && integerReportProperties.ContainsKey(TeklaAttributes.DrawingCreateDateReportKey)) {
-                struwalkerEntity.SetAttribute<DateTime>(DrawingDateCreatedAttributeKey, UserAttributeLogic.UnixEpochTIme.AddSeconds((double)((int)integerReportProperties[TeklaAttributes.DrawingCreateDateReportKey])));
+                struwalkerEntity.SetAttribute<DateTime>(DrawingDateCreatedAttributeKey, UserAttributeLogic.UnixEpochTIme.AddSeconds((int)integerReportProperties[TeklaAttributes.DrawingCreateDateReportKey]));
             }
             if (hasIntegerReports && integerReportProperties.ContainsKey(TeklaAttributes.DrawingModifyDateReportKey)) {
-                struwalkerEntity.SetAttribute<DateTime>(DrawingDateModifiedAttributeKey, UserAttributeLogic.UnixEpochTIme.AddSeconds((double)((int)integerReportProperties[TeklaAttributes.DrawingModifyDateReportKey])));
+                struwalkerEntity.SetAttribute<DateTime>(DrawingDateModifiedAttributeKey, UserAttributeLogic.UnixEpochTIme.AddSeconds((int)integerReportProperties[TeklaAttributes.DrawingModifyDateReportKey]));
             }
             if (hasIntegerReports && integerReportProperties.ContainsKey(TeklaAttributes.DrawingIssueDateReportKey)) {
-                struwalkerEntity.SetAttribute<DateTime>(DrawingDateIssuedAttributeKey, UserAttributeLogic.UnixEpochTIme.AddSeconds((double)((int)integerReportProperties[TeklaAttributes.DrawingIssueDateReportKey])));
+                struwalkerEntity.SetAttribute<DateTime>(DrawingDateIssuedAttributeKey, UserAttributeLogic.UnixEpochTIme.AddSeconds((int)integerReportProperties[TeklaAttributes.DrawingIssueDateReportKey]));
             }
         }
 
@@ -480,8 +480,8 @@ namespace BIMReview {
             switch (partProfile.Shape) {
                 case Profile.ShapeEnum.I: {
                         var iProfile = (IProfile)partProfile;
-                        struwalkerEntity.SetAttribute<double>(ProfileFlageSlopeAttributeKey, iProfile.FlangeSlope);
-                        struwalkerEntity.SetAttribute<Length>(ProfileFlageThicknessOneAttributeKey, (Length)iProfile.FlangeThickness);
+                        struwalkerEntity.SetAttribute<double>(ProfileFlangeSlopeAttributeKey, iProfile.FlangeSlope);
+                        struwalkerEntity.SetAttribute<Length>(ProfileFlangeThicknessOneAttributeKey, (Length)iProfile.FlangeThickness);
                         struwalkerEntity.SetAttribute<double>(ProfileRoundingRadiusOneAttributeKey, iProfile.FilletRadius);
                         struwalkerEntity.SetAttribute<double>(ProfileRoundingRadiusTwoAttributeKey, iProfile.FlangeEdgeRadius);
                         struwalkerEntity.SetAttribute<Length>(ProfileWebThicknessAttributeKey, (Length)iProfile.WebThickness);
@@ -512,8 +512,8 @@ namespace BIMReview {
                     }
                 case Profile.ShapeEnum.T: {
                         var tProfile = (TProfile)partProfile;
-                        struwalkerEntity.SetAttribute<double>(ProfileFlageSlopeAttributeKey, tProfile.FlangeSlope);
-                        struwalkerEntity.SetAttribute<Length>(ProfileFlageThicknessOneAttributeKey, (Length)tProfile.FlangeThickness);
+                        struwalkerEntity.SetAttribute<double>(ProfileFlangeSlopeAttributeKey, tProfile.FlangeSlope);
+                        struwalkerEntity.SetAttribute<Length>(ProfileFlangeThicknessOneAttributeKey, (Length)tProfile.FlangeThickness);
                         struwalkerEntity.SetAttribute<double>(ProfileRoundingRadiusOneAttributeKey, tProfile.FilletRadius);
                         struwalkerEntity.SetAttribute<double>(ProfileRoundingRadiusTwoAttributeKey, tProfile.FlangeEdgeRadius);
                         struwalkerEntity.SetAttribute<Length>(ProfileWebThicknessAttributeKey, (Length)tProfile.WebThickness);
@@ -521,8 +521,8 @@ namespace BIMReview {
                     }
                 case Profile.ShapeEnum.C: {
                         var cProfile = (UProfile)partProfile;
-                        struwalkerEntity.SetAttribute<double>(ProfileFlageSlopeAttributeKey, cProfile.FlangeSlope);
-                        struwalkerEntity.SetAttribute<Length>(ProfileFlageThicknessOneAttributeKey, (Length)cProfile.FlangeThickness);
+                        struwalkerEntity.SetAttribute<double>(ProfileFlangeSlopeAttributeKey, cProfile.FlangeSlope);
+                        struwalkerEntity.SetAttribute<Length>(ProfileFlangeThicknessOneAttributeKey, (Length)cProfile.FlangeThickness);
                         struwalkerEntity.SetAttribute<double>(ProfileRoundingRadiusOneAttributeKey, cProfile.FilletRadius);
                         struwalkerEntity.SetAttribute<double>(ProfileRoundingRadiusTwoAttributeKey, cProfile.EdgeRadius);
                         struwalkerEntity.SetAttribute<Length>(ProfileWebThicknessAttributeKey, (Length)cProfile.WebThickness);

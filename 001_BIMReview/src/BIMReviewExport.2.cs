@@ -35,7 +35,7 @@ namespace BIMReview
         /// <param name="struwalkerModel">StruCad Walker Model</param>
         /// <param name="selectedObjectsOnly">Convert only the selected Tekla objects</param>
         /// <returns>true iff the conversion completed successfully</returns>
-        internal bool ProcessTeklaModel(Model teklaModel, StruWalkerModel struwalkerModel, bool selectedObjectsOnly, BIMReview.ProgressForm progressForm)
+        internal bool ProcessTeklaModel(Model teklaModel, StruWalkerModel struwalkerModel, bool selectedObjectsOnly, ProgressForm progressForm)
         {
             // The work plane handler is kept for later calls that convert Tekla coordinates.
             mWorkPlaneHandler = teklaModel.GetWorkPlaneHandler();
@@ -129,7 +129,7 @@ namespace BIMReview
                             }
                             else
                             {
-                                ProcessWeld(moe.Current as BaseWeld, struwalkerModel, teklaModel);
+                                ProcessWeld(baseWeld, struwalkerModel, teklaModel);
                             }
                         }
                         else if (moe.Current is GridPlane)
@@ -228,7 +228,7 @@ namespace BIMReview
                     {
                         // Deferred plug and slot welds, converted only now that all parts, bolts
                         // and holes are in place.
-                        ProcessWeld(bw as BaseWeld, struwalkerModel, teklaModel);
+                        ProcessWeld(bw, struwalkerModel, teklaModel);
                     }
                     catch (ApplicationException ae)
                     {
@@ -249,7 +249,7 @@ namespace BIMReview
             }
             catch (Exception e)
             {
-                BIMReview.Common.Core.Logging.Logger.Instance.LogMessage("ProcessTeklaModel Exception", LogMessageType.Error, null, e);
+                Logger.Instance.LogMessage("ProcessTeklaModel Exception", LogMessageType.Error, null, e);
 
                 System.Windows.Forms.MessageBox.Show(e.Message);
                 return false;
@@ -348,10 +348,10 @@ namespace BIMReview
                         Vector3 startPoint = transformToPrev * ConvertPosition(bh.StartPoint);
                         Vector3 endPoint = transformToPrev * ConvertPosition(bh.EndPoint);
 
-                        // h1 and h2 are the entry and exit circles of the same hole, so the drill
+                        // The entry and exit circles belong to the same hole, so the drill
                         // runs from start point to end point.
-                        Drill.Hole h1 = new Drill.Hole(Drill.Hole.HoleShape.Circle, startPoint, axis, holeCollection.Radius);
-                        Drill.Hole h2 = new Drill.Hole(Drill.Hole.HoleShape.Circle, endPoint, axis, holeCollection.Radius);
+                        Drill.Hole entryHole = new Drill.Hole(Drill.Hole.HoleShape.Circle, startPoint, axis, holeCollection.Radius);
+                        Drill.Hole exitHole = new Drill.Hole(Drill.Hole.HoleShape.Circle, endPoint, axis, holeCollection.Radius);
 
                         if (holeCollection.SlotDefinition == null)
                         {
@@ -360,7 +360,7 @@ namespace BIMReview
                             if (holeCollection.Countersunk)
                             {
                                 // For angle holes this may need to be different for non-x/y... leave as is for now as it seems ok.
-                                h2.Radius *= 0.5; 
+                                exitHole.Radius *= 0.5; 
                             }
                         }
                         else
@@ -369,22 +369,22 @@ namespace BIMReview
                             // replaces the hole radius.
                             if (holeCollection.SlotDefinition.Shape == SlotDefinition.ShapeEnum.Square)
                             {
-                                h1.Shape = Drill.Hole.HoleShape.Square;
+                                entryHole.Shape = Drill.Hole.HoleShape.Square;
                             }
                             // The slot runs along the bolt group X or Y axis for the full slot
                             // length; any other direction leaves no slot vector.
                             if (holeCollection.SlotDefinition.Direction == SlotDefinition.DirectionEnum.X)
                             {
-                                h1.SlotVector = holeCollection.SlotDefinition.Length * (transformToPrev.Matrix3 * ConvertDirection(cs.AxisX));
+                                entryHole.SlotVector = holeCollection.SlotDefinition.Length * (transformToPrev.Matrix3 * ConvertDirection(cs.AxisX));
                             }
                             else if (holeCollection.SlotDefinition.Direction == SlotDefinition.DirectionEnum.Y)
                             {
-                                h1.SlotVector = holeCollection.SlotDefinition.Length * (transformToPrev.Matrix3 * ConvertDirection(cs.AxisY));
+                                entryHole.SlotVector = holeCollection.SlotDefinition.Length * (transformToPrev.Matrix3 * ConvertDirection(cs.AxisY));
                             }
-                            h1.Radius = holeCollection.SlotDefinition.HalfWidth;
+                            entryHole.Radius = holeCollection.SlotDefinition.HalfWidth;
                         }
 
-                        AC.Shared.Geometry.SolidModel.Drill.DrillHole(struwalkerSolid, h1, h2, false);
+                        Drill.DrillHole(struwalkerSolid, entryHole, exitHole, false);
                     }
                 }
             }            
@@ -397,7 +397,7 @@ namespace BIMReview
         {
             // When holes are excluded no hole data was calculated for parts, so nothing is drilled
             // here.
-            if (mExcludeHoles == true)
+            if (mExcludeHoles)
             {
                 return;
             }
@@ -565,7 +565,7 @@ namespace BIMReview
                         // Set true when the part's material appears in the catalog as concrete;
                         // for concrete parts the concrete plot file name option is used and
                         // reinforcement is exported.
-                        bool CatalogMaterial = false;
+                        bool isConcrete = false;
                         MaterialItemEnumerator materialItemEnum = new CatalogHandler().GetMaterialItems();
                         while (materialItemEnum.MoveNext())
                         {
@@ -573,7 +573,7 @@ namespace BIMReview
                            // than once the last matching entry decides.
                            if(materialItemEnum.Current.MaterialName == teklaPart.Material.MaterialString)
                            {
-                               CatalogMaterial = materialItemEnum.Current.Type == MaterialItem.MaterialItemTypeEnum.MATERIAL_CONCRETE;
+                               isConcrete = materialItemEnum.Current.Type == MaterialItem.MaterialItemTypeEnum.MATERIAL_CONCRETE;
                            } 
                         }
 
@@ -582,12 +582,12 @@ namespace BIMReview
                         if (AttachDrawingsChecked)
                         {
                             string plotFileName = null;
-                            if (CatalogMaterial)
+                            if (isConcrete)
                                 TeklaStructuresSettings.GetAdvancedOption("XS_DRAWING_PLOT_FILE_NAME_C", ref plotFileName);
                             else
                                 TeklaStructuresSettings.GetAdvancedOption("XS_DRAWING_PLOT_FILE_NAME_W", ref plotFileName);
 
-                            ArrayList DrawingTemapleNames = (ArrayList)this.DrawingTemapleNames.Clone();
+                            ArrayList templateNames = (ArrayList)DrawingTemplateNames.Clone();
                             // Collects each template field name from the plot file name pattern,
                             // the text after a colon up to the closing percent sign, so those
                             // fields can be read as report properties in both plain and
@@ -595,16 +595,16 @@ namespace BIMReview
                             Regex r = new Regex("(?<=%*?:).*?(?=%)", RegexOptions.Singleline);
                             foreach (Match m in r.Matches(plotFileName))
                             {
-                                DrawingTemapleNames.Add(m.Value);
-                                DrawingTemapleNames.Add("DRAWING.USERDEFINED." + m.Value);
+                                templateNames.Add(m.Value);
+                                templateNames.Add("DRAWING.USERDEFINED." + m.Value);
                             }
 
                             Hashtable reportProperties = new Hashtable();
                             teklaPart.GetAllUserProperties(ref reportProperties);
-                            teklaPart.GetStringReportProperties(DrawingTemapleNames, ref reportProperties);
-                            teklaPart.GetIntegerReportProperties(DrawingTemapleNames, ref reportProperties);
+                            teklaPart.GetStringReportProperties(templateNames, ref reportProperties);
+                            teklaPart.GetIntegerReportProperties(templateNames, ref reportProperties);
                          
-                            plotFileName = GetDrawingPlotFileName(plotFileName, DrawingTemapleNames, reportProperties);
+                            plotFileName = GetDrawingPlotFileName(plotFileName, templateNames, reportProperties);
 
                             // With no output folder chosen, the model folder is used and saved
                             // into the field, so later parts and assemblies search there too.
@@ -662,7 +662,7 @@ namespace BIMReview
                             // Reinforcement is exported with its concrete host only when
                             // assemblies are exported without their objects, since otherwise bars
                             // are reached as model objects of their own.
-                            if (CatalogMaterial && mExportAsAssemblies && !mExportObjectsInAssemblies)
+                            if (isConcrete && mExportAsAssemblies && !mExportObjectsInAssemblies)
                             {
                                 ModelObjectEnumerator reinforcingBars = teklaPart.GetReinforcements();
                                 foreach (Reinforcement teklaReinforcingBars in reinforcingBars)
@@ -750,7 +750,7 @@ namespace BIMReview
 
                 // Members are exported unless objects-in-assemblies is set; assemblies enumerated
                 // directly override that setting.
-                if (!mExportObjectsInAssemblies | overrideObjectsInAssemblies)
+                if (!mExportObjectsInAssemblies || overrideObjectsInAssemblies)
                 {
                     foreach (Tekla.Structures.Model.Assembly childAssembly in teklaAssembly.GetSubAssemblies())
                     {
@@ -760,7 +760,7 @@ namespace BIMReview
                     }
 
                     // Build girder plate
-                    if (mMergeGriders && teklaAssembly.Name == "GIRDER")
+                    if (mMergeGirders && teklaAssembly.Name == "GIRDER")
                     {
                         List<Entity> entities = new List<Entity>();
                         Part main = (Part)teklaAssembly.GetMainPart();
@@ -825,20 +825,20 @@ namespace BIMReview
                     // material.
                     TeklaStructuresSettings.GetAdvancedOption("XS_DRAWING_PLOT_FILE_NAME_A", ref plotFileName);
 
-                    ArrayList DrawingTemapleNames = (ArrayList)this.DrawingTemapleNames.Clone();
+                    ArrayList templateNames = (ArrayList)DrawingTemplateNames.Clone();
                     Regex r = new Regex("(?<=%*?:).*?(?=%)", RegexOptions.Singleline);
                     foreach (Match m in r.Matches(plotFileName))
                     {
-                        DrawingTemapleNames.Add(m.Value);
-                        DrawingTemapleNames.Add("DRAWING.USERDEFINED." + m.Value);
+                        templateNames.Add(m.Value);
+                        templateNames.Add("DRAWING.USERDEFINED." + m.Value);
                     }
 
                     Hashtable reportProperties = new Hashtable();
                     teklaAssembly.GetAllUserProperties(ref reportProperties);
-                    teklaAssembly.GetStringReportProperties(DrawingTemapleNames, ref reportProperties);
-                    teklaAssembly.GetIntegerReportProperties(DrawingTemapleNames, ref reportProperties);
+                    teklaAssembly.GetStringReportProperties(templateNames, ref reportProperties);
+                    teklaAssembly.GetIntegerReportProperties(templateNames, ref reportProperties);
        
-                    plotFileName = GetDrawingPlotFileName(plotFileName, DrawingTemapleNames, reportProperties);
+                    plotFileName = GetDrawingPlotFileName(plotFileName, templateNames, reportProperties);
                     
                     if (String.IsNullOrEmpty(DrawingOutputFolder))
                     {

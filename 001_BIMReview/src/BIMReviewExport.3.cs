@@ -41,20 +41,20 @@ namespace BIMReview
             // or whose parts fail to convert, are dropped.
             if (ownerEntity == null || secondaryEntity == null) return null;
             var weldCoordinateSystem = ConvertCoordinateSystem(teklaWeld.GetCoordinateSystem());
-            Hashtable htable = new Hashtable();
+            Hashtable reportProperties = new Hashtable();
             double weldingLength = 0.0;
             // The same hashtable takes the double properties here and the string properties below.
             // Each key is read straight after its own fill call.
-            teklaWeld.GetDoubleReportProperties(TeklaAttributes.WeldDoubleReportProperties, ref htable);
+            teklaWeld.GetDoubleReportProperties(TeklaAttributes.WeldDoubleReportProperties, ref reportProperties);
             // If the report property is absent, the length stays 0.0 and is only built up by the
             // polygon branch below.
-            if (htable.ContainsKey(TeklaAttributes.WeldLength1))
-                weldingLength = (double)htable[TeklaAttributes.WeldLength1];
-            if (htable.ContainsKey(TeklaAttributes.WeldLength2)) { double dummy = (double)htable[TeklaAttributes.WeldLength2]; }
+            if (reportProperties.ContainsKey(TeklaAttributes.WeldLength1))
+                weldingLength = (double)reportProperties[TeklaAttributes.WeldLength1];
+            if (reportProperties.ContainsKey(TeklaAttributes.WeldLength2)) { double dummy = (double)reportProperties[TeklaAttributes.WeldLength2]; }
             string weldErrorList = "";
-            teklaWeld.GetStringReportProperties(TeklaAttributes.WeldStringReportProperties, ref htable);
-            if (htable.ContainsKey(TeklaAttributes.WeldErrorList))
-                weldErrorList = (string)htable[TeklaAttributes.WeldErrorList];
+            teklaWeld.GetStringReportProperties(TeklaAttributes.WeldStringReportProperties, ref reportProperties);
+            if (reportProperties.ContainsKey(TeklaAttributes.WeldErrorList))
+                weldErrorList = (string)reportProperties[TeklaAttributes.WeldErrorList];
 
             // This stays null for every weld type except polygon welds. Further down, null selects
             // the geometry-list overload and non-null selects the polyline overload.
@@ -291,11 +291,9 @@ namespace BIMReview
 
             supplementalWeldConnectAssembly = teklaWeld.ConnectAssemblies;
 
-            AC.Shared.Geometry.SolidModel.BrepSolid solid = null;
             // The source solid is carried in the supplemental data so that weld creation can use
             // it.
-            Tekla.Structures.Model.Solid teklaSolid = teklaWeld.GetSolid();
-            solid = ExtractSolid(teklaSolid);
+            AC.Shared.Geometry.SolidModel.BrepSolid solid = ExtractSolid(teklaWeld.GetSolid());
 
             Weld.SupplementalWeldDataTekla supplementalWeldDataTekla = new Weld.SupplementalWeldDataTekla(
                 supplementalWeldType,
@@ -304,7 +302,7 @@ namespace BIMReview
                 supplementalWeldPreparationType,
                 solid);
 
-            Weld firstWeld = null;
+            Weld exportedWeld = null;
 
             // A static switch selects the creation path. Both paths take fields when linePoints is
             // null and the polyline otherwise.
@@ -315,7 +313,7 @@ namespace BIMReview
 
                 if (linePoints == null)
                 {
-                    firstWeld = Weld.CreateWeldForExport(struwalkerModel, ownerEntity, secondaryEntity, weldCoordinateSystem, weldInputData, fieldWeldAboveLines, fieldWeldBelowLines, weldLegOrientations, weldLegOrientations, weldErrorList, supplementalWeldDataTekla);
+                    exportedWeld = Weld.CreateWeldForExport(struwalkerModel, ownerEntity, secondaryEntity, weldCoordinateSystem, weldInputData, fieldWeldAboveLines, fieldWeldBelowLines, weldLegOrientations, weldLegOrientations, weldErrorList, supplementalWeldDataTekla);
                 }
                 else
                 {
@@ -348,24 +346,24 @@ namespace BIMReview
 
                     }
 
-                    firstWeld = Weld.CreateWeldForExport(struwalkerModel, ownerEntity, secondaryEntity, weldCoordinateSystem, weldInputData, aboveLines, belowLines, weldLegOrientations, weldLegOrientations, weldErrorList, supplementalWeldDataTekla);
+                    exportedWeld = Weld.CreateWeldForExport(struwalkerModel, ownerEntity, secondaryEntity, weldCoordinateSystem, weldInputData, aboveLines, belowLines, weldLegOrientations, weldLegOrientations, weldErrorList, supplementalWeldDataTekla);
                 }
             }
             else
             {
                 if (linePoints == null)
                 {
-                    firstWeld = Weld.CreateWeld(struwalkerModel, ownerEntity, secondaryEntity, weldCoordinateSystem, weldInputData, fieldWeldAboveLines, fieldWeldBelowLines);
+                    exportedWeld = Weld.CreateWeld(struwalkerModel, ownerEntity, secondaryEntity, weldCoordinateSystem, weldInputData, fieldWeldAboveLines, fieldWeldBelowLines);
                 }
                 else
                 {
                     // On the older path the polyline overload is used, with false passed as the
                     // last argument.
-                    firstWeld = Weld.CreateWeld(struwalkerModel, ownerEntity, secondaryEntity, weldCoordinateSystem, weldInputData, linePoints, false);
+                    exportedWeld = Weld.CreateWeld(struwalkerModel, ownerEntity, secondaryEntity, weldCoordinateSystem, weldInputData, linePoints, false);
                 }
             }
 
-            if (firstWeld != null)
+            if (exportedWeld != null)
             {
                 // The solid is dropped once the weld exists, so the supplemental data attached to
                 // the weld does not keep it.
@@ -374,21 +372,21 @@ namespace BIMReview
                 // Exported welds are marked as as-drawn, and they carry the source GUID both as an
                 // attribute and as the instance id. Later review can match them back to the source
                 // through these.
-                firstWeld.DisplayColor = System.Drawing.Color.Magenta;
-                firstWeld.SetHistory(Weld.WeldHistoryEnum.AsDrawnWeld, false);
-                firstWeld.SetAttribute(UniqueIdentifierAttributeKey, teklaWeld.Identifier.GUID.ToString());
-                firstWeld.SetAttribute(IdentifierAttributeKey, teklaWeld.Identifier.ID);
-                firstWeld.SetAttribute(NameAttributeKey, "WELD");
-                firstWeld.SetAttribute(ElementTypeAttributeKey, "IfcFastener");
-                firstWeld.SetInstanceID(teklaWeld.Identifier.GUID.ToString());
+                exportedWeld.DisplayColor = System.Drawing.Color.Magenta;
+                exportedWeld.SetHistory(Weld.WeldHistoryEnum.AsDrawnWeld, false);
+                exportedWeld.SetAttribute(UniqueIdentifierAttributeKey, teklaWeld.Identifier.GUID.ToString());
+                exportedWeld.SetAttribute(IdentifierAttributeKey, teklaWeld.Identifier.ID);
+                exportedWeld.SetAttribute(NameAttributeKey, "WELD");
+                exportedWeld.SetAttribute(ElementTypeAttributeKey, "IfcFastener");
+                exportedWeld.SetInstanceID(teklaWeld.Identifier.GUID.ToString());
                 // The weld is added to the model before it is parented. It also joins the owner's
                 // assembly, when the owner has one.
-                struwalkerModel.AddEntity(firstWeld);
-                firstWeld.ParentEntity = ownerEntity;
-                if (ownerEntity.ParentAssembly != null) ownerEntity.ParentAssembly.AddEntity(firstWeld);
+                struwalkerModel.AddEntity(exportedWeld);
+                exportedWeld.ParentEntity = ownerEntity;
+                if (ownerEntity.ParentAssembly != null) ownerEntity.ParentAssembly.AddEntity(exportedWeld);
             }
 
-            return firstWeld;
+            return exportedWeld;
         }
 
         /// <summary>

@@ -390,9 +390,9 @@ namespace BIMReview
             struwalkerModel.AddAttributeDefinition(RotationOffsetAttributeKey, typeof(double));
             struwalkerModel.AddAttributeDefinition(ProfileDiameterAttributeKey, typeof(AC.Shared.Utility.Length));
             struwalkerModel.AddAttributeDefinition(ProfileThicknessAttributeKey, typeof(AC.Shared.Utility.Length));
-            struwalkerModel.AddAttributeDefinition(ProfileFlageSlopeAttributeKey, typeof(double));
-            struwalkerModel.AddAttributeDefinition(ProfileFlageThicknessOneAttributeKey, typeof(AC.Shared.Utility.Length));
-            struwalkerModel.AddAttributeDefinition(ProfileFlageThicknessTwoAttributeKey, typeof(AC.Shared.Utility.Length));
+            struwalkerModel.AddAttributeDefinition(ProfileFlangeSlopeAttributeKey, typeof(double));
+            struwalkerModel.AddAttributeDefinition(ProfileFlangeThicknessOneAttributeKey, typeof(AC.Shared.Utility.Length));
+            struwalkerModel.AddAttributeDefinition(ProfileFlangeThicknessTwoAttributeKey, typeof(AC.Shared.Utility.Length));
             struwalkerModel.AddAttributeDefinition(ProfileRoundingRadiusOneAttributeKey, typeof(double));
             struwalkerModel.AddAttributeDefinition(ProfileRoundingRadiusTwoAttributeKey, typeof(double));
             struwalkerModel.AddAttributeDefinition(ProfileWebThicknessAttributeKey, typeof(AC.Shared.Utility.Length));

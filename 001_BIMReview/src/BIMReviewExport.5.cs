@@ -124,7 +124,7 @@ namespace BIMReview
             // Girders exported in merged mode take the main part number from the assembly
             // position, when it is reported. All other assemblies read it from the main part's own
             // position report.
-            if(mMergeGriders && teklaAssembly.Name == "GIRDER")
+            if(mMergeGirders && teklaAssembly.Name == "GIRDER")
 			{
                 if (stringReportPropertiesExist && stringReportProperties.ContainsKey(TeklaAttributes.AssemblyPositionReportKey))
                 {

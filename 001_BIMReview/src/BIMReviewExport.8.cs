@@ -198,8 +198,8 @@ namespace BIMReview
             Beam bm = dummyObject;
 
             // Clones the shared template name list so that names added for this template never
-            // build up in DrawingTemapleNames across calls.
-            ArrayList temp = (ArrayList)DrawingTemapleNames.Clone();
+            // build up in DrawingTemplateNames across calls.
+            ArrayList temp = (ArrayList)DrawingTemplateNames.Clone();
 
             // Captures the text between a colon and the next '%', so a placeholder written as
             // "%PREFIX:NAME%" yields "NAME"; each capture is then queried both as given and under

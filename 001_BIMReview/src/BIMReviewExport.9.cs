@@ -283,9 +283,9 @@ namespace BIMReview
         private static readonly string RotationOffsetAttributeKey = "Rotation Offset";
         private static readonly string ProfileDiameterAttributeKey = "Diameter";
         private static readonly string ProfileThicknessAttributeKey = "Thickness";
-        private static readonly string ProfileFlageSlopeAttributeKey = "Flange Slope";
-        private static readonly string ProfileFlageThicknessOneAttributeKey = "Flange Thickness 1";
-        private static readonly string ProfileFlageThicknessTwoAttributeKey = "Flange Thickness 2";
+        private static readonly string ProfileFlangeSlopeAttributeKey = "Flange Slope";
+        private static readonly string ProfileFlangeThicknessOneAttributeKey = "Flange Thickness 1";
+        private static readonly string ProfileFlangeThicknessTwoAttributeKey = "Flange Thickness 2";
         private static readonly string ProfileRoundingRadiusOneAttributeKey = "Rounding Radius 1";
         private static readonly string ProfileRoundingRadiusTwoAttributeKey = "Rounding Radius 2";
         private static readonly string ProfileWebThicknessAttributeKey = "Web Thickness";

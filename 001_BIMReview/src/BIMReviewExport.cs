@@ -33,7 +33,7 @@ namespace BIMReview
         private bool mShowInchMarkInProfileActive;
         private bool mReplaceInvalidProfileChars;
         private UnitsOfMeasurement mUnits = UnitsOfMeasurement.Metric;
-        private bool mMergeGriders;
+        private bool mMergeGirders;
         private bool mModifyWeights;
         private bool mExportAsAssemblies;
         private bool mExportObjectsInAssemblies;
@@ -66,7 +66,7 @@ namespace BIMReview
 
         string mWarningMessages = string.Empty;
 
-        private readonly ArrayList DrawingTemapleNames = new ArrayList
+        private readonly ArrayList DrawingTemplateNames = new ArrayList
             {
                                 "DRAWING.NAME_BASE",
                                 "DRAWING.REVISION.NUMBER",
@@ -187,7 +187,7 @@ namespace BIMReview
             }
 
             mSplitBolts = (int)options["split_bolts"] > 0;
-            mMergeGriders = (int)options["merge_girder"] > 0;
+            mMergeGirders = (int)options["merge_girder"] > 0;
             mModifyWeights = (int)options["modified_weight"] > 0;
             mReplaceInvalidProfileChars = (int)options["invalid_chars"] > 0;
             // A negative replacement index falls back to the first substitute character.
@@ -319,10 +319,10 @@ namespace BIMReview
                 Logger.Instance.LogMessage(selectedVersion, LogMessageType.Information);
                 Logger.Instance.LogMessage(msLogSeperator, LogMessageType.Information);
 
-                string modelVersion = TeklaStructuresInfo.GetCurrentProgramVersion();
-                string memberVersion = "TEKLA VERSION".PadRight(64);
-                memberVersion = memberVersion.Replace(" ", ".");
-                fileLogger.LogMessage(memberVersion + " " + modelVersion, LogMessageType.Information);
+                string programVersion = TeklaStructuresInfo.GetCurrentProgramVersion();
+                string versionLabel = "TEKLA VERSION".PadRight(64);
+                versionLabel = versionLabel.Replace(" ", ".");
+                fileLogger.LogMessage(versionLabel + " " + programVersion, LogMessageType.Information);
 
                 fileLogger.LogMessage("RELEVENT TEKLA ADVANCED OPTIONS", LogMessageType.Information);
 
@@ -600,32 +600,32 @@ namespace BIMReview
         private void VerifyMarksForBrivoRix(StruWalkerModel struwalkerModel)
         {
             List<string> marks = new List<string>();
-            string data = null;
+            string mark = null;
             // MarkEqualityComparer decides what counts as the same mark here. The case check
             // further down uses plain ordinal comparison instead.
             HashSet<string> ObjectMarks = new HashSet<string>(new MarkEqualityComparer());
             //Add Entitys with "Mark" to comparision list
-            foreach (var en in struwalkerModel.Entities)
+            foreach (var entity in struwalkerModel.Entities)
             {
-                if (en.GetAttribute<string>("Mark", ref data))
+                if (entity.GetAttribute<string>(MarkAttributeKey, ref mark))
                 {
-                    ObjectMarks.Add(data);
-                    marks.Add(data);
+                    ObjectMarks.Add(mark);
+                    marks.Add(mark);
                 }
             }
 
             //Handle duplicate Mark for Assembly with case sensitivity
             int duplicateAssemblyMarksCount = 0;
             HashSet<string> AssemblyMarks = new HashSet<string>(new MarkEqualityComparer());
-            foreach (var en in struwalkerModel.Assemblies)
+            foreach (var assembly in struwalkerModel.Assemblies)
             {
-                if (en.GetAttribute<string>("Mark", ref data))
+                if (assembly.GetAttribute<string>(MarkAttributeKey, ref mark))
                 {
-                    marks.Add(data);
+                    marks.Add(mark);
                     //for comparing duplicate assembely marks
-                    if (AssemblyMarks.Add(data) == true)
+                    if (AssemblyMarks.Add(mark))
                     {
-                        if (ObjectMarks.Add(data) == false)
+                        if (!ObjectMarks.Add(mark))
                         {
                             duplicateAssemblyMarksCount++;
                         }
