@@ -105,9 +105,9 @@ namespace BIMReview
 
                             while (vertEnum.MoveNext())
                             {
-                                Tekla.Structures.Geometry3d.Point vertice = vertEnum.Current;
+                                Tekla.Structures.Geometry3d.Point vertex = vertEnum.Current;
 
-                                posList.Add(new AC.Shared.Geometry.Vector3(vertice.X, vertice.Y, vertice.Z));
+                                posList.Add(new AC.Shared.Geometry.Vector3(vertex.X, vertex.Y, vertex.Z));
                             }
 
                             AC.Shared.Geometry.Vector3 tempStart = new AC.Shared.Geometry.Vector3();
@@ -144,7 +144,7 @@ namespace BIMReview
 
             partBrepSolid.CompactMemoryUsage();
 
-            if (partBrepSolid.IsClosed == false)
+            if (!partBrepSolid.IsClosed)
             {
                 return null;
             }
@@ -176,7 +176,7 @@ namespace BIMReview
             // Vertices are shared by Point key so that coincident corners of different faces map
             // to the same Vertex instance; the edge matching below compares vertices by reference
             // and would never pair edges without this.
-            Dictionary<Point, AC.Shared.Geometry.SolidModel.Vertex> TEKLA2ACVERTICES = new Dictionary<Point, AC.Shared.Geometry.SolidModel.Vertex>();
+            Dictionary<Point, AC.Shared.Geometry.SolidModel.Vertex> teklaToAcVertices = new Dictionary<Point, AC.Shared.Geometry.SolidModel.Vertex>();
 
             List<AC.Shared.Geometry.SolidModel.Edge> allEdges = new List<AC.Shared.Geometry.SolidModel.Edge>();
 
@@ -200,18 +200,18 @@ namespace BIMReview
 
                     while (vertEnum.MoveNext())
                     {
-                        Tekla.Structures.Geometry3d.Point tsVertice = vertEnum.Current;
+                        Tekla.Structures.Geometry3d.Point tsVertex = vertEnum.Current;
 
-                        AC.Shared.Geometry.SolidModel.Vertex acVertice = null;
+                        AC.Shared.Geometry.SolidModel.Vertex acVertex = null;
 
-                        if (TEKLA2ACVERTICES.TryGetValue(tsVertice, out acVertice) == false)
+                        if (!teklaToAcVertices.TryGetValue(tsVertex, out acVertex))
                         {
-                            acVertice = new AC.Shared.Geometry.SolidModel.Vertex(ConvertPosition(tsVertice));
+                            acVertex = new AC.Shared.Geometry.SolidModel.Vertex(ConvertPosition(tsVertex));
 
-                            TEKLA2ACVERTICES.Add(tsVertice, acVertice);
+                            teklaToAcVertices.Add(tsVertex, acVertex);
                         }
 
-                        tempVertices.Add(acVertice);
+                        tempVertices.Add(acVertex);
                     }
 
                     // Geometry is broken for models with this orientation: Rotation=Above and Position=Top
@@ -292,14 +292,14 @@ namespace BIMReview
             for (int i = 1; i < rebarPoints.Count; i++)
             {
                 Point previous = (Point)rebarPoints[i - 1];
-                Vector3 left = new Vector3(previous.X, previous.Y, previous.Z);
+                Vector3 segmentStart = new Vector3(previous.X, previous.Y, previous.Z);
 
                 Point currentPoint = (Point)rebarPoints[i];
-                Vector3 right = new Vector3(currentPoint.X, currentPoint.Y, currentPoint.Z) - left;
+                Vector3 segment = new Vector3(currentPoint.X, currentPoint.Y, currentPoint.Z) - segmentStart;
 
                 AC.Shared.Geometry.SolidModel.BrepSolid sweepSolid;
 
-                AC.Shared.Geometry.Vector3 direction = right.GetNormalizedCopy();
+                AC.Shared.Geometry.Vector3 direction = segment.GetNormalizedCopy();
                 AC.Shared.Geometry.SolidModel.Face profileFace = new AC.Shared.Geometry.SolidModel.Face(new AC.Shared.Geometry.SolidModel.Plane(direction, direction % Vector3.Zero));
 
                 AC.Shared.Geometry.SolidModel.Loop profileLoop = profileFace.AddLoop();
@@ -322,12 +322,12 @@ namespace BIMReview
                 // The profile circle starts one radius away from the segment start, perpendicular
                 // to the segment, and the edge begins and ends on that same vertex to form a full
                 // circle.
-                AC.Shared.Geometry.SolidModel.Vertex loopEnd = new AC.Shared.Geometry.SolidModel.Vertex(left + (rebarRadius * orthogonal), 1);
-                AC.Shared.Geometry.SolidModel.Edge loopEdge = new AC.Shared.Geometry.SolidModel.Edge(loopEnd, loopEnd, new AC.Shared.Geometry.SolidModel.Arc(left, -direction, rebarRadius));
+                AC.Shared.Geometry.SolidModel.Vertex loopEnd = new AC.Shared.Geometry.SolidModel.Vertex(segmentStart + (rebarRadius * orthogonal), 1);
+                AC.Shared.Geometry.SolidModel.Edge loopEdge = new AC.Shared.Geometry.SolidModel.Edge(loopEnd, loopEnd, new AC.Shared.Geometry.SolidModel.Arc(segmentStart, -direction, rebarRadius));
                 profileLoop.AddCoedge(new AC.Shared.Geometry.SolidModel.Coedge(profileLoop, loopEdge, AC.Shared.Geometry.SolidModel.Coedge.Direction.Backward));
 
                 // A segment whose sweep fails is skipped silently, leaving a gap in the bar.
-                if (AC.Shared.Geometry.SolidModel.Sweep.SweepFace(profileFace, right, out sweepSolid))
+                if (AC.Shared.Geometry.SolidModel.Sweep.SweepFace(profileFace, segment, out sweepSolid))
                 {
                     // Lumps from every segment are moved into the one shared solid, so the whole
                     // reinforcement becomes a single body.

@@ -6,19 +6,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using ModelObject = Tekla.Structures.Model.ModelObject;
-using ModelObjectEnumerator = Tekla.Structures.Model.ModelObjectEnumerator;
 using MSAssembly = Tekla.Structures.Model.Assembly;
 using MSModel = Tekla.Structures.Model.Model;
-using MSObject = Tekla.Structures.Model.Object;
 using MSPart = Tekla.Structures.Model.Part;
 using MSPhase = Tekla.Structures.Model.Phase;
-using MSPointList = Tekla.Structures.Geometry3d.PointList;
-using MSPolycurve = Tekla.Structures.Geometry3d.Polycurve;
-using MSReinforcingBar = Tekla.Structures.Model.Reinforcing;
-using Phase = Tekla.Structures.Model.Phase;
-using Polycurve = Tekla.Structures.Geometry3d.Polycurve;
-using StruWalkerModel = AC.Applications.StruWalker.Controls.Model;
 
 namespace BIMReview
 {
@@ -66,19 +57,19 @@ namespace BIMReview
 
             //Retrieve string user attributes
 			Hashtable stringUserProperties = new Hashtable();
-            bool stringReportPropertiesTest = teklaAssembly.GetStringUserProperties(ref stringUserProperties);
-            if(stringReportPropertiesTest && stringUserProperties.ContainsKey("W_FINISH"))
+            bool stringUserPropertiesExist = teklaAssembly.GetStringUserProperties(ref stringUserProperties);
+            if(stringUserPropertiesExist && stringUserProperties.ContainsKey("W_FINISH"))
             {
                 // Paint code is stored under a literal key rather than a named constant. It is
                 // copied from W_FINISH when that user attribute exists.
                 struwalkerAssembly.SetAttribute("Paint Code", stringUserProperties["W_FINISH"]);
             }
-            if (stringReportPropertiesTest && stringUserProperties.ContainsKey("USER_PHASE"))
+            if (stringUserPropertiesExist && stringUserProperties.ContainsKey("USER_PHASE"))
                 {
                     struwalkerAssembly.Attributes[struwalkerAssembly.ParentModel.GetAttributeDefinitionByName(PhaseNameAttributeKey)] = stringUserProperties["USER_PHASE"];
                 }
 
-           if (stringReportPropertiesTest && stringUserProperties.ContainsKey("cambering"))
+           if (stringUserPropertiesExist && stringUserProperties.ContainsKey("cambering"))
                 {
                     struwalkerAssembly.SetAttribute<double>(CamberingAttributeKey, Convert.ToDouble(stringUserProperties["cambering"]));
                 }
@@ -192,7 +183,7 @@ namespace BIMReview
                 struwalkerAssembly.SetAttribute<Vector3>(CentreOfGravityAttributeKey, new Vector3(cogx, cogy, cogz));
             }
 
-			var assemblyPhase = new MSPhase();
+			MSPhase assemblyPhase;
 			// This runs after the USER_PHASE user attribute was written. When the assembly has a
 			// phase, its name overwrites the USER_PHASE value, so USER_PHASE only survives where
 			// GetPhase fails. Keep this order if both sources are meant to be used.
@@ -294,19 +285,19 @@ namespace BIMReview
 
             //Retrieve string user attributes
             Hashtable stringUserProperties = new Hashtable();
-            bool stringReportPropertiesTest = teklaAssembly.GetStringUserProperties(ref stringUserProperties);
-            if (stringReportPropertiesTest && stringUserProperties.ContainsKey("W_FINISH"))
+            bool stringUserPropertiesExist = teklaAssembly.GetStringUserProperties(ref stringUserProperties);
+            if (stringUserPropertiesExist && stringUserProperties.ContainsKey("W_FINISH"))
             {
                 // Paint code for the merged girder comes from the assembly's W_FINISH user
                 // attribute, not from the main part's finish.
                 completeGirderEntity.SetAttribute("Paint Code", stringUserProperties["W_FINISH"]);
             }
-            if (stringReportPropertiesTest && stringUserProperties.ContainsKey("USER_PHASE"))
+            if (stringUserPropertiesExist && stringUserProperties.ContainsKey("USER_PHASE"))
             {
                 completeGirderEntity.Attributes[completeGirderEntity.ParentModel.GetAttributeDefinitionByName(PhaseNameAttributeKey)] = stringUserProperties["USER_PHASE"];
             }
 
-            if (stringReportPropertiesTest && stringUserProperties.ContainsKey("cambering"))
+            if (stringUserPropertiesExist && stringUserProperties.ContainsKey("cambering"))
             {
                 // Same culture-dependent parse as for assemblies. Non-numeric cambering text
                 // throws.
@@ -348,16 +339,16 @@ namespace BIMReview
             }
             completeGirderEntity.SetAttribute<string>(NameAttributeKey, teklaAssembly.Name);
             double teklaGirderHeight = 0;
-            double teklawidth = 0;
-            double teklaheight = 0;
-            double teklatopflangewidth = 0;
-            double teklatopflangethickness = 0;
-            double teklawebthickness = 0;
-            double teklaarea = 0;
-            double teklavolume = 0;
-            double teklaweight = 0;
-            double teklanetweight = 0;
-            double tekalgrossweight = 0;
+            double bottomFlangeWidth = 0;
+            double bottomFlangeHeight = 0;
+            double topFlangeWidth = 0;
+            double topFlangeThickness = 0;
+            double webThickness = 0;
+            double totalArea = 0;
+            double totalVolume = 0;
+            double totalWeight = 0;
+            double totalNetWeight = 0;
+            double totalGrossWeight = 0;
 
             // Each girder item contributes area, volume and the three weights to the totals
             // whatever its name, as long as it has a name. An item without a NameAttributeKey
@@ -368,8 +359,8 @@ namespace BIMReview
                 string memberType = string.Empty;
                 if (beam.GetAttribute<string>(NameAttributeKey, ref memberType))
                 {
-                    Length tekalLenght = new Length();
-                    Length tekalWidth = new Length();
+                    Length dimension = new Length();
+                    Length otherDimension = new Length();
                     // The item name decides which dimension it supplies. On TOP, Width is the
                     // flange width and Height is its thickness. On WEB, Width is the web
                     // thickness. On BOTTOM, Width and Height feed the bottom flange segments. If
@@ -377,29 +368,29 @@ namespace BIMReview
                     switch (memberType)
                     {
                         case "TOP":
-                            if (beam.GetAttribute<Length>(WidthAttributeKey, ref tekalWidth))
+                            if (beam.GetAttribute<Length>(WidthAttributeKey, ref otherDimension))
                             {
-                                teklatopflangewidth = tekalWidth;
+                                topFlangeWidth = otherDimension;
                             }
-                            if (beam.GetAttribute<Length>(HeightAttributeKey, ref tekalLenght))
+                            if (beam.GetAttribute<Length>(HeightAttributeKey, ref dimension))
                             {
-                                teklatopflangethickness = tekalLenght;
+                                topFlangeThickness = dimension;
                             }
                             break;
                         case "WEB":
-                            if (beam.GetAttribute<Length>(WidthAttributeKey, ref tekalLenght))
+                            if (beam.GetAttribute<Length>(WidthAttributeKey, ref dimension))
                             {
-                                teklawebthickness = tekalLenght;
+                                webThickness = dimension;
                             }
                             break;
                         case "BOTTOM":
-                            if (beam.GetAttribute<Length>(WidthAttributeKey, ref tekalLenght))
+                            if (beam.GetAttribute<Length>(WidthAttributeKey, ref dimension))
                             {
-                                teklawidth = tekalLenght;
+                                bottomFlangeWidth = dimension;
                             }
-                            if (beam.GetAttribute<Length>(HeightAttributeKey, ref tekalWidth))
+                            if (beam.GetAttribute<Length>(HeightAttributeKey, ref otherDimension))
                             {
-                                teklaheight = tekalWidth;
+                                bottomFlangeHeight = otherDimension;
                             }
                             break;
                         default:
@@ -408,30 +399,30 @@ namespace BIMReview
                     // Quantities are summed over the flange and web items rather than read from
                     // the assembly report. This makes the merged girder carry the total of the
                     // pieces exported for it.
-                    Area tekaArea = 0;
-                    if (beam.GetAttribute<Area>(AreaAttributeKey, ref tekaArea))
+                    Area itemArea = 0;
+                    if (beam.GetAttribute<Area>(AreaAttributeKey, ref itemArea))
                     {
-                        teklaarea += tekaArea;
+                        totalArea += itemArea;
                     }
-                    Volume tekavolume = 0;
-                    if (beam.GetAttribute<Volume>(VolumeAttributeKey, ref tekavolume))
+                    Volume itemVolume = 0;
+                    if (beam.GetAttribute<Volume>(VolumeAttributeKey, ref itemVolume))
                     {
-                        teklavolume += tekavolume;
+                        totalVolume += itemVolume;
                     }
-                    Mass tekaweight = 0;
-                    if (beam.GetAttribute<Mass>(WeightAttributeKey, ref tekaweight))
+                    Mass itemWeight = 0;
+                    if (beam.GetAttribute<Mass>(WeightAttributeKey, ref itemWeight))
                     {
-                        teklaweight += tekaweight;
+                        totalWeight += itemWeight;
                     }
-                    Mass tekanetweight = 0;
-                    if (beam.GetAttribute<Mass>(NetWeightAttributeKey, ref tekanetweight))
+                    Mass itemNetWeight = 0;
+                    if (beam.GetAttribute<Mass>(NetWeightAttributeKey, ref itemNetWeight))
                     {
-                        teklanetweight += tekanetweight;
+                        totalNetWeight += itemNetWeight;
                     }
-                    Mass tekagrossweight = 0;
-                    if (beam.GetAttribute<Mass>(GrossWeightAttributeKey, ref tekagrossweight))
+                    Mass itemGrossWeight = 0;
+                    if (beam.GetAttribute<Mass>(GrossWeightAttributeKey, ref itemGrossWeight))
                     {
-                        tekalgrossweight += tekagrossweight;  
+                        totalGrossWeight += itemGrossWeight;  
                     }   
                 }
             }
@@ -461,22 +452,22 @@ namespace BIMReview
             // not 25. Any size that was not found stays 0, so its segment reads 0.
             var profileString = string.Format("PG{0}-{1}-{2}-{3}-{4}-{5}",
                    (int)Math.Round(teklaGirderHeight, MidpointRounding.AwayFromZero),
-                   (int)Math.Round(teklatopflangethickness, MidpointRounding.AwayFromZero),
-                   (int)Math.Round(teklatopflangewidth, MidpointRounding.AwayFromZero),
-                   (int)Math.Round(teklaheight, MidpointRounding.AwayFromZero),
-                   (int)Math.Round(teklawidth, MidpointRounding.AwayFromZero),
-                   (int)Math.Round(teklawebthickness, MidpointRounding.AwayFromZero));
+                   (int)Math.Round(topFlangeThickness, MidpointRounding.AwayFromZero),
+                   (int)Math.Round(topFlangeWidth, MidpointRounding.AwayFromZero),
+                   (int)Math.Round(bottomFlangeHeight, MidpointRounding.AwayFromZero),
+                   (int)Math.Round(bottomFlangeWidth, MidpointRounding.AwayFromZero),
+                   (int)Math.Round(webThickness, MidpointRounding.AwayFromZero));
 
             // The generated profile replaces any profile value taken from the girder parts.
             completeGirderEntity.SetAttribute<string>(ProfileAttributeKey, profileString);
             
             // The summed totals are always written, even when they are 0, because no item supplied
             // a value.
-            completeGirderEntity.SetAttribute<Area>(AreaAttributeKey, teklaarea);
-            completeGirderEntity.SetAttribute<Volume>(VolumeAttributeKey, teklavolume);
-            completeGirderEntity.SetAttribute<Mass>(WeightAttributeKey, teklaweight);
-            completeGirderEntity.SetAttribute<Mass>(NetWeightAttributeKey, teklanetweight);   
-            completeGirderEntity.SetAttribute<Mass>(GrossWeightAttributeKey, tekalgrossweight);
+            completeGirderEntity.SetAttribute<Area>(AreaAttributeKey, totalArea);
+            completeGirderEntity.SetAttribute<Volume>(VolumeAttributeKey, totalVolume);
+            completeGirderEntity.SetAttribute<Mass>(WeightAttributeKey, totalWeight);
+            completeGirderEntity.SetAttribute<Mass>(NetWeightAttributeKey, totalNetWeight);   
+            completeGirderEntity.SetAttribute<Mass>(GrossWeightAttributeKey, totalGrossWeight);
             // As for assemblies, all three centre of gravity coordinates must exist before the
             // vector is written.
             if(doubleAssemblyReportPropertiesExist && doubleAssemblyReportProperties.ContainsKey(TeklaAttributes.CogXReportKey) && doubleAssemblyReportProperties.ContainsKey(TeklaAttributes.CogYReportKey) && doubleAssemblyReportProperties.ContainsKey(TeklaAttributes.CogZReportKey))
@@ -487,7 +478,7 @@ namespace BIMReview
                 completeGirderEntity.SetAttribute<Vector3>(CentreOfGravityAttributeKey, new Vector3(cogx, cogy, cogz));
             }
 
-            var assemblyPhase = new MSPhase();
+            MSPhase assemblyPhase;
             // As in the assembly mapping, a model phase overwrites the USER_PHASE name set
             // earlier. USER_PHASE is only a fallback.
             if (teklaAssembly.GetPhase(out assemblyPhase))

@@ -68,49 +68,49 @@ namespace BIMReview
             if (doubleResult && doubleReportPropertiesOut.ContainsKey(TeklaAttributes.LengthReportKey))
             {
                 struwalkerEntity.SetAttribute<Length>(LengthAttributeKey,
-                                     (Length)((double)doubleReportPropertiesOut[TeklaAttributes.LengthReportKey]));
+                                     (double)doubleReportPropertiesOut[TeklaAttributes.LengthReportKey]);
             }
 
             if (doubleResult && doubleReportPropertiesOut.ContainsKey(TeklaAttributes.GrossLengthReportKey))
             {
                 struwalkerEntity.SetAttribute<Length>(GrossLengthAttributeKey,
-                                     (Length)((double)doubleReportPropertiesOut[TeklaAttributes.GrossLengthReportKey]));
+                                     (double)doubleReportPropertiesOut[TeklaAttributes.GrossLengthReportKey]);
             }
 
             if (doubleResult && doubleReportPropertiesOut.ContainsKey(TeklaAttributes.WidthReportKey))
             {
                 struwalkerEntity.SetAttribute<Length>(WidthAttributeKey,
-                                     (Length)((double)doubleReportPropertiesOut[TeklaAttributes.WidthReportKey]));
+                                     (double)doubleReportPropertiesOut[TeklaAttributes.WidthReportKey]);
             }
 
             if (doubleResult && doubleReportPropertiesOut.ContainsKey(TeklaAttributes.HeightReportKey))
             {
                 struwalkerEntity.SetAttribute<Length>(HeightAttributeKey,
-                                     (Length)((double)doubleReportPropertiesOut[TeklaAttributes.HeightReportKey]));
+                                     (double)doubleReportPropertiesOut[TeklaAttributes.HeightReportKey]);
             }
 
             if (doubleResult && doubleReportPropertiesOut.ContainsKey(TeklaAttributes.AreaReportKey))
             {
                 struwalkerEntity.SetAttribute<Area>(AreaAttributeKey,
-                                     (Area)((double)doubleReportPropertiesOut[TeklaAttributes.AreaReportKey]));
+                                     (double)doubleReportPropertiesOut[TeklaAttributes.AreaReportKey]);
             }
 
             if (doubleResult && doubleReportPropertiesOut.ContainsKey(TeklaAttributes.VolumeReportKey))
             {
                 struwalkerEntity.SetAttribute<Volume>(VolumeAttributeKey,
-                                     (Volume)((double)doubleReportPropertiesOut[TeklaAttributes.VolumeReportKey]));
+                                     (double)doubleReportPropertiesOut[TeklaAttributes.VolumeReportKey]);
             }
 
             if (doubleResult && doubleReportPropertiesOut.ContainsKey(TeklaAttributes.WeightReportKey))
             {
                 struwalkerEntity.SetAttribute<Mass>(WeightAttributeKey,
-                                     (Mass)((double)doubleReportPropertiesOut[TeklaAttributes.WeightReportKey]));
+                                     (double)doubleReportPropertiesOut[TeklaAttributes.WeightReportKey]);
             }
 
             if (doubleResult && doubleReportPropertiesOut.ContainsKey(TeklaAttributes.GrossWeightReportKey))
             {
                 struwalkerEntity.SetAttribute<Mass>(GrossWeightAttributeKey,
-                                     (Mass)((double)doubleReportPropertiesOut[TeklaAttributes.GrossWeightReportKey]));
+                                     (double)doubleReportPropertiesOut[TeklaAttributes.GrossWeightReportKey]);
             }
 
             // The centre of gravity is set only when all three coordinates are present, never as a
@@ -127,7 +127,7 @@ namespace BIMReview
                 struwalkerEntity.SetAttribute<Vector3>(CentreOfGravityAttributeKey, new Vector3(cogX, cogY, cogZ));
             }
 
-            var tphase = new Phase();
+            Phase tphase;
             // Phase attributes are written only when the phase can be read; otherwise any earlier
             // values stay in place.
             if (teklaReinforcement.GetPhase(out tphase))
@@ -208,7 +208,7 @@ namespace BIMReview
             }
             // Size, standard, type and count come from the bolt group itself and are always
             // written, unlike the report values, which are written only when present.
-            struwalkerEntity.SetAttribute<Length>(SizeAttributeKey, (Length)teklaBoltGroup.BoltSize);
+            struwalkerEntity.SetAttribute<Length>(SizeAttributeKey, teklaBoltGroup.BoltSize);
             struwalkerEntity.SetAttribute<string>(MaterialAttributeKey, teklaBoltGroup.BoltStandard);
             struwalkerEntity.SetAttribute<string>(BoltStandardKey, teklaBoltGroup.BoltStandard);
             struwalkerEntity.SetAttribute<string>(BoltTypeKey, (teklaBoltGroup.BoltType == BoltGroup.BoltTypeEnum.BOLT_TYPE_SITE) ? "Site" : "Workshop");
@@ -217,21 +217,21 @@ namespace BIMReview
             if (doubleResult && doubleReportPropertiesOut.ContainsKey(TeklaAttributes.LengthReportKey))
             {
                 struwalkerEntity.SetAttribute<Length>(LengthAttributeKey,
-                                     (Length)((double)doubleReportPropertiesOut[TeklaAttributes.LengthReportKey]));
+                                     (double)doubleReportPropertiesOut[TeklaAttributes.LengthReportKey]);
             }
 
             if (doubleResult && doubleReportPropertiesOut.ContainsKey(TeklaAttributes.GrossLengthReportKey))
             {
                 struwalkerEntity.SetAttribute<Length>(GrossLengthAttributeKey,
-                                     (Length)((double)doubleReportPropertiesOut[TeklaAttributes.GrossLengthReportKey]));
+                                     (double)doubleReportPropertiesOut[TeklaAttributes.GrossLengthReportKey]);
             }
 
             if (doubleResult && doubleReportPropertiesOut.ContainsKey(TeklaAttributes.WeightReportKey))
             {
-                struwalkerEntity.SetAttribute<Mass>(WeightAttributeKey, (Mass)((double)doubleReportPropertiesOut[TeklaAttributes.WeightReportKey]));
+                struwalkerEntity.SetAttribute<Mass>(WeightAttributeKey, (double)doubleReportPropertiesOut[TeklaAttributes.WeightReportKey]);
             }
 
-            var tphase = new Phase();
+            Phase tphase;
             if (teklaBoltGroup.GetPhase(out tphase))
             {
                 // Lot information
@@ -269,7 +269,7 @@ namespace BIMReview
         }
 
         private void ApplyNutAttributes(BoltGroup teklaBoltGroup,
-                                        AC.Applications.StruWalker.Controls.Entity struwalkerEntity,
+                                        Entity struwalkerEntity,
                                         ArrayList nutStringProperties,
                                         ArrayList nutDoubleProperties)
         {
@@ -281,19 +281,19 @@ namespace BIMReview
 
             if (doubleResult && doubleReportPropertiesOut.ContainsKey(TeklaAttributes.NutWeightReportKey))
             {
-                struwalkerEntity.SetAttribute<Mass>(WeightAttributeKey, (Mass)((double)doubleReportPropertiesOut[TeklaAttributes.NutWeightReportKey]));
+                struwalkerEntity.SetAttribute<Mass>(WeightAttributeKey, (double)doubleReportPropertiesOut[TeklaAttributes.NutWeightReportKey]);
             }
 
             if (doubleResult && doubleReportPropertiesOut.ContainsKey(TeklaAttributes.NutInnerDiameterReportKey))
             {
-                struwalkerEntity.SetAttribute<Length>(InnerDiameterKey, (Length)((double)doubleReportPropertiesOut[TeklaAttributes.NutInnerDiameterReportKey]));
+                struwalkerEntity.SetAttribute<Length>(InnerDiameterKey, (double)doubleReportPropertiesOut[TeklaAttributes.NutInnerDiameterReportKey]);
             }
 
             Length profileLengthDiameter = Length.Zero;
 
             if (doubleResult && doubleReportPropertiesOut.ContainsKey(TeklaAttributes.NutDiameterReportKey))
             {
-                profileLengthDiameter = (Length)((double)doubleReportPropertiesOut[TeklaAttributes.NutDiameterReportKey]);
+                profileLengthDiameter = (double)doubleReportPropertiesOut[TeklaAttributes.NutDiameterReportKey];
                 struwalkerEntity.SetAttribute<Length>(ProfileDiameterAttributeKey, profileLengthDiameter);
             }
 
@@ -432,19 +432,19 @@ namespace BIMReview
 
             if (doubleResult && doubleReportPropertiesOut.ContainsKey(TeklaAttributes.WasherWeightReportKey))
             {
-                struwalkerEntity.SetAttribute<Mass>(WeightAttributeKey, (Mass)((double)doubleReportPropertiesOut[TeklaAttributes.WasherWeightReportKey]));
+                struwalkerEntity.SetAttribute<Mass>(WeightAttributeKey, (double)doubleReportPropertiesOut[TeklaAttributes.WasherWeightReportKey]);
             }
 
             if (doubleResult && doubleReportPropertiesOut.ContainsKey(TeklaAttributes.WasherInnerDiameterReportKey))
             {
-                struwalkerEntity.SetAttribute<Length>(InnerDiameterKey, (Length)((double)doubleReportPropertiesOut[TeklaAttributes.WasherInnerDiameterReportKey]));
+                struwalkerEntity.SetAttribute<Length>(InnerDiameterKey, (double)doubleReportPropertiesOut[TeklaAttributes.WasherInnerDiameterReportKey]);
             }
 
             Length profileLengthDiameter = Length.Zero;
 
             if (doubleResult && doubleReportPropertiesOut.ContainsKey(TeklaAttributes.WasherDiameterReportKey))
             {
-                profileLengthDiameter = (Length)((double)doubleReportPropertiesOut[TeklaAttributes.WasherDiameterReportKey]);
+                profileLengthDiameter = (double)doubleReportPropertiesOut[TeklaAttributes.WasherDiameterReportKey];
                 struwalkerEntity.SetAttribute<Length>(ProfileDiameterAttributeKey, profileLengthDiameter);
             }
 
@@ -583,10 +583,10 @@ namespace BIMReview
             totalVolume = 0.0;
             // Save the current TransformationPlane.
             // Boltholes are relative to the current cordinate system and this is reset when a part is selected.
-            var mCurrentTransformationPlane = teklaModel.GetWorkPlaneHandler().GetCurrentTransformationPlane();
+            var savedTransformationPlane = teklaModel.GetWorkPlaneHandler().GetCurrentTransformationPlane();
 
-            double AreaOfBoltHole = 0;
-            double VolumeOfBoltHole = 0;
+            double holeArea = 0;
+            double holeVolume = 0;
 
             // Total the area and volume of the bolt holes, skipping studs
             foreach (BoltGroup bolt in teklaPart.GetBolts())
@@ -597,34 +597,34 @@ namespace BIMReview
                     {
                         "NAME"
                     };
-                    var nhashTable = new Hashtable();
+                    var nameProperties = new Hashtable();
                     // Only NAME is requested here so that studs can be recognised and left out,
                     // because they do not make holes.
-                    bolt.GetStringReportProperties(holeProperties, ref nhashTable);
+                    bolt.GetStringReportProperties(holeProperties, ref nameProperties);
                     // When the name cannot be read the group is treated as a normal bolt rather
                     // than skipped.
-                    if (nhashTable.Count > 0)
+                    if (nameProperties.Count > 0)
                     {
-                        if (mBoltHoleManager.GetBoltType(nhashTable["NAME"].ToString()) == ScrewItemType.Stud)
+                        if (mBoltHoleManager.GetBoltType(nameProperties["NAME"].ToString()) == ScrewItemType.Stud)
                         {
                             continue;
                         }
                     }
                     // Both values are reset per group so a group whose calculation does not set
                     // them cannot reuse the previous group's figures.
-                    AreaOfBoltHole = 0;
-                    VolumeOfBoltHole = 0;
+                    holeArea = 0;
+                    holeVolume = 0;
                     int numberOfBoltHoles = NumberOfBoltHoles(teklaModel, teklaPart, bolt);
-                    CalculateSingleHoleAreaVolume(teklaModel, bolt, teklaPart, out AreaOfBoltHole, out VolumeOfBoltHole);
+                    CalculateSingleHoleAreaVolume(teklaModel, bolt, teklaPart, out holeArea, out holeVolume);
                     // For example, a 4-bolt group with 300 mm² per hole adds 1200 mm² to the
                     // total.
-                    totalArea += AreaOfBoltHole * numberOfBoltHoles;
-                    totalVolume += VolumeOfBoltHole * numberOfBoltHoles;
+                    totalArea += holeArea * numberOfBoltHoles;
+                    totalVolume += holeVolume * numberOfBoltHoles;
                 }
             }
             // This restore must stay after the loop; an exception inside the loop skips it and
             // leaves the changed plane in place.
-            teklaModel.GetWorkPlaneHandler().SetCurrentTransformationPlane(mCurrentTransformationPlane);
+            teklaModel.GetWorkPlaneHandler().SetCurrentTransformationPlane(savedTransformationPlane);
         }
 
 

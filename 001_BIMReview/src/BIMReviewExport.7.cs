@@ -12,7 +12,7 @@ namespace BIMReview
 {
     internal sealed partial class BIMReviewExport
     {
-        #region Class Masks / Coloruring
+        #region Hole counting
         /// <summary>
         /// Let's work out how many holes to create for the part based on its geometry and height and how many boltpositions are defined in the boltgroup
         /// </summary>
@@ -27,10 +27,10 @@ namespace BIMReview
             CoordinateSystem boltPlane = bolt.GetCoordinateSystem();
             CoordinateSystem sys = teklaPart.GetCoordinateSystem();
 
-            double boltRadius = bolt.CutLength / 2.0;
-            double profileRadius = 0.0;
-            teklaPart.GetReportProperty("HEIGHT", ref profileRadius);
-            profileRadius = profileRadius / 2.0;
+            double halfCutLength = bolt.CutLength / 2.0;
+            double halfHeight = 0.0;
+            teklaPart.GetReportProperty("HEIGHT", ref halfHeight);
+            halfHeight = halfHeight / 2.0;
             double flangeThickness = 0.0;
             teklaPart.GetReportProperty("PROFILE.FLANGE_THICKNESS", ref flangeThickness);
 
@@ -51,22 +51,22 @@ namespace BIMReview
 
             // The bolt segment is CutLength long and centred on the bolt origin, along the
             // direction from the bolt origin toward the part axis.
-            Point webStart = new Point(boltPlane.Origin) + boltRadius * (Point)webVector;
-            Point webEnd = new Point(boltPlane.Origin) - boltRadius * (Point)webVector;
+            Point webStart = new Point(boltPlane.Origin) + halfCutLength * (Point)webVector;
+            Point webEnd = new Point(boltPlane.Origin) - halfCutLength * (Point)webVector;
 
-            var boltLength = new LineSegment(webStart, webEnd);
+            var boltSegment = new LineSegment(webStart, webEnd);
 
             // This is half the height less one flange thickness, which is the inner face of each
             // flange. For example, height 300 and flange 10 place the test points 140 either side
             // of the web intersect.
-            System.Double distFromEdge = profileRadius - flangeThickness;
+            double distFromEdge = halfHeight - flangeThickness;
             Point testStart = new Point(webIntersect) + distFromEdge * (Point)webVector;
             Point testEnd = new Point(webIntersect) - distFromEdge * (Point)webVector;
-            double dp = Distance.PointToLineSegment(testStart, boltLength); // start position
-            double dm = Distance.PointToLineSegment(testEnd, boltLength); // end position
+            double startDistance = Distance.PointToLineSegment(testStart, boltSegment);
+            double endDistance = Distance.PointToLineSegment(testEnd, boltSegment);
 
             // For now we only consider the case below we may need more rules in the future
-            if (dp == 0.0 && dm == 0.0)
+            if (startDistance == 0.0 && endDistance == 0.0)
                 return bolt.BoltPositions.Count * 2;
 
             return bolt.BoltPositions.Count;
@@ -100,7 +100,7 @@ namespace BIMReview
             {
                 Point sp = p - 0.5 * boltDepth;
                 Point ep = p + 0.5 * boltDepth;
-                System.Collections.ArrayList intersections = solid.Intersect(sp, ep);
+                ArrayList intersections = solid.Intersect(sp, ep);
 
                 // for convex shapes like a rectangle or circle there should always
                 // only be a point at the beginnging and a point at the end, but for non-convex shapes
@@ -143,12 +143,12 @@ namespace BIMReview
             // there is a DSTV problem with this number since the geometry can be off!
             double holeHeight = GetHoleHeight(teklaModel, teklaPart, bolt);
 
-            // This is the radius squared, rounded to a whole number, not the radius. Diameter 22
+            // The radius squared is rounded to a whole number. Diameter 22
             // gives 121, and diameter 17 gives 72.25, which rounds to 72.
-            double radius = Math.Round(Math.Pow(boltGroupDiameter / 2.0, 2));
+            double radiusSquared = Math.Round(Math.Pow(boltGroupDiameter / 2.0, 2));
 
             // if all else fails, the minimum we can report for a hole is its height and depth, be aware this is causing wetted area problems in DSTV but its the best we can do
-            area = Math.PI * radius;
+            area = Math.PI * radiusSquared;
             // Volume is a plain cylinder: circle area times plate thickness at the hole.
             volume = area * holeHeight;
 
@@ -218,7 +218,7 @@ namespace BIMReview
                 {
                     Point sp = p - 0.5 * boltDepth;
                     Point ep = p + 0.5 * boltDepth;
-                    System.Collections.ArrayList intersections = solid.Intersect(sp, ep);
+                    ArrayList intersections = solid.Intersect(sp, ep);
 
                     // for convex shapes like a rectangle or circle there should always
                     // only be a point at the beginnging and a point at the end, but for non-convex shapes
@@ -246,10 +246,10 @@ namespace BIMReview
             // GetBoltGroupLocation switches to the part plane, so the caller's plane is saved here
             // and put back afterwards.
             var currentPlane = teklaModel.GetWorkPlaneHandler().GetCurrentTransformationPlane();
-            var boltXFlangeOrWeb = GetBoltGroupLocation(teklaModel, teklaPart, bolt);
+            var boltLocation = GetBoltGroupLocation(teklaModel, teklaPart, bolt);
             teklaModel.GetWorkPlaneHandler().SetCurrentTransformationPlane(currentPlane);
 
-            switch (boltXFlangeOrWeb)
+            switch (boltLocation)
             {
                 case BoltGroupLocation.BoltIsOnWeb:
                     teklaPart.GetReportProperty("PROFILE.WEB_THICKNESS", ref holeHeight);
@@ -289,8 +289,6 @@ namespace BIMReview
 
                 if (bolt.BoltPositions.Count > 0)
                 {
-                    var boltPosition = bolt.BoltPositions[0] as Point;
-
                     return BoltGroupLocation.BoltIsOnFlange;
                 }
 
@@ -305,7 +303,7 @@ namespace BIMReview
 
         private Dictionary<Identifier, int> GetPartsThatHaveSlots(BoltGroup bolt)
         {
-            var slottedPartIdentifiers = new Dictionary<Tekla.Structures.Identifier, int>();
+            var slottedPartIdentifiers = new Dictionary<Identifier, int>();
 
             // Check if any of the holes contain slotted bolts
             if (
@@ -338,21 +336,21 @@ namespace BIMReview
         public static List<Part> PartsBoltedInOrder(BoltGroup bolts)
         {
             // Get parts in the order of command line entry
-            var objects = new List<Part>();
+            var orderedParts = new List<Part>();
 
             if (bolts != null && bolts.BoltPositions.Count > 0)
             {
-                var bp = bolts.BoltPositions[0] as Point;
-                if (bp != null)
+                var firstBoltPosition = bolts.BoltPositions[0] as Point;
+                if (firstBoltPosition != null)
                 {
                     var boltCs = bolts.GetCoordinateSystem();
                     // Crossing Y with X gives the opposite of the bolt-plane normal. Half the cut
                     // length along it reaches one end of the bolt.
                     var boltVector = (0.5 * bolts.CutLength) * (Vector.Cross(boltCs.AxisY, boltCs.AxisX).GetNormal());
-                    var bpePosition = bp + boltVector;
+                    var boltEndPosition = firstBoltPosition + boltVector;
 
                     // This will be the line we use to order these bolts in parallel lines
-                    var bboltLine = new LineSegment(bp - boltVector, bpePosition);
+                    var boltLine = new LineSegment(firstBoltPosition - boltVector, boltEndPosition);
 
                     // create a list of hierarchical bolts to check each part for bolt intersection
                     Dictionary<Identifier, Part> partsToCheck = new Dictionary<Identifier, Part>();
@@ -374,20 +372,20 @@ namespace BIMReview
                     // Sorting by signed distance from the first bolt position gives the order the
                     // bolt passes through the parts.
                     var boltedParts = new SortedDictionary<double, Part>();
-                    foreach (var htPart in partsToCheck.Values)
+                    foreach (var candidatePart in partsToCheck.Values)
                     {
                         // Calculate the distantfrom the bolts first position to the parts first intersecting bolt face
-                        var intersections = htPart.GetSolid().Intersect(bboltLine);
+                        var intersections = candidatePart.GetSolid().Intersect(boltLine);
                         // Even indices are entry points. (Count + 1) / 2 still reads the last
                         // entry when the count is odd.
                         int numIntersects = (intersections.Count + 1) / 2;
                         for (int i = 0; i < numIntersects; i++)
                         {
-                            double dist = Distance.PointToPoint((Point)intersections[2 * i], bp);
+                            double dist = Distance.PointToPoint((Point)intersections[2 * i], firstBoltPosition);
                             // Negate the distance if these are not in the same direction (not very robust for every situation)
                             // This happens in cases where the first hole is past the first two parts being bolted together
                             // Example, with shims etc...
-                            Vector diff = new Vector((Point)intersections[2 * i] - bp);
+                            Vector diff = new Vector((Point)intersections[2 * i] - firstBoltPosition);
                             // A negative dot product flips the sign. Entry points on the far side
                             // of the first position then sort before it.
                             if (Vector.Dot(boltVector.GetNormal(), diff.GetNormal()) < 0)
@@ -397,7 +395,7 @@ namespace BIMReview
                             // slot.
                             if (!boltedParts.ContainsKey(dist))
                             {
-                                boltedParts.Add(dist, htPart);
+                                boltedParts.Add(dist, candidatePart);
                             }
                         }
                     }
@@ -406,21 +404,21 @@ namespace BIMReview
                     {
                         // Distinct keeps the first occurrence, so a part entered several times is
                         // placed by its nearest entry.
-                        objects = boltedParts.Values.Distinct().ToList();
+                        orderedParts = boltedParts.Values.Distinct().ToList();
                     }
                 }
             }
 
-            return objects;
+            return orderedParts;
         }
 
         public bool GetSlotDimensions(BoltGroup bolt, Dictionary<Identifier, int> slottedPartIdentifiers, Part teklaPart, out double dimensionX, out double dimensionY)
         {
-            int iPart = 0;
+            int partIndex = 0;
 
             // Parts without slots, near-zero slot sizes, or oversized holes report 1 × 1 and
             // false. Those dimensions then fall to the both-axes case below.
-            if (!slottedPartIdentifiers.TryGetValue(teklaPart.Identifier, out iPart) ||
+            if (!slottedPartIdentifiers.TryGetValue(teklaPart.Identifier, out partIndex) ||
                     (bolt.SlottedHoleX < 0.001 && bolt.SlottedHoleY < 0.001 || bolt.HoleType == BoltGroup.BoltHoleTypeEnum.HOLE_TYPE_OVERSIZED))
             {
                 dimensionX = 1;
@@ -437,7 +435,7 @@ namespace BIMReview
 
             // Indices count from zero, so the first part in bolting order is even. EVEN rotation
             // swaps X and Y on parts 0, 2 and 4, and ODD rotation swaps them on parts 1 and 3.
-            if ((iPart & 1) == 0)
+            if ((partIndex & 1) == 0)
             {
                 if (bolt.RotateSlots == BoltGroup.BoltRotateSlotsEnum.BOLT_ROTATE_SLOTS_EVEN)
                 {
@@ -469,8 +467,8 @@ namespace BIMReview
         /// <param name="volume"></param>
         private void SlottedBoltAreaVolume(BoltGroup bolt, Dictionary<Identifier, int> slottedPartIdentifiers, Part teklaPart, double holeHeight, double boltGroupDiameter, out double area, out double volume)
         {
-            double radius = Math.Round(Math.Pow(boltGroupDiameter / 2.0, 2));
-            area = Math.PI * radius;
+            double radiusSquared = Math.Round(Math.Pow(boltGroupDiameter / 2.0, 2));
+            area = Math.PI * radiusSquared;
 
             double slotDimensionX = 0.0;
             double slotDimensionY = 0.0;
@@ -478,30 +476,29 @@ namespace BIMReview
             // The returned flag is ignored. The dimensions are used either way.
             GetSlotDimensions(bolt, slottedPartIdentifiers, teklaPart, out slotDimensionX, out slotDimensionY);
 
-            var slotdirection = SlottedDirectionType(slotDimensionX, slotDimensionY);
-            switch (slotdirection)
+            switch (SlottedDirectionType(slotDimensionX, slotDimensionY))
             {
                 case SlotDirection.SlotOnBothAxes:
-                    // 2. If the part has a slotted hole on both axes
-                    System.Double tolerance = Math.Round(Math.Pow(boltGroupDiameter / 2.0, 2));
-                    System.Double widthSlot = slotDimensionX + boltGroupDiameter;
-                    System.Double heightSlot = slotDimensionY + boltGroupDiameter;
+                    // If the part has a slotted hole on both axes
+                    double cornerRadiusSquared = Math.Round(Math.Pow(boltGroupDiameter / 2.0, 2));
+                    double widthSlot = slotDimensionX + boltGroupDiameter;
+                    double heightSlot = slotDimensionY + boltGroupDiameter;
 
                     // The rectangle of the slot plus the diameter, minus the four square corners
                     // that rounded ends remove, which is (4 − π)r². For X 20, Y 10 and diameter 22
                     // this gives 42 × 32 − 0.858 × 121 ≈ 1240.1.
-                    area = (widthSlot * heightSlot) - (4.0 - Math.PI) * tolerance;
+                    area = (widthSlot * heightSlot) - (4.0 - Math.PI) * cornerRadiusSquared;
                     volume = area * holeHeight;
 
                     // One straight side along each axis; the wall has two of each.
-                    double lrect = slotDimensionX + slotDimensionY;
+                    double straightSidesLength = slotDimensionX + slotDimensionY;
 
                     // then account for the hole
-                    area = (area * 2.0) - ((Math.PI * boltGroupDiameter) + (lrect * 2.0)) * holeHeight;
+                    area = (area * 2.0) - ((Math.PI * boltGroupDiameter) + (straightSidesLength * 2.0)) * holeHeight;
                     break;
                 case SlotDirection.SlotOnXAxis:
                 default:
-                    // 3. If the part has a slotted hole only on the x-axis
+                    // If the part has a slotted hole only on the x-axis
                     area = area + slotDimensionX * boltGroupDiameter;
                     volume = area * holeHeight;
 
@@ -509,7 +506,7 @@ namespace BIMReview
                     area = (area * 2.0) - ((Math.PI * boltGroupDiameter) + (slotDimensionX * 2.0)) * holeHeight;
                     break;
                 case SlotDirection.SlotOnYAxis:
-                    // 4. If the part has a slotted hole only on the y-axis
+                    // If the part has a slotted hole only on the y-axis
                     area = area + slotDimensionY * boltGroupDiameter;
                     volume = area * holeHeight;
 
