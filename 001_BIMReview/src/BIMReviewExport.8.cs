@@ -34,42 +34,42 @@ namespace BIMReview
     {
         #region Methods
 
-        private void AttachAdditionalDrawings(Model teklaModel, AC.Applications.StruWalker.Controls.StruWalkerModel struwalkerModel, string drawingsFolderPath)
+        private void AttachAdditionalDrawings(Model teklaModel, StruWalkerModel struwalkerModel, string drawingsFolderPath)
         {
             // SelectInstances is turned off so that enumerating drawings does not load each
             // drawing's content, which is only needed for names and identifiers here.
-            DrawingEnumerator Drawings = new DrawingHandler().GetDrawings();
-            Drawings.SelectInstances = false;
+            DrawingEnumerator drawings = new DrawingHandler().GetDrawings();
+            drawings.SelectInstances = false;
 
-            string drawingMultiPartDrawingFilename = null;
-            string drawingPartDrawingFilename = null;
+            string multiDrawingNameTemplate = null;
+            string gaDrawingNameTemplate = null;
             // The plot file name templates come from the advanced options; when a template is
             // blank, drawings of that kind are never attached.
-            Tekla.Structures.TeklaStructuresSettings.GetAdvancedOption("XS_DRAWING_PLOT_FILE_NAME_M", ref drawingMultiPartDrawingFilename);
-            Tekla.Structures.TeklaStructuresSettings.GetAdvancedOption("XS_DRAWING_PLOT_FILE_NAME_G", ref drawingPartDrawingFilename);
+            Tekla.Structures.TeklaStructuresSettings.GetAdvancedOption("XS_DRAWING_PLOT_FILE_NAME_M", ref multiDrawingNameTemplate);
+            Tekla.Structures.TeklaStructuresSettings.GetAdvancedOption("XS_DRAWING_PLOT_FILE_NAME_G", ref gaDrawingNameTemplate);
 
             string name = null;
             AC.Applications.StruWalker.Controls.DrawingFile.DrawingType drawingType = 0;
-            while (Drawings.MoveNext())
+            while (drawings.MoveNext())
             {
                 // Both values are reset on each pass so that a name from the previous drawing
                 // cannot carry over to a drawing that matches neither type.
                 name = null;
                 drawingType = 0;
 
-                Drawing d = Drawings.Current;
+                Drawing d = drawings.Current;
 
-                GADrawing gad = d as Tekla.Structures.Drawing.GADrawing;
-                if (mIncludeGAs && gad != null && !string.IsNullOrWhiteSpace(drawingPartDrawingFilename))
+                GADrawing gad = d as GADrawing;
+                if (mIncludeGAs && gad != null && !string.IsNullOrWhiteSpace(gaDrawingNameTemplate))
                 {
-                    name = GetDrawingPlotFileName(gad, drawingPartDrawingFilename);
+                    name = GetDrawingPlotFileName(gad, gaDrawingNameTemplate);
                     drawingType = AC.Applications.StruWalker.Controls.DrawingFile.DrawingType.GeneralArrangement;
                 }
 
-                MultiDrawing multid = d as Tekla.Structures.Drawing.MultiDrawing;
-                if (mIncludeMultis && multid != null && !string.IsNullOrWhiteSpace(drawingMultiPartDrawingFilename))
+                MultiDrawing multiDrawing = d as MultiDrawing;
+                if (mIncludeMultis && multiDrawing != null && !string.IsNullOrWhiteSpace(multiDrawingNameTemplate))
                 {
-                    name = GetDrawingPlotFileName(multid, drawingMultiPartDrawingFilename);
+                    name = GetDrawingPlotFileName(multiDrawing, multiDrawingNameTemplate);
                     drawingType = AC.Applications.StruWalker.Controls.DrawingFile.DrawingType.Multi;
                 }
 
@@ -88,12 +88,12 @@ namespace BIMReview
                     {
                         string homePosition = null;
                         bool isHomePositionValid = false;
-                        if (multid != null)
+                        if (multiDrawing != null)
                         {
                             // The text before the first '.' of the multi drawing name is taken as
                             // the position key; for "A12.1" this is "A12". Assemblies are linked
                             // only when PositionAssemblyMap has that key.
-                            homePosition = multid.Name.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault();
+                            homePosition = multiDrawing.Name.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault();
                             if (homePosition != null)
                             {
                                 isHomePositionValid = PositionAssemblyMap.ContainsKey(homePosition);
@@ -183,7 +183,7 @@ namespace BIMReview
                 }
             }
         }
-        internal string GetDrawingPlotFileName(Tekla.Structures.Drawing.Drawing drawing, string drawingTemplate)
+        internal string GetDrawingPlotFileName(Drawing drawing, string drawingTemplate)
         {
             DrawingHandler drawingHandler = new DrawingHandler();
 
@@ -195,11 +195,10 @@ namespace BIMReview
             // report and user-property calls can be made against the drawing's ID.
             Beam dummyObject = new Beam();
             dummyObject.Identifier = id;
-            Beam bm = dummyObject;
 
             // Clones the shared template name list so that names added for this template never
             // build up in DrawingTemplateNames across calls.
-            ArrayList temp = (ArrayList)DrawingTemplateNames.Clone();
+            ArrayList templatePropertyNames = (ArrayList)DrawingTemplateNames.Clone();
 
             // Captures the text between a colon and the next '%', so a placeholder written as
             // "%PREFIX:NAME%" yields "NAME"; each capture is then queried both as given and under
@@ -208,23 +207,21 @@ namespace BIMReview
             MatchCollection matches = regEx.Matches(drawingTemplate);
             foreach (Match m in matches)
             {
-                temp.Add(m.Value);
-                temp.Add("DRAWING.USERDEFINED." + m.Value);
+                templatePropertyNames.Add(m.Value);
+                templatePropertyNames.Add("DRAWING.USERDEFINED." + m.Value);
             }
 
             Hashtable propertyTable = new Hashtable();
             // User properties go in first; string and integer report properties then fill the same
-            // table under the names collected in temp.
-            bm.GetAllUserProperties(ref propertyTable);
-            bm.GetStringReportProperties(temp, ref propertyTable);
-            bm.GetIntegerReportProperties(temp, ref propertyTable);
+            // table under the names collected in templatePropertyNames.
+            dummyObject.GetAllUserProperties(ref propertyTable);
+            dummyObject.GetStringReportProperties(templatePropertyNames, ref propertyTable);
+            dummyObject.GetIntegerReportProperties(templatePropertyNames, ref propertyTable);
 
-            drawingTemplate = GetDrawingPlotFileName(drawingTemplate, temp, propertyTable);
-
-            return drawingTemplate;
+            return GetDrawingPlotFileName(drawingTemplate, templatePropertyNames, propertyTable);
         }
 
-        private bool CreateandAttachCamFiles(Model teklaModel, StruWalkerModel struwalkerModel, bool selectedObjectsOnly, string camfolderPath, ILogger logger)
+        private bool CreateAndAttachCamFiles(Model teklaModel, StruWalkerModel struwalkerModel, bool selectedObjectsOnly, string camfolderPath, ILogger logger)
         {
             bool success = true;
             DirectoryInfo camFolderInfo = null;
@@ -281,7 +278,7 @@ namespace BIMReview
 
                 logger.LogMessage("NC File Folder Resolved As: \"" + camFolderInfo.FullName + "\"", LogMessageType.Info);
 
-                List<Tuple<string, string>> conflictingPartNameStartList = new List<Tuple<string, string>>();
+                List<Tuple<string, string>> conflictingPartNameList = new List<Tuple<string, string>>();
                 List<string> missingPartNameList = new List<string>();
 
                 // Every position starts out as missing and is removed once a file name matches it
@@ -294,8 +291,8 @@ namespace BIMReview
                 List<Tuple<int, FileInfo>> usedFileInfoList = new List<Tuple<int, FileInfo>>();
                 List<Tuple<int, FileInfo>> unusedFileInfoList = new List<Tuple<int, FileInfo>>();
 
-                List<FileInfo> finalList = camFolderInfo.GetFiles("*.nc*", SearchOption.AllDirectories).ToList();
-                foreach (FileInfo fInfo in finalList)
+                List<FileInfo> ncFiles = camFolderInfo.GetFiles("*.nc*", SearchOption.AllDirectories).ToList();
+                foreach (FileInfo fInfo in ncFiles)
                 {
                     int instancesOfFile = 0;
                     // The out-of-date mark is stripped from the name before lookup, so a stale
@@ -348,24 +345,24 @@ namespace BIMReview
                 {
                     foreach (string missingPartName in missingPartNameList)
                     {
-                        string MissingPartNameLower = missingPartName.ToLower();
-                        foreach (FileInfo fInfo in finalList)
+                        string missingPartNameLower = missingPartName.ToLower();
+                        foreach (FileInfo fInfo in ncFiles)
                         {
                             string fileName = RemoveOutOfDateMarkSuffix(Path.GetFileNameWithoutExtension(fInfo.FullName));
-                            if (MissingPartNameLower.CompareTo(fileName.ToLower()) == 0)
+                            if (missingPartNameLower.CompareTo(fileName.ToLower()) == 0)
                             {
-                                conflictingPartNameStartList.Add(new Tuple<string, string>(missingPartName, fileName));
+                                conflictingPartNameList.Add(new Tuple<string, string>(missingPartName, fileName));
                                 break;
                             }
                         }
                     }
 
-                    if (conflictingPartNameStartList.Count > 0)
+                    if (conflictingPartNameList.Count > 0)
                     {
                         logger.LogMessage("", LogMessageType.Info);
                         logger.LogMessage("CONFLICTING NC FILES (CASE INSENSITIVE):", LogMessageType.Info);
                         logger.LogMessage("(e.g. 'p10' and 'P10' are conflicting filenames):", LogMessageType.Info);
-                        foreach (Tuple<string, string> conflictTuple in conflictingPartNameStartList)
+                        foreach (Tuple<string, string> conflictTuple in conflictingPartNameList)
                         {
                             string missingPartName = conflictTuple.Item1;
                             string conflictName = conflictTuple.Item2;
@@ -458,7 +455,7 @@ namespace BIMReview
 
                 if (unusedFileInfoList.Count > 0
                     || missingPartNameList.Count > 0
-                    || conflictingPartNameStartList.Count > 0)
+                    || conflictingPartNameList.Count > 0)
                 {
                     // warningMessage is built with separators placed only between non-empty
                     // sections.
@@ -471,16 +468,16 @@ namespace BIMReview
                             warningMessage += string.Format(BIMReviewStrings.MissingNCFilesSingleCaption, missingName) + Environment.NewLine;
                         }
 
-                        if (unusedFileInfoList.Count > 0 || conflictingPartNameStartList.Count > 0)
+                        if (unusedFileInfoList.Count > 0 || conflictingPartNameList.Count > 0)
                         {
                             warningMessage += msWarningMessageSeperator + Environment.NewLine;
                         }
                     }
 
-                    if (conflictingPartNameStartList.Count > 0)
+                    if (conflictingPartNameList.Count > 0)
                     {
                         warningMessage += BIMReviewStrings.MissingNCFilesConflictCaption + Environment.NewLine;
-                        foreach (Tuple<string, string> conflictTuple in conflictingPartNameStartList)
+                        foreach (Tuple<string, string> conflictTuple in conflictingPartNameList)
                         {
                             string missingPartName = conflictTuple.Item1;
                             string conflictName = conflictTuple.Item2;

@@ -58,24 +58,24 @@ namespace BIMReview
                                     // 2024 at 08:30:00. A date with no time part leaves one
                                     // element, so reading index 1 throws. The result carries no
                                     // time zone, and a trailing Z would fail the conversion.
-                                    var startString = line.Split(':')[1].Split(new char[] { 'T' }, StringSplitOptions.RemoveEmptyEntries);
-                                    int startYear = Convert.ToInt32(startString[0].Substring(0, 4));
-                                    int startMonth = Convert.ToInt32(startString[0].Substring(4, 2));
-                                    int startDay = Convert.ToInt32(startString[0].Substring(6, 2));
-                                    int startHour = Convert.ToInt32(startString[1].Substring(0, 2));
-                                    int startMinute = Convert.ToInt32(startString[1].Substring(2, 2));
-                                    int startSecond = Convert.ToInt32(startString[1].Substring(4, 2));
+                                    var startParts = line.Split(':')[1].Split(new char[] { 'T' }, StringSplitOptions.RemoveEmptyEntries);
+                                    int startYear = Convert.ToInt32(startParts[0].Substring(0, 4));
+                                    int startMonth = Convert.ToInt32(startParts[0].Substring(4, 2));
+                                    int startDay = Convert.ToInt32(startParts[0].Substring(6, 2));
+                                    int startHour = Convert.ToInt32(startParts[1].Substring(0, 2));
+                                    int startMinute = Convert.ToInt32(startParts[1].Substring(2, 2));
+                                    int startSecond = Convert.ToInt32(startParts[1].Substring(4, 2));
                                     start = new DateTime(startYear, startMonth, startDay, startHour, startMinute, startSecond);
                                 }
                                 else if (line.StartsWith("DTEND:"))
                                 {
-                                    var endString = line.Split(':')[1].Split(new char[] { 'T' }, StringSplitOptions.RemoveEmptyEntries);
-                                    int endYear = Convert.ToInt32(endString[0].Substring(0, 4));
-                                    int endMonth = Convert.ToInt32(endString[0].Substring(4, 2));
-                                    int endDay = Convert.ToInt32(endString[0].Substring(6, 2));
-                                    int endHour = Convert.ToInt32(endString[1].Substring(0, 2));
-                                    int endMinute = Convert.ToInt32(endString[1].Substring(2, 2));
-                                    int endSecond = Convert.ToInt32(endString[1].Substring(4, 2));
+                                    var endParts = line.Split(':')[1].Split(new char[] { 'T' }, StringSplitOptions.RemoveEmptyEntries);
+                                    int endYear = Convert.ToInt32(endParts[0].Substring(0, 4));
+                                    int endMonth = Convert.ToInt32(endParts[0].Substring(4, 2));
+                                    int endDay = Convert.ToInt32(endParts[0].Substring(6, 2));
+                                    int endHour = Convert.ToInt32(endParts[1].Substring(0, 2));
+                                    int endMinute = Convert.ToInt32(endParts[1].Substring(2, 2));
+                                    int endSecond = Convert.ToInt32(endParts[1].Substring(4, 2));
                                     end = new DateTime(endYear, endMonth, endDay, endHour, endMinute, endSecond);
                                 }
                                 else if (line.StartsWith("SUMMARY:"))

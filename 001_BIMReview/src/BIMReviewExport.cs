@@ -518,7 +518,7 @@ namespace BIMReview
                 {
                     // A failure in CAM export makes the overall result false but does not skip the
                     // steps after it.
-                    success &= CreateandAttachCamFiles(model, struwalkerFile.Models.First(), (int)options["selected_parts_only"] > 0,
+                    success &= CreateAndAttachCamFiles(model, struwalkerFile.Models.First(), (int)options["selected_parts_only"] > 0,
                         options["cam_file_folder"].ToString(), fileLogger);
                 }
 

@@ -168,10 +168,10 @@ namespace BIMReview
                     exportObject.CreateBIMReviewModel(data);
                 }
             }
-            catch (Exception Exc)
+            catch (Exception ex)
             {
                 // Any exception is shown to the user rather than passed back to the host.
-                System.Windows.Forms.MessageBox.Show(Exc.ToString());
+                System.Windows.Forms.MessageBox.Show(ex.ToString());
             }
             // The method returns true even after an error, so the host always sees the run as
             // completed.

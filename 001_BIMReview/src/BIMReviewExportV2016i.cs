@@ -90,14 +90,14 @@ namespace BIMReview
                 // only runs for the parts kept here, holes in an already-processed PartToBoltTo or
                 // other part do not count toward the grip extents.
                 if (teklaBoltGroup.PartToBoltTo != null &&
-                    !mPartMap.TryGetValue(teklaBoltGroup.PartToBoltTo.Identifier.GUID, out Entity dummy))
+                    !mPartMap.TryGetValue(teklaBoltGroup.PartToBoltTo.Identifier.GUID, out _))
                 {
                     partsToBeBolted.Add(teklaBoltGroup.PartToBoltTo);
                 }
                 foreach (Part otherPart in teklaBoltGroup.OtherPartsToBolt)
                 {
                     if (otherPart != null &&
-                        !mPartMap.TryGetValue(otherPart.Identifier.GUID, out Entity dummy2))
+                        !mPartMap.TryGetValue(otherPart.Identifier.GUID, out _))
                     {
                         partsToBeBolted.Add(otherPart);
                     }
@@ -183,10 +183,10 @@ namespace BIMReview
                         mBoltHoleManager.GetNutParameters(nutType, diameter, out nutWidth, out nutDepth, out nutDia2);
                     }
 
-                    Entity boltEntity = null;
+                    Entity partToBoltToEntity = null;
                     if (teklaBoltGroup.PartToBoltTo != null)
                     {
-                        mPartMap.TryGetValue(teklaBoltGroup.PartToBoltTo.Identifier.GUID, out boltEntity);
+                        mPartMap.TryGetValue(teklaBoltGroup.PartToBoltTo.Identifier.GUID, out partToBoltToEntity);
                     }
                     bool setBolt = false;
                     string boltSet = string.Empty;
@@ -199,41 +199,41 @@ namespace BIMReview
                     // the values from the last compared set that had the same standard.
                     if (BoltSets.Count > 0)
                     {
-                        Hashtable sp = new Hashtable();
-                        if (teklaBoltGroup.GetStringReportProperties(TeklaAttributes.BoltSetStringReportProperties, ref sp))
+                        Hashtable boltSetProperties = new Hashtable();
+                        if (teklaBoltGroup.GetStringReportProperties(TeklaAttributes.BoltSetStringReportProperties, ref boltSetProperties))
                         {
                             foreach (KeyValuePair<string, Tuple<string, string, string>> pair in BoltSets)
                             {
                                 bool standardEqual = false;
                                 bool washerEqual = false;
                                 bool nutEqual = false;
-                                if (Convert.ToString(sp[TeklaAttributes.BoltStandardReportKey]) == pair.Value.Item1)
+                                if (Convert.ToString(boltSetProperties[TeklaAttributes.BoltStandardReportKey]) == pair.Value.Item1)
                                 {
                                     standardEqual = true;
                                     // Washer slots are tried in order 1, 2, 3, and only slots that
                                     // are enabled on the group can match, so the first enabled
                                     // slot with the set's washer type is chosen.
-                                    if (Convert.ToString(sp[TeklaAttributes.WasherTypeReportKey]) == pair.Value.Item2 && teklaBoltGroup.Washer1)
+                                    if (Convert.ToString(boltSetProperties[TeklaAttributes.WasherTypeReportKey]) == pair.Value.Item2 && teklaBoltGroup.Washer1)
                                     {
                                         washerNumber = 1;
                                         washerEqual = true;
                                     }
-                                    else if (Convert.ToString(sp[TeklaAttributes.WasherTwoTypeReportKey]) == pair.Value.Item2 && teklaBoltGroup.Washer2)
+                                    else if (Convert.ToString(boltSetProperties[TeklaAttributes.WasherTwoTypeReportKey]) == pair.Value.Item2 && teklaBoltGroup.Washer2)
                                     {
                                         washerNumber = 2;
                                         washerEqual = true;
                                     }
-                                    else if (Convert.ToString(sp[TeklaAttributes.WasherThreeTypeReportKey]) == pair.Value.Item2 && teklaBoltGroup.Washer3)
+                                    else if (Convert.ToString(boltSetProperties[TeklaAttributes.WasherThreeTypeReportKey]) == pair.Value.Item2 && teklaBoltGroup.Washer3)
                                     {
                                         washerNumber = 3;
                                         washerEqual = true;
                                     }
-                                    if (Convert.ToString(sp[TeklaAttributes.NutTypeReportKey]) == pair.Value.Item3 && teklaBoltGroup.Nut1)
+                                    if (Convert.ToString(boltSetProperties[TeklaAttributes.NutTypeReportKey]) == pair.Value.Item3 && teklaBoltGroup.Nut1)
                                     {
                                         nutNumber = 1;
                                         nutEqual = true;
                                     }
-                                    else if (Convert.ToString(sp[TeklaAttributes.NutTwoTypeReportKey]) == pair.Value.Item3 && teklaBoltGroup.Nut2)
+                                    else if (Convert.ToString(boltSetProperties[TeklaAttributes.NutTwoTypeReportKey]) == pair.Value.Item3 && teklaBoltGroup.Nut2)
                                     {
                                         nutNumber = 2;
                                         nutEqual = true;
@@ -451,15 +451,15 @@ namespace BIMReview
                     }
                     // The bolt entity joins the assembly of the part it bolts to, and only when
                     // that part has already been mapped.
-                    ApplyAttributes(teklaBoltGroup, boltCompleteEntity, boltEntity == null ? null : boltEntity.ParentAssembly, true, setBolt);
-                    if (boltEntity != null && boltEntity.ParentAssembly != null)
+                    ApplyAttributes(teklaBoltGroup, boltCompleteEntity, partToBoltToEntity == null ? null : partToBoltToEntity.ParentAssembly, true, setBolt);
+                    if (partToBoltToEntity != null && partToBoltToEntity.ParentAssembly != null)
                     {
-                        object boltParentHide = null;
-                        if (boltEntity.ParentAssembly.GetAttribute<object>(MarkAttributeKey, ref boltParentHide))
+                        object parentAssemblyMark = null;
+                        if (partToBoltToEntity.ParentAssembly.GetAttribute<object>(MarkAttributeKey, ref parentAssemblyMark))
                         {
-                            boltCompleteEntity.SetAttribute<object>(AssemblyNumberAttributeKey, boltParentHide);
+                            boltCompleteEntity.SetAttribute<object>(AssemblyNumberAttributeKey, parentAssemblyMark);
                         }
-                        boltEntity.ParentAssembly.AddEntity(boltCompleteEntity);
+                        partToBoltToEntity.ParentAssembly.AddEntity(boltCompleteEntity);
                     }
                     struwalkerModel.AddEntity(boltCompleteEntity);
 
@@ -475,16 +475,16 @@ namespace BIMReview
                         {
                             mUserAttributeLogic.ApplyReportProperties(teklaBoltGroup, washer1Entity, struwalkerModel);
                         }
-                        ApplyAttributes(teklaBoltGroup, washer1Entity, boltEntity == null ? null : boltEntity.ParentAssembly, false, false);
+                        ApplyAttributes(teklaBoltGroup, washer1Entity, partToBoltToEntity == null ? null : partToBoltToEntity.ParentAssembly, false, false);
                         ApplyWasherAttributes(teklaBoltGroup, washer1Entity, TeklaAttributes.WasherStringReportProperties, TeklaAttributes.WasherDoubleReportProperties);
-                        if (boltEntity != null && boltEntity.ParentAssembly != null)
+                        if (partToBoltToEntity != null && partToBoltToEntity.ParentAssembly != null)
                         {
-                            object boltParentHide = null;
-                            if (boltEntity.ParentAssembly.GetAttribute<object>(MarkAttributeKey, ref boltParentHide))
+                            object parentAssemblyMark = null;
+                            if (partToBoltToEntity.ParentAssembly.GetAttribute<object>(MarkAttributeKey, ref parentAssemblyMark))
                             {
-                                washer1Entity.SetAttribute<object>(AssemblyNumberAttributeKey, boltParentHide);
+                                washer1Entity.SetAttribute<object>(AssemblyNumberAttributeKey, parentAssemblyMark);
                             }
-                            boltEntity.ParentAssembly.AddEntity(washer1Entity);
+                            partToBoltToEntity.ParentAssembly.AddEntity(washer1Entity);
                         }
                         // Split washers and nuts are made children of the complete bolt entity and
                         // are also added to the same assembly.
@@ -504,18 +504,18 @@ namespace BIMReview
                         {
                             mUserAttributeLogic.ApplyReportProperties(teklaBoltGroup, washer2Entity, struwalkerModel);
                         }
-                        ApplyAttributes(teklaBoltGroup, washer2Entity, boltEntity == null ? null : boltEntity.ParentAssembly, false, false);
+                        ApplyAttributes(teklaBoltGroup, washer2Entity, partToBoltToEntity == null ? null : partToBoltToEntity.ParentAssembly, false, false);
                         // Each washer or nut slot reads its own string report list, so the
                         // exported attributes describe that slot's type.
                         ApplyWasherAttributes(teklaBoltGroup, washer2Entity, TeklaAttributes.WasherTwoStringReportProperties, TeklaAttributes.WasherDoubleReportProperties);
-                        if (boltEntity != null && boltEntity.ParentAssembly != null)
+                        if (partToBoltToEntity != null && partToBoltToEntity.ParentAssembly != null)
                         {
-                            object boltParentHide = null;
-                            if (boltEntity.ParentAssembly.GetAttribute<object>(MarkAttributeKey, ref boltParentHide))
+                            object parentAssemblyMark = null;
+                            if (partToBoltToEntity.ParentAssembly.GetAttribute<object>(MarkAttributeKey, ref parentAssemblyMark))
                             {
-                                washer2Entity.SetAttribute<object>(AssemblyNumberAttributeKey, boltParentHide);
+                                washer2Entity.SetAttribute<object>(AssemblyNumberAttributeKey, parentAssemblyMark);
                             }
-                            boltEntity.ParentAssembly.AddEntity(washer2Entity);
+                            partToBoltToEntity.ParentAssembly.AddEntity(washer2Entity);
                         }
                         washer2Entity.ParentEntity = boltCompleteEntity;
                         struwalkerModel.AddEntity(washer2Entity);
@@ -533,16 +533,16 @@ namespace BIMReview
                         {
                             mUserAttributeLogic.ApplyReportProperties(teklaBoltGroup, washer3Entity, struwalkerModel);
                         }
-                        ApplyAttributes(teklaBoltGroup, washer3Entity, boltEntity == null ? null : boltEntity.ParentAssembly, false, false);
+                        ApplyAttributes(teklaBoltGroup, washer3Entity, partToBoltToEntity == null ? null : partToBoltToEntity.ParentAssembly, false, false);
                         ApplyWasherAttributes(teklaBoltGroup, washer3Entity, TeklaAttributes.WasherThreeStringReportProperties, TeklaAttributes.WasherDoubleReportProperties);
-                        if (boltEntity != null && boltEntity.ParentAssembly != null)
+                        if (partToBoltToEntity != null && partToBoltToEntity.ParentAssembly != null)
                         {
-                            object boltParentHide = null;
-                            if (boltEntity.ParentAssembly.GetAttribute<object>(MarkAttributeKey, ref boltParentHide))
+                            object parentAssemblyMark = null;
+                            if (partToBoltToEntity.ParentAssembly.GetAttribute<object>(MarkAttributeKey, ref parentAssemblyMark))
                             {
-                                washer3Entity.SetAttribute<object>(AssemblyNumberAttributeKey, boltParentHide);
+                                washer3Entity.SetAttribute<object>(AssemblyNumberAttributeKey, parentAssemblyMark);
                             }
-                            boltEntity.ParentAssembly.AddEntity(washer3Entity);
+                            partToBoltToEntity.ParentAssembly.AddEntity(washer3Entity);
                         }
                         washer3Entity.ParentEntity = boltCompleteEntity;
                         struwalkerModel.AddEntity(washer3Entity);
@@ -560,16 +560,16 @@ namespace BIMReview
                         {
                             mUserAttributeLogic.ApplyReportProperties(teklaBoltGroup, nut1Entity, struwalkerModel);
                         }
-                        ApplyAttributes(teklaBoltGroup, nut1Entity, boltEntity == null ? null : boltEntity.ParentAssembly, false, false);
+                        ApplyAttributes(teklaBoltGroup, nut1Entity, partToBoltToEntity == null ? null : partToBoltToEntity.ParentAssembly, false, false);
                         ApplyNutAttributes(teklaBoltGroup, nut1Entity, TeklaAttributes.NutStringReportProperties, TeklaAttributes.NutDoubleReportProperties);
-                        if (boltEntity != null && boltEntity.ParentAssembly != null)
+                        if (partToBoltToEntity != null && partToBoltToEntity.ParentAssembly != null)
                         {
-                            object boltParentHide = null;
-                            if (boltEntity.ParentAssembly.GetAttribute<object>(MarkAttributeKey, ref boltParentHide))
+                            object parentAssemblyMark = null;
+                            if (partToBoltToEntity.ParentAssembly.GetAttribute<object>(MarkAttributeKey, ref parentAssemblyMark))
                             {
-                                nut1Entity.SetAttribute<object>(AssemblyNumberAttributeKey, boltParentHide);
+                                nut1Entity.SetAttribute<object>(AssemblyNumberAttributeKey, parentAssemblyMark);
                             }
-                            boltEntity.ParentAssembly.AddEntity(nut1Entity);
+                            partToBoltToEntity.ParentAssembly.AddEntity(nut1Entity);
                         }
                         nut1Entity.ParentEntity = boltCompleteEntity;
                         struwalkerModel.AddEntity(nut1Entity);
@@ -587,16 +587,16 @@ namespace BIMReview
                         {
                             mUserAttributeLogic.ApplyReportProperties(teklaBoltGroup, nut2Entity, struwalkerModel);
                         }
-                        ApplyAttributes(teklaBoltGroup, nut2Entity, boltEntity == null ? null : boltEntity.ParentAssembly, false, false);
+                        ApplyAttributes(teklaBoltGroup, nut2Entity, partToBoltToEntity == null ? null : partToBoltToEntity.ParentAssembly, false, false);
                         ApplyNutAttributes(teklaBoltGroup, nut2Entity, TeklaAttributes.NutTwoStringReportProperties, TeklaAttributes.NutDoubleReportProperties);
-                        if (boltEntity != null && boltEntity.ParentAssembly != null)
+                        if (partToBoltToEntity != null && partToBoltToEntity.ParentAssembly != null)
                         {
-                            object boltParentHide = null;
-                            if (boltEntity.ParentAssembly.GetAttribute<object>(MarkAttributeKey, ref boltParentHide))
+                            object parentAssemblyMark = null;
+                            if (partToBoltToEntity.ParentAssembly.GetAttribute<object>(MarkAttributeKey, ref parentAssemblyMark))
                             {
-                                nut2Entity.SetAttribute<object>(AssemblyNumberAttributeKey, boltParentHide);
+                                nut2Entity.SetAttribute<object>(AssemblyNumberAttributeKey, parentAssemblyMark);
                             }
-                            boltEntity.ParentAssembly.AddEntity(nut2Entity);
+                            partToBoltToEntity.ParentAssembly.AddEntity(nut2Entity);
                         }
                         nut2Entity.ParentEntity = boltCompleteEntity;
                         struwalkerModel.AddEntity(nut2Entity);

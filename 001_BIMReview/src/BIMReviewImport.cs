@@ -36,7 +36,7 @@ namespace BIMReview
         static readonly string PhaseNameAttributeKey = "Phase Name";
         static readonly string LotNumberAttributeKey = "Lot Number";
         static readonly string LotNameAttributeKey = "Lot Name";
-        static readonly string IdentifierAttributeKey = "GUID";
+        static readonly string UniqueIdentifierAttributeKey = "GUID";
 
         #endregion
 
@@ -68,18 +68,18 @@ namespace BIMReview
         /// </summary>
         private void LoadAssembly(string assemblyFolder, string assemblyName)
         {
-            var path = System.IO.Path.Combine(assemblyFolder, assemblyName);
+            var path = Path.Combine(assemblyFolder, assemblyName);
 
             System.Reflection.Assembly.LoadFile(path);
             var assembly = AppDomain.CurrentDomain.GetAssemblies().ToList().Where(assembly1 => assembly1.GetName().Name == Path.GetFileNameWithoutExtension(assemblyName)).FirstOrDefault();
             if (assembly == null)
             {
                 byte[] data = null;
-                using (FileStream StreamRead = new FileStream(path, FileMode.Open))
+                using (FileStream stream = new FileStream(path, FileMode.Open))
                 {
-                    data = new byte[StreamRead.Length];
-                    StreamRead.Read(data, 0, data.Length);
-                    StreamRead.Close();
+                    data = new byte[stream.Length];
+                    stream.Read(data, 0, data.Length);
+                    stream.Close();
                 }
 
                 if (data != null)
@@ -109,7 +109,7 @@ namespace BIMReview
                         progressForm.StartPosition = FormStartPosition.CenterScreen;
                         progressForm.Show();
                         Model teklaModel = new Model();
-                        if (teklaModel.GetConnectionStatus() == true)
+                        if (teklaModel.GetConnectionStatus())
                         {
                             string teklaModelGuid = null;
                             if (teklaModel.GetProjectInfo() != null)
@@ -167,7 +167,7 @@ namespace BIMReview
             // assemblies. For example, 950 parts plus 50 assemblies give 2000 * 2 / 95 + 1 = 43,
             // so a tick falls every 43 items. The + 1 keeps the divisor at least 1, so the modulo
             // below never divides by zero.
-            int progressDecrement = (struWalkerModel.Entities.Count + struWalkerModel.Assemblies.Count) * 2 / 95 + 1;
+            int itemsPerProgressStep = (struWalkerModel.Entities.Count + struWalkerModel.Assemblies.Count) * 2 / 95 + 1;
             Dictionary<string, Entity> entityGuidPairs = new Dictionary<string, Entity>();
             Dictionary<string, Assembly> assemblyGuidPairs = new Dictionary<string, Assembly>();
 
@@ -176,7 +176,7 @@ namespace BIMReview
             foreach (Entity entity in struWalkerModel.Entities)
             {
                 string entityGuid = null;
-                if (entity.GetAttribute(IdentifierAttributeKey, ref entityGuid))
+                if (entity.GetAttribute(UniqueIdentifierAttributeKey, ref entityGuid))
                 {
                     if (!entityGuidPairs.ContainsKey(entityGuid))
                     {
@@ -185,7 +185,7 @@ namespace BIMReview
                 }
 
                 progress++;
-                if (progress % progressDecrement == 0)
+                if (progress % itemsPerProgressStep == 0)
                 {
                     progressForm.UpdateProgress(1);
                 }
@@ -194,7 +194,7 @@ namespace BIMReview
             foreach (Assembly assembly in struWalkerModel.Assemblies)
             {
                 string assemblyGuid = null;
-                if (assembly.GetAttribute(IdentifierAttributeKey, ref assemblyGuid))
+                if (assembly.GetAttribute(UniqueIdentifierAttributeKey, ref assemblyGuid))
                 {
                     if (!assemblyGuidPairs.ContainsKey(assemblyGuid))
                     {
@@ -203,7 +203,7 @@ namespace BIMReview
                 }
 
                 progress++;
-                if (progress % progressDecrement == 0)
+                if (progress % itemsPerProgressStep == 0)
                 {
                     progressForm.UpdateProgress(1);
                 }
@@ -215,7 +215,7 @@ namespace BIMReview
             foreach (AttributeDefinition attributeDefinition in struWalkerModel.AttributeDefinitions)
             {
                 string keyPreamble = string.Empty;
-                if (string.IsNullOrEmpty(attributeDefinition.Key) == false &&
+                if (!string.IsNullOrEmpty(attributeDefinition.Key) &&
                     attributeDefinition.Key.Length > 3)
                 {
                     keyPreamble = attributeDefinition.Key.Substring(0, 3);
@@ -227,23 +227,23 @@ namespace BIMReview
                 }
             }
 
-            foreach (KeyValuePair<string, Entity> entityIdPairs in entityGuidPairs)
+            foreach (KeyValuePair<string, Entity> entityGuidPair in entityGuidPairs)
             {
-                ApplyAttributes(entityIdPairs, teklaModel, euaDefinitionList);
+                ApplyAttributes(entityGuidPair, teklaModel, euaDefinitionList);
 
                 progress++;
-                if (progress % progressDecrement == 0)
+                if (progress % itemsPerProgressStep == 0)
                 {
                     progressForm.UpdateProgress(1);
                 }
             }
 
-            foreach (KeyValuePair<string, Assembly> assemblyIdPairs in assemblyGuidPairs)
+            foreach (KeyValuePair<string, Assembly> assemblyGuidPair in assemblyGuidPairs)
             {
-                ApplyAttributes(assemblyIdPairs, teklaModel, euaDefinitionList);
+                ApplyAttributes(assemblyGuidPair, teklaModel, euaDefinitionList);
 
                 progress++;
-                if (progress % progressDecrement == 0)
+                if (progress % itemsPerProgressStep == 0)
                 {
                     progressForm.UpdateProgress(1);
                 }
@@ -354,12 +354,12 @@ namespace BIMReview
                 if (modelObject.GetPhase(out phase) &&
                     entityIdPair.Value.GetAttribute(phaseNumberAttributeDefinition, ref phaseNumberObject))
                 {
-                    object PhaseName = null;
+                    object phaseName = null;
                     AttributeDefinition phaseNameAttributeDefinition = entityIdPair.Value.ParentModel.GetAttributeDefinitionByName(PhaseNameAttributeKey);
                     if (phaseNameAttributeDefinition != null &&
-                        entityIdPair.Value.GetAttribute(phaseNameAttributeDefinition, ref PhaseName))
+                        entityIdPair.Value.GetAttribute(phaseNameAttributeDefinition, ref phaseName))
                     {
-                        phase.PhaseName = (string)PhaseName;
+                        phase.PhaseName = (string)phaseName;
                     }
 
                     phase.PhaseNumber = (int)phaseNumberObject;
@@ -368,13 +368,13 @@ namespace BIMReview
 
                 // Lot values are read here, but nothing is written back to the model.
                 AttributeDefinition lotNumberAttributeDefinition = entityIdPair.Value.ParentModel.GetAttributeDefinitionByName(LotNumberAttributeKey);
-                object LotNumber = null;
-                entityIdPair.Value.GetAttribute(lotNumberAttributeDefinition, ref LotNumber);
+                object lotNumber = null;
+                entityIdPair.Value.GetAttribute(lotNumberAttributeDefinition, ref lotNumber);
                 AttributeDefinition lotNameAttributeDefinition = entityIdPair.Value.ParentModel.GetAttributeDefinitionByName(LotNameAttributeKey);
                 if (lotNameAttributeDefinition != null)
                 {
-                    object LotName = null;
-                    entityIdPair.Value.GetAttribute(lotNameAttributeDefinition, ref LotName);
+                    object lotName = null;
+                    entityIdPair.Value.GetAttribute(lotNameAttributeDefinition, ref lotName);
                 }
             }
         }
@@ -469,12 +469,12 @@ namespace BIMReview
                 if (modelObject.GetPhase(out phase) &&
                     assemblyIdPair.Value.GetAttribute(phaseNumberAttributeDefinition, ref phaseNumberObject))
                 {
-                    object PhaseName = null;
+                    object phaseName = null;
                     AttributeDefinition phaseNameAttributeDefinition = assemblyIdPair.Value.ParentModel.GetAttributeDefinitionByName(PhaseNameAttributeKey);
                     if (phaseNameAttributeDefinition != null &&
-                        assemblyIdPair.Value.GetAttribute(phaseNameAttributeDefinition, ref PhaseName))
+                        assemblyIdPair.Value.GetAttribute(phaseNameAttributeDefinition, ref phaseName))
                     {
-                        phase.PhaseName = (string)PhaseName;
+                        phase.PhaseName = (string)phaseName;
                     }
 
                     phase.PhaseNumber = (int)phaseNumberObject;
@@ -489,20 +489,19 @@ namespace BIMReview
         /// </summary>
         private System.Reflection.Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
         {
-            var dllPath = System.Reflection.Assembly.GetExecutingAssembly().Location;
-            dllPath = System.IO.Path.GetDirectoryName(dllPath);
+            var dllFolder = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
             string name = args.Name.Split(',')[0];
 
             try
             {
-                string[] files = Directory.GetFiles(dllPath, name + ".dll", SearchOption.AllDirectories);
+                string[] files = Directory.GetFiles(dllFolder, name + ".dll", SearchOption.AllDirectories);
                 var filepath = files.FirstOrDefault();
                 if (!string.IsNullOrEmpty(filepath))
                 {
-                    System.Reflection.Assembly assemblyWin = System.Reflection.Assembly.LoadFile(filepath);
-                    if (assemblyWin != null)
+                    System.Reflection.Assembly loadedAssembly = System.Reflection.Assembly.LoadFile(filepath);
+                    if (loadedAssembly != null)
                     {
-                        return assemblyWin;
+                        return loadedAssembly;
                     }
                 }
             }
