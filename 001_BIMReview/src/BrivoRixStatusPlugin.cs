@@ -74,25 +74,25 @@ namespace BIMReview
                     return false;
                 }
 
-                // Assembly identifiers go to ids and every other selected object to partids, so
-                // non-part objects can end up queried as parts.
-                ArrayList ids = new ArrayList();
-                ArrayList partids = new ArrayList();
+                // Assembly identifiers go to assemblyIds and every other selected object to
+                // partIds, so non-part objects can end up queried as parts.
+                ArrayList assemblyIds = new ArrayList();
+                ArrayList partIds = new ArrayList();
                 ModelObjectEnumerator enumerator = new ModelObjectSelector().GetSelectedObjects();
                 while (enumerator.MoveNext())
                 {
                     if (enumerator.Current is Assembly)
                     {
-                        ids.Add(enumerator.Current.Identifier);
+                        assemblyIds.Add(enumerator.Current.Identifier);
                     }
                     else
                     {
-                        partids.Add(enumerator.Current.Identifier);
+                        partIds.Add(enumerator.Current.Identifier);
                     }
                 }
                 // With nothing selected, every part and assembly in the model is processed
                 // instead.
-                if (ids.Count == 0 && partids.Count == 0)
+                if (assemblyIds.Count == 0 && partIds.Count == 0)
                 {
                     enumerator = model.GetModelObjectSelector().GetAllObjectsWithType(
                         new System.Type[] { typeof(Part), typeof(Assembly) });
@@ -100,11 +100,11 @@ namespace BIMReview
                     {
                         if (enumerator.Current is Assembly)
                         {
-                            ids.Add(enumerator.Current.Identifier);
+                            assemblyIds.Add(enumerator.Current.Identifier);
                         }
                         else
                         {
-                            partids.Add(enumerator.Current.Identifier);
+                            partIds.Add(enumerator.Current.Identifier);
                         }
                     }
                 }
@@ -112,27 +112,27 @@ namespace BIMReview
                 // fetched, but views are still redrawn.
                 string connectionString = GetConnectionStringFromSettingsXml(model.GetInfo().ModelName);
                 if(connectionString != null)
-                    GetBrivoRixStatusForSelectedItems(model, ids, partids, connectionString);
+                    GetBrivoRixStatusForSelectedItems(model, assemblyIds, partIds, connectionString);
 
-                ModelViewEnumerator mdlvwEnumor = ViewHandler.GetVisibleViews();
-                while (mdlvwEnumor.MoveNext())
-                    if (mdlvwEnumor.Current != null)
-                        ViewHandler.RedrawView(mdlvwEnumor.Current);
+                ModelViewEnumerator visibleViews = ViewHandler.GetVisibleViews();
+                while (visibleViews.MoveNext())
+                    if (visibleViews.Current != null)
+                        ViewHandler.RedrawView(visibleViews.Current);
                 // The dialog is only shown when exactly one assembly or exactly one part was
                 // found; an assembly takes precedence when both counts allow it.
-                if (ids.Count == 1 || partids.Count == 1)
+                if (assemblyIds.Count == 1 || partIds.Count == 1)
                 {
-                    ModelObject objPart =
+                    ModelObject selectedObject =
                         model.SelectModelObject(
-                            (ids.Count == 1) ?
-                                (Identifier)ids[0] :
-                                (Identifier)partids[0]);
-                    if (objPart is Assembly || objPart is Part)
+                            (assemblyIds.Count == 1) ?
+                                (Identifier)assemblyIds[0] :
+                                (Identifier)partIds[0]);
+                    if (selectedObject is Assembly || selectedObject is Part)
                     {
                         // The object is selected first because the macro opens the dialog of
                         // whatever is selected.
                         ModelObjectSelector sel = new ModelObjectSelector();
-                        ArrayList mySelectionArray = new ArrayList { objPart };
+                        ArrayList mySelectionArray = new ArrayList { selectedObject };
                         sel.Select(mySelectionArray);
                         string tekXSMacroDirs = string.Empty;
                         TeklaStructuresSettings.GetAdvancedOption("XS_MACRO_DIRECTORY", ref tekXSMacroDirs);
@@ -154,8 +154,8 @@ namespace BIMReview
                         }
                         // The macro runs on a separate thread and Run returns without waiting for
                         // it.
-                        Thread thrBrivoRixROLogDialog = new Thread(DisplayUDADialog);
-                        thrBrivoRixROLogDialog.Start();
+                        Thread macroThread = new Thread(DisplayUDADialog);
+                        macroThread.Start();
                         Thread.SpinWait(10);
                     }
                 }

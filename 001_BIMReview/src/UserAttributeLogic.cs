@@ -285,7 +285,7 @@ namespace BIMReview
         /// Maps status-row columns to part user property keys. Every column named here must exist
         /// in the row's table, because indexing a DataRow by a missing column name throws.
         /// </summary>
-        private static readonly Dictionary<string, string> BrivorixStatusStatusRolePartAttributeMap = new Dictionary<string, string>
+        private static readonly Dictionary<string, string> BrivorixStatusPartAttributeMap = new Dictionary<string, string>
         {
             {BrivorixStatusDateCut, BrivorixDateCut},
             {BrivorixStatusFabricatedBy, BrivorixPartFabricatedBy},
@@ -316,7 +316,7 @@ namespace BIMReview
         /// FabricatedBy, OnHold and CurrentProcess, are shared with the part map but write to the
         /// assembly-specific keys.
         /// </summary>
-        private static readonly Dictionary<string, string> BrivorixStatusStatusRoleAssemblyAttributeMap = new Dictionary<string, string>
+        private static readonly Dictionary<string, string> BrivorixStatusAssemblyAttributeMap = new Dictionary<string, string>
         {
             {BrivorixStatusContractDateReleased, BrivorixDateReleased},
             {BrivorixStatusDateCompleted, BrivorixDateCompleted},
@@ -447,9 +447,9 @@ namespace BIMReview
             {
                 // Only direct children of the root element are read. Elements with any other name
                 // are ignored.
-                IEnumerable<XElement> roots = XElement.Load(attributesFile).Elements("Attribute");
+                IEnumerable<XElement> attributeElements = XElement.Load(attributesFile).Elements("Attribute");
 
-                foreach (XElement attribute in roots)
+                foreach (XElement attribute in attributeElements)
                 {
                     string dataType = attribute.Attribute("DataType") != null ? attribute.Attribute("DataType").Value : string.Empty;
                     // If the DisplayName attribute is missing, Attribute returns null and .Value
@@ -474,9 +474,9 @@ namespace BIMReview
 
             if (File.Exists(propertiesFile))
             {
-                IEnumerable<XElement> roots = XElement.Load(propertiesFile).Elements("Attribute");
+                IEnumerable<XElement> attributeElements = XElement.Load(propertiesFile).Elements("Attribute");
 
-                foreach (XElement attribute in roots)
+                foreach (XElement attribute in attributeElements)
                 {
                     string dataType = attribute.Attribute("DataType") != null ? attribute.Attribute("DataType").Value : string.Empty;
                     Tuple<string, string> namedProperty = Tuple.Create(attribute.Attribute("DisplayName").Value, dataType);
@@ -520,7 +520,7 @@ namespace BIMReview
                 }
             }
         }
-        // <summary>
+        /// <summary>
         /// Assign a Tekla object's report properties as attributes to a StruWalker entity.
         /// </summary>
         public void ApplyReportProperties( ModelObject teklaObject, Entity struwalkerEntity, StruWalkerModel struwalkerModel )
@@ -691,10 +691,10 @@ namespace BIMReview
             }
         }
 
-        // <summary>
+        /// <summary>
         /// Assign a Tekla object's report properties as attributes to a StruWalker Assembly.
         /// </summary>
-        public void ApplyReportProperties( Tekla.Structures.Model.Assembly teklaAssembly, AC.Applications.StruWalker.Controls.Assembly struwalkerAssembly, AC.Applications.StruWalker.Controls.StruWalkerModel struwalkerModel )
+        public void ApplyReportProperties( Tekla.Structures.Model.Assembly teklaAssembly, AC.Applications.StruWalker.Controls.Assembly struwalkerAssembly, StruWalkerModel struwalkerModel )
         {
             var reportPropertyKeys = new ArrayList( mReportPropertyDefinitions.Keys );
 
@@ -975,7 +975,7 @@ namespace BIMReview
         /// <summary>
         /// Assign a Tekla object's user properties as attributes to a StruWalker entity.
         /// </summary>
-        public void ApplyUserAttributes( Tekla.Structures.Model.Assembly teklaAssembly, AC.Applications.StruWalker.Controls.Assembly struwalkerAssembly, AC.Applications.StruWalker.Controls.StruWalkerModel struwalkerModel )
+        public void ApplyUserAttributes( Tekla.Structures.Model.Assembly teklaAssembly, AC.Applications.StruWalker.Controls.Assembly struwalkerAssembly, StruWalkerModel struwalkerModel )
         {           
             Hashtable stringProperties = new Hashtable();
             bool stringPropertySuccess = teklaAssembly.GetStringUserProperties( ref stringProperties );
@@ -1275,49 +1275,49 @@ namespace BIMReview
         /// </summary>
         public void ExtractUserAttributes(Tekla.Structures.Model.Part teklaPart, Entity struwalkerEntity, StruWalkerModel struwalkerModel)
         {
-            var attributeKeys = string.Empty;
-            AttributeDefinition teklaAttr = null;
+            var attributeKey = string.Empty;
+            AttributeDefinition attributeDefinition = null;
             
             foreach (KeyValuePair<string, Tuple<string, string>> userAttribute in mUserAttributeDefinitions)
             {
-                attributeKeys = "EUA" + userAttribute.Value.Item1;
-                teklaAttr = struwalkerModel.GetAttributeDefinition(attributeKeys);
+                attributeKey = "EUA" + userAttribute.Value.Item1;
+                attributeDefinition = struwalkerModel.GetAttributeDefinition(attributeKey);
 
-                if (teklaAttr != null)
+                if (attributeDefinition != null)
                 {
                     object result = null;
 
                     // Returns false when the entity has no value, and the part property is then
                     // left unchanged.
-                    if (struwalkerEntity.GetAttribute(teklaAttr, ref result))
+                    if (struwalkerEntity.GetAttribute(attributeDefinition, ref result))
                     {
                         // The branch is chosen by the review definition's type, not by the
                         // declared type in mUserAttributeDefinitions. A type matching none of the
                         // branches writes nothing.
-                        if (teklaAttr.DataType == typeof (string))
+                        if (attributeDefinition.DataType == typeof (string))
                         {
                             teklaPart.SetUserProperty(userAttribute.Key, result.ToString());
                         }
-                        else if (teklaAttr.DataType == typeof (double))
+                        else if (attributeDefinition.DataType == typeof (double))
                         {
                             teklaPart.SetUserProperty(userAttribute.Key, (double) result);
                         }
-                        else if (teklaAttr.DataType == typeof (float))
+                        else if (attributeDefinition.DataType == typeof (float))
                         {
                             // Float is widened to double, so the written value carries float
                             // precision. For example, 0.1f is written as about 0.100000001.
                             teklaPart.SetUserProperty(userAttribute.Key, (double)(float) result);
                         }
-                        else if (teklaAttr.DataType == typeof (int))
+                        else if (attributeDefinition.DataType == typeof (int))
                         {
                             teklaPart.SetUserProperty(userAttribute.Key, (int) result);
                         }
-                        else if (teklaAttr.DataType == typeof (bool))
+                        else if (attributeDefinition.DataType == typeof (bool))
                         {
                             // Written as 0 for true and 1 for false, as the rest of the code reads flags.
                             teklaPart.SetUserProperty(userAttribute.Key, (bool) result ? 0 : 1);
                         }
-                        else if (teklaAttr.DataType == typeof (DateTime))
+                        else if (attributeDefinition.DataType == typeof (DateTime))
                         {
                             // Dates go back as whole seconds from UnixEpochTIme, with fractions
                             // truncated. For example, 2000-01-01 00:00:30.9 is written as
@@ -1336,42 +1336,42 @@ namespace BIMReview
         /// </summary>
         public void ExtractUserAttributes(Tekla.Structures.Model.Assembly teklaAssembly, AC.Applications.StruWalker.Controls.Assembly struwalkerAssembly, StruWalkerModel struwalkerModel)
         {
-            var attributeKeys = string.Empty;
-            AttributeDefinition teklaAttr = null;
+            var attributeKey = string.Empty;
+            AttributeDefinition attributeDefinition = null;
             
             foreach (KeyValuePair<string, Tuple<string, string>> userAttribute in mUserAttributeDefinitions)
             {
-                attributeKeys = "EUA" + userAttribute.Value.Item1;
-                teklaAttr = struwalkerModel.GetAttributeDefinition(attributeKeys);
+                attributeKey = "EUA" + userAttribute.Value.Item1;
+                attributeDefinition = struwalkerModel.GetAttributeDefinition(attributeKey);
 
-                if (teklaAttr != null)
+                if (attributeDefinition != null)
                 {
                     object result = null;
 
-                    if (struwalkerAssembly.GetAttribute(teklaAttr.Key, ref result))
+                    if (struwalkerAssembly.GetAttribute(attributeDefinition.Key, ref result))
                     {
-                        if (teklaAttr.DataType == typeof (string))
+                        if (attributeDefinition.DataType == typeof (string))
                         {
                             teklaAssembly.SetUserProperty(userAttribute.Key, result.ToString());
                         }
-                        else if (teklaAttr.DataType == typeof (double))
+                        else if (attributeDefinition.DataType == typeof (double))
                         {
                             teklaAssembly.SetUserProperty(userAttribute.Key, (double) result);
                         }
-                        else if (teklaAttr.DataType == typeof (float))
+                        else if (attributeDefinition.DataType == typeof (float))
                         {
                             teklaAssembly.SetUserProperty(userAttribute.Key, (double)(float) result);
                         }
-                        else if (teklaAttr.DataType == typeof (int))
+                        else if (attributeDefinition.DataType == typeof (int))
                         {
                             teklaAssembly.SetUserProperty(userAttribute.Key, (int) result);
                         }
-                        else if (teklaAttr.DataType == typeof (bool))
+                        else if (attributeDefinition.DataType == typeof (bool))
                         {
                             // Written as 0 for true and 1 for false, as the rest of the code reads flags.
                             teklaAssembly.SetUserProperty(userAttribute.Key, (bool) result ? 0 : 1);
                         }
-                        else if (teklaAttr.DataType == typeof (DateTime))
+                        else if (attributeDefinition.DataType == typeof (DateTime))
                         {
                             var timeSpan = ((DateTime) result).Subtract(UnixEpochTIme);
                             // Whole seconds from UnixEpochTIme, with fractions truncated.
@@ -1389,7 +1389,7 @@ namespace BIMReview
         /// </summary>
         public static void SetBrivorixRoleAttributes(Tekla.Structures.Model.Part teklaPart, DataRow statusRow)
         {
-            foreach (KeyValuePair<string, string> pair in BrivorixStatusStatusRolePartAttributeMap )
+            foreach (KeyValuePair<string, string> pair in BrivorixStatusPartAttributeMap)
             {
                 // Null columns are skipped, so the part keeps its previous value for that
                 // property.
@@ -1429,7 +1429,7 @@ namespace BIMReview
         /// </summary>
         public static void SetBrivorixRoleAttributes(Tekla.Structures.Model.Assembly teklaAssembly, DataRow statusRow)
         {
-            foreach (KeyValuePair<string, string> pair in BrivorixStatusStatusRoleAssemblyAttributeMap)
+            foreach (KeyValuePair<string, string> pair in BrivorixStatusAssemblyAttributeMap)
             {
                 // Null columns leave the existing assembly property unchanged.
                 if (statusRow[pair.Key] != DBNull.Value)

@@ -1,4 +1,4 @@
-# Writes SampleModel/screwdb.db: the bolt catalogue in the binary layout that 001_BIMReview/src/CDB.cs reads
+# Writes SampleModel/screwdb.db: the bolt catalogue in the binary layout that 001_BIMReview/src/ScrewItem.cs reads
 # (int32 unused, int32 item count, int32 record size 88, one byte; then each 88-byte record and one separator byte).
 import os
 import struct

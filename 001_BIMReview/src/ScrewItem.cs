@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.IO;
-using System.Text;
 using System.Windows.Forms;
 
 using TSM = Tekla.Structures.Model;

@@ -12,11 +12,11 @@ namespace BIMReview
     /// Sorts the material grades from a catalogue file into steel, concrete, timber and other
     /// lists.
     /// </summary>
-    internal sealed class MaterialLis
+    internal sealed class MaterialLists
     {
         #region Constructors
 
-        public MaterialLis(string filePath)
+        public MaterialLists(string filePath)
         {
             ReadFile(filePath);
         }
