@@ -459,16 +459,16 @@ namespace BIMReview {
             if (hasIntegerReports && integerReportProperties.ContainsKey(TeklaAttributes.DrawingRevisionDateReportKey)) {
                 // Drawing dates are seconds counted from the Unix epoch, read as int. For example,
                 // 86400 gives the day after the epoch.
-                struwalkerEntity.SetAttribute<DateTime>(DrawingRevisionDateAttributeKey, UserAttributeLogic.UnixEpochTIme.AddSeconds((int)integerReportProperties[TeklaAttributes.DrawingRevisionDateReportKey]));
+                struwalkerEntity.SetAttribute<DateTime>(DrawingRevisionDateAttributeKey, UserAttributeLogic.UnixEpochTime.AddSeconds((int)integerReportProperties[TeklaAttributes.DrawingRevisionDateReportKey]));
             }
             if (hasIntegerReports && integerReportProperties.ContainsKey(TeklaAttributes.DrawingCreateDateReportKey)) {
-                struwalkerEntity.SetAttribute<DateTime>(DrawingDateCreatedAttributeKey, UserAttributeLogic.UnixEpochTIme.AddSeconds((int)integerReportProperties[TeklaAttributes.DrawingCreateDateReportKey]));
+                struwalkerEntity.SetAttribute<DateTime>(DrawingDateCreatedAttributeKey, UserAttributeLogic.UnixEpochTime.AddSeconds((int)integerReportProperties[TeklaAttributes.DrawingCreateDateReportKey]));
             }
             if (hasIntegerReports && integerReportProperties.ContainsKey(TeklaAttributes.DrawingModifyDateReportKey)) {
-                struwalkerEntity.SetAttribute<DateTime>(DrawingDateModifiedAttributeKey, UserAttributeLogic.UnixEpochTIme.AddSeconds((int)integerReportProperties[TeklaAttributes.DrawingModifyDateReportKey]));
+                struwalkerEntity.SetAttribute<DateTime>(DrawingDateModifiedAttributeKey, UserAttributeLogic.UnixEpochTime.AddSeconds((int)integerReportProperties[TeklaAttributes.DrawingModifyDateReportKey]));
             }
             if (hasIntegerReports && integerReportProperties.ContainsKey(TeklaAttributes.DrawingIssueDateReportKey)) {
-                struwalkerEntity.SetAttribute<DateTime>(DrawingDateIssuedAttributeKey, UserAttributeLogic.UnixEpochTIme.AddSeconds((int)integerReportProperties[TeklaAttributes.DrawingIssueDateReportKey]));
+                struwalkerEntity.SetAttribute<DateTime>(DrawingDateIssuedAttributeKey, UserAttributeLogic.UnixEpochTime.AddSeconds((int)integerReportProperties[TeklaAttributes.DrawingIssueDateReportKey]));
             }
         }
 

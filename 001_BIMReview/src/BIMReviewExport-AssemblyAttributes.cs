@@ -216,22 +216,22 @@ namespace BIMReview
 			if(intReportPropertiesExist && intReportProperties.ContainsKey(TeklaAttributes.DrawingRevisionDateReportKey))
 			{
                 //Unix epoch time is in seconds (obviously)
-                struwalkerAssembly.SetAttribute<DateTime>(DrawingRevisionDateAttributeKey, UserAttributeLogic.UnixEpochTIme.AddSeconds((int)intReportProperties[TeklaAttributes.DrawingRevisionDateReportKey]));
+                struwalkerAssembly.SetAttribute<DateTime>(DrawingRevisionDateAttributeKey, UserAttributeLogic.UnixEpochTime.AddSeconds((int)intReportProperties[TeklaAttributes.DrawingRevisionDateReportKey]));
 			}
 			if(intReportPropertiesExist && intReportProperties.ContainsKey(TeklaAttributes.DrawingCreateDateReportKey))
 			{
                 //Unix epoch time is in seconds (obviously)
-                struwalkerAssembly.SetAttribute<DateTime>(DrawingDateCreatedAttributeKey, UserAttributeLogic.UnixEpochTIme.AddSeconds((int)intReportProperties[TeklaAttributes.DrawingCreateDateReportKey]));
+                struwalkerAssembly.SetAttribute<DateTime>(DrawingDateCreatedAttributeKey, UserAttributeLogic.UnixEpochTime.AddSeconds((int)intReportProperties[TeklaAttributes.DrawingCreateDateReportKey]));
 			}
 			if(intReportPropertiesExist && intReportProperties.ContainsKey(TeklaAttributes.DrawingModifyDateReportKey))
 			{
                 //Unix epoch time is in seconds (obviously)
-                struwalkerAssembly.SetAttribute<DateTime>(DrawingDateModifiedAttributeKey, UserAttributeLogic.UnixEpochTIme.AddSeconds((int)intReportProperties[TeklaAttributes.DrawingModifyDateReportKey]));
+                struwalkerAssembly.SetAttribute<DateTime>(DrawingDateModifiedAttributeKey, UserAttributeLogic.UnixEpochTime.AddSeconds((int)intReportProperties[TeklaAttributes.DrawingModifyDateReportKey]));
 			}
 			if(intReportPropertiesExist && intReportProperties.ContainsKey(TeklaAttributes.DrawingIssueDateReportKey))
 			{
                 //Unix epoch time is in seconds (obviously)
-                struwalkerAssembly.SetAttribute<DateTime>(DrawingDateIssuedAttributeKey, UserAttributeLogic.UnixEpochTIme.AddSeconds((int)intReportProperties[TeklaAttributes.DrawingIssueDateReportKey]));
+                struwalkerAssembly.SetAttribute<DateTime>(DrawingDateIssuedAttributeKey, UserAttributeLogic.UnixEpochTime.AddSeconds((int)intReportProperties[TeklaAttributes.DrawingIssueDateReportKey]));
 			}
 		}
 
@@ -507,22 +507,22 @@ namespace BIMReview
             if (intAssemblyReportPropertiesExist && intAssemblyReportProperties.ContainsKey(TeklaAttributes.DrawingRevisionDateReportKey))
             {
                 //Unix epoch time is in seconds (obviously)
-                completeGirderEntity.SetAttribute<DateTime>(DrawingRevisionDateAttributeKey, UserAttributeLogic.UnixEpochTIme.AddSeconds((int)intAssemblyReportProperties[TeklaAttributes.DrawingRevisionDateReportKey]));
+                completeGirderEntity.SetAttribute<DateTime>(DrawingRevisionDateAttributeKey, UserAttributeLogic.UnixEpochTime.AddSeconds((int)intAssemblyReportProperties[TeklaAttributes.DrawingRevisionDateReportKey]));
             }
             if (intAssemblyReportPropertiesExist && intAssemblyReportProperties.ContainsKey(TeklaAttributes.DrawingCreateDateReportKey))
             {
                 //Unix epoch time is in seconds (obviously)
-                completeGirderEntity.SetAttribute<DateTime>(DrawingDateCreatedAttributeKey, UserAttributeLogic.UnixEpochTIme.AddSeconds((int)intAssemblyReportProperties[TeklaAttributes.DrawingCreateDateReportKey]));
+                completeGirderEntity.SetAttribute<DateTime>(DrawingDateCreatedAttributeKey, UserAttributeLogic.UnixEpochTime.AddSeconds((int)intAssemblyReportProperties[TeklaAttributes.DrawingCreateDateReportKey]));
             }
             if (intAssemblyReportPropertiesExist && intAssemblyReportProperties.ContainsKey(TeklaAttributes.DrawingModifyDateReportKey))
             {
                 //Unix epoch time is in seconds (obviously)
-                completeGirderEntity.SetAttribute<DateTime>(DrawingDateModifiedAttributeKey, UserAttributeLogic.UnixEpochTIme.AddSeconds((int)intAssemblyReportProperties[TeklaAttributes.DrawingModifyDateReportKey]));
+                completeGirderEntity.SetAttribute<DateTime>(DrawingDateModifiedAttributeKey, UserAttributeLogic.UnixEpochTime.AddSeconds((int)intAssemblyReportProperties[TeklaAttributes.DrawingModifyDateReportKey]));
             }
             if (intAssemblyReportPropertiesExist && intAssemblyReportProperties.ContainsKey(TeklaAttributes.DrawingIssueDateReportKey))
             {
                 //Unix epoch time is in seconds (obviously)
-                completeGirderEntity.SetAttribute<DateTime>(DrawingDateIssuedAttributeKey, UserAttributeLogic.UnixEpochTIme.AddSeconds((int)intAssemblyReportProperties[TeklaAttributes.DrawingIssueDateReportKey]));
+                completeGirderEntity.SetAttribute<DateTime>(DrawingDateIssuedAttributeKey, UserAttributeLogic.UnixEpochTime.AddSeconds((int)intAssemblyReportProperties[TeklaAttributes.DrawingIssueDateReportKey]));
             }
 
         }

@@ -38,7 +38,7 @@ namespace BIMReview
         /// from this instant. The DateTime has Kind Unspecified, so no time-zone shift is applied
         /// in either direction. Example: 2000-01-01 00:00 is stored as 946684800.
         /// </summary>
-        public static readonly DateTime UnixEpochTIme = new DateTime(1970, 1, 1);
+        public static readonly DateTime UnixEpochTime = new DateTime(1970, 1, 1);
 
         public static readonly string BrivorixDateReleased = "SM_DATE_RELEASED";
         public static readonly string BrivorixDateFabricated = "SM_DATE_FABRICATED";
@@ -663,7 +663,7 @@ namespace BIMReview
 
                             break;
                         }
-                    // Date values are whole seconds from UnixEpochTIme. An int is preferred over a
+                    // Date values are whole seconds from UnixEpochTime. An int is preferred over a
                     // double, and a string value is never used for a date.
                     case "Date":
                         {
@@ -674,13 +674,13 @@ namespace BIMReview
                                 var result = (int)intProperties[userAttribute.Key];
                                 // A stored 0 becomes 1970-01-01 00:00, so an unset numeric date
                                 // appears as that day.
-                                struwalkerEntity.SetAttribute(Attr.Key, UnixEpochTIme.AddSeconds(result));
+                                struwalkerEntity.SetAttribute(Attr.Key, UnixEpochTime.AddSeconds(result));
                             }
                             else if (doublePropertySuccess && doubleProperties.ContainsKey(userAttribute.Key))
                             {
                                 var result = (double)doubleProperties[userAttribute.Key];
                                 // Fractional seconds are dropped before adding.
-                                struwalkerEntity.SetAttribute(Attr.Key, UnixEpochTIme.AddSeconds((int)result));
+                                struwalkerEntity.SetAttribute(Attr.Key, UnixEpochTime.AddSeconds((int)result));
                             }
 
                             // The date branch ends with `break` rather than `continue`. Either way
@@ -812,13 +812,13 @@ namespace BIMReview
                             if (intPropertySuccess && intProperties.ContainsKey(userAttribute.Key))
                             {
                                 var result = (int)intProperties[userAttribute.Key];
-                                // Seconds from UnixEpochTIme. A value of 0 gives 1970-01-01.
-                                struwalkerAssembly.SetAttribute(Attr.Key, UnixEpochTIme.AddSeconds(result) );
+                                // Seconds from UnixEpochTime. A value of 0 gives 1970-01-01.
+                                struwalkerAssembly.SetAttribute(Attr.Key, UnixEpochTime.AddSeconds(result) );
                             }
                             else if (doublePropertySuccess && doubleProperties.ContainsKey(userAttribute.Key))
                             {
                                 var result = (double)doubleProperties[userAttribute.Key];
-                                struwalkerAssembly.SetAttribute(Attr.Key, UnixEpochTIme.AddSeconds((int)result));
+                                struwalkerAssembly.SetAttribute(Attr.Key, UnixEpochTime.AddSeconds((int)result));
                             }
 
                             break;
@@ -955,15 +955,15 @@ namespace BIMReview
                             if (intPropertySuccess && intProperties.ContainsKey(userAttribute.Key))
                             {
                                 var result = (int)intProperties[userAttribute.Key];
-                                // Seconds from UnixEpochTIme. Negative values give dates before
+                                // Seconds from UnixEpochTime. Negative values give dates before
                                 // 1970.
-                                struwalkerEntity.SetAttribute(Attr.Key, UnixEpochTIme.AddSeconds(result));
+                                struwalkerEntity.SetAttribute(Attr.Key, UnixEpochTime.AddSeconds(result));
                             }
                             else if (doublePropertySuccess && doubleProperties.ContainsKey(userAttribute.Key))
                             {
                                 var result = (double)doubleProperties[userAttribute.Key];
                                 // Fractional seconds are dropped.
-                                struwalkerEntity.SetAttribute(Attr.Key, UnixEpochTIme.AddSeconds((int)result));
+                                struwalkerEntity.SetAttribute(Attr.Key, UnixEpochTime.AddSeconds((int)result));
                             }
 
                             break;
@@ -1091,13 +1091,13 @@ namespace BIMReview
                             if (intPropertySuccess && intProperties.ContainsKey(userAttribute.Key))
                             {
                                 var result = (int)intProperties[userAttribute.Key];
-                                // Seconds from UnixEpochTIme.
-                                struwalkerAssembly.SetAttribute(Attr.Key, UnixEpochTIme.AddSeconds(result));
+                                // Seconds from UnixEpochTime.
+                                struwalkerAssembly.SetAttribute(Attr.Key, UnixEpochTime.AddSeconds(result));
                             }
                             else if (doublePropertySuccess && doubleProperties.ContainsKey(userAttribute.Key))
                             {
                                 var result = (double)doubleProperties[userAttribute.Key];
-                                struwalkerAssembly.SetAttribute(Attr.Key, UnixEpochTIme.AddSeconds((int)result));
+                                struwalkerAssembly.SetAttribute(Attr.Key, UnixEpochTime.AddSeconds((int)result));
                             }
 
                             break;
@@ -1319,10 +1319,10 @@ namespace BIMReview
                         }
                         else if (attributeDefinition.DataType == typeof (DateTime))
                         {
-                            // Dates go back as whole seconds from UnixEpochTIme, with fractions
+                            // Dates go back as whole seconds from UnixEpochTime, with fractions
                             // truncated. For example, 2000-01-01 00:00:30.9 is written as
                             // 946684830. An int can only hold dates from late 1901 to early 2038.
-                            var timeSpan = ((DateTime) result).Subtract(UnixEpochTIme);
+                            var timeSpan = ((DateTime) result).Subtract(UnixEpochTime);
                             teklaPart.SetUserProperty(userAttribute.Key, (int)timeSpan.TotalSeconds);
                         }
                     }
@@ -1373,8 +1373,8 @@ namespace BIMReview
                         }
                         else if (attributeDefinition.DataType == typeof (DateTime))
                         {
-                            var timeSpan = ((DateTime) result).Subtract(UnixEpochTIme);
-                            // Whole seconds from UnixEpochTIme, with fractions truncated.
+                            var timeSpan = ((DateTime) result).Subtract(UnixEpochTime);
+                            // Whole seconds from UnixEpochTime, with fractions truncated.
                             teklaAssembly.SetUserProperty(userAttribute.Key, (int) timeSpan.TotalSeconds);
                         }
                     }
@@ -1411,7 +1411,7 @@ namespace BIMReview
                     }
                     else if (statusRow.Table.Columns[pair.Key].DataType == typeof(DateTime))
                     {
-                        teklaPart.SetUserProperty(pair.Value, ( (DateTime) statusRow[pair.Key]).Subtract(UnixEpochTIme).TotalSeconds);
+                        teklaPart.SetUserProperty(pair.Value, ( (DateTime) statusRow[pair.Key]).Subtract(UnixEpochTime).TotalSeconds);
                     }
                     else
                     {
@@ -1448,7 +1448,7 @@ namespace BIMReview
                     }
                     else if (statusRow.Table.Columns[pair.Key].DataType == typeof(DateTime))
                     {
-                        teklaAssembly.SetUserProperty(pair.Value, ((DateTime)statusRow[pair.Key]).Subtract(UnixEpochTIme).TotalSeconds);
+                        teklaAssembly.SetUserProperty(pair.Value, ((DateTime)statusRow[pair.Key]).Subtract(UnixEpochTime).TotalSeconds);
                     }
                     else
                     {

@@ -256,8 +256,8 @@ namespace BIMReview
 					{
 						Dictionary<string, string> dictionary = result;
 						string key2 = key;
-						dateTime = UserAttributeLogic.UnixEpochTIme;
-						// The stored value counts seconds from UserAttributeLogic.UnixEpochTIme
+						dateTime = UserAttributeLogic.UnixEpochTime;
+						// The stored value counts seconds from UserAttributeLogic.UnixEpochTime
 						// and is cut to an int. For example, 86400 gives the next day, shown as a
 						// short date in the current culture.
 						dateTime2 = dateTime.AddSeconds((int)(double)doubleProps[key]);
@@ -279,7 +279,7 @@ namespace BIMReview
 					{
 						Dictionary<string, string> dictionary2 = result;
 						string key3 = key;
-						dateTime2 = UserAttributeLogic.UnixEpochTIme;
+						dateTime2 = UserAttributeLogic.UnixEpochTime;
 						dateTime3 = dateTime2.AddSeconds((int)intProps[key]);
 						dictionary2.Add(key3, dateTime3.ToString("d"));
 					}

@@ -58,7 +58,7 @@ namespace BIMReview.Tests
                     "[Progress]\nSM_DATE_RELEASED\nSM_ON_SITE\nSM_PART_FAB_BY\n[AssemblyCategories]\nSM_QS_UNIT\n[MaterialandPurchasingDetails]\nSM_SUPPLIER_NAME\n[DocumentManagement]\n");
                 string[] expected =
                 {
-                    "Progress:", "Date Released:" + UserAttributeLogic.UnixEpochTIme.AddDays(365).ToString("d"), "On Site:Yes",
+                    "Progress:", "Date Released:" + UserAttributeLogic.UnixEpochTime.AddDays(365).ToString("d"), "On Site:Yes",
                     "Fabricated By (SM_PART_FAB_BY):Shop 1", "Assembly Categories:", "QS Unit:2.500"
                 };
                 using (var form = new BrivoRixQuickEnquireForm())

@@ -175,7 +175,7 @@ namespace BIMReview.Tests
                 Assert.Equal<object>(0, Property(Beam, "SM_PART_ON_HOLD"));
                 Assert.Equal<object>(1, Property(Beam, "SM_PART_INVOICED"));
                 Assert.Equal<object>(0, Property(Assembly, "SM_ASS_ON_HOLD"));
-                Assert.Equal(new DateTime(2021, 5, 1), UserAttributeLogic.UnixEpochTIme.AddSeconds((int)Property(Beam, "SM_DATE_CUT")));
+                Assert.Equal(new DateTime(2021, 5, 1), UserAttributeLogic.UnixEpochTime.AddSeconds((int)Property(Beam, "SM_DATE_CUT")));
             }
         }
     }
