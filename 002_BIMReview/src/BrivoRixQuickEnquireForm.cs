@@ -100,7 +100,7 @@ namespace BIMReview
 			PopulatePropertySetCombo();
 		}
 
-		protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
+		protected override void OnClosing(CancelEventArgs e)
 		{
 			base.OnClosing(e);
 			// Unregisters so the model stops calling the handler of a closed form.
@@ -137,11 +137,10 @@ namespace BIMReview
 			{
 				return;
 			}
-			string[] files = Directory.GetFiles(mModelAttributesFolder, string.Format("*{0}", ".sps"));
+			string[] files = Directory.GetFiles(mModelAttributesFolder, "*.sps");
 			foreach (string file in files)
 			{
-				string item = Path.GetFileNameWithoutExtension(file);
-				mTemplateCombo.Items.Add(item);
+				mTemplateCombo.Items.Add(Path.GetFileNameWithoutExtension(file));
 			}
 		}
 
@@ -150,35 +149,35 @@ namespace BIMReview
 		/// attributes come from its assembly. All grid changes go through Invoke to reach the UI
 		/// thread.
 		/// </summary>
-		private void PopulateGrid(ModelObject selectedObject, bool assembly, List<Tuple<string, List<string>>> checkedAssemblyProperties, List<Tuple<string, List<string>>> checkedPartProperties)
+		private void PopulateGrid(ModelObject selectedObject, bool isAssembly, List<Tuple<string, List<string>>> checkedAssemblyProperties, List<Tuple<string, List<string>>> checkedPartProperties)
 		{
 			foreach (KeyValuePair<string, string> tabGroup in TabGroupNameMap)
 			{
-				List<string> attributeNames = (from propertyGroup in checkedAssemblyProperties
+				List<string> assemblyKeys = (from propertyGroup in checkedAssemblyProperties
 					where propertyGroup.Item1 == tabGroup.Key
 					select propertyGroup.Item2).FirstOrDefault();
-				List<string> attributeNames2 = (from propertyGroup in checkedPartProperties
+				List<string> partKeys = (from propertyGroup in checkedPartProperties
 					where propertyGroup.Item1 == tabGroup.Key
 					select propertyGroup.Item2).FirstOrDefault();
-				if (attributeNames.Count == 0 && attributeNames2.Count == 0)
+				if (assemblyKeys.Count == 0 && partKeys.Count == 0)
 				{
 					continue;
 				}
-				Dictionary<string, string> dictionary;
-				Dictionary<string, string> dictionary2;
-				if (assembly)
+				Dictionary<string, string> assemblyValues;
+				Dictionary<string, string> partValues;
+				if (isAssembly)
 				{
-					dictionary = GetUserAttributes(selectedObject, attributeNames);
-					dictionary2 = GetUserAttributes(((Assembly)selectedObject).GetMainPart(), attributeNames2);
+					assemblyValues = GetUserAttributes(selectedObject, assemblyKeys);
+					partValues = GetUserAttributes(((Assembly)selectedObject).GetMainPart(), partKeys);
 				}
 				else
 				{
-					dictionary = GetUserAttributes(((Part)selectedObject).GetAssembly(), attributeNames);
-					dictionary2 = GetUserAttributes(selectedObject, attributeNames2);
+					assemblyValues = GetUserAttributes(((Part)selectedObject).GetAssembly(), assemblyKeys);
+					partValues = GetUserAttributes(selectedObject, partKeys);
 				}
 				// A group header is added only when at least one attribute in the group has a
 				// value.
-				if (dictionary.Count > 0 || dictionary2.Count > 0)
+				if (assemblyValues.Count > 0 || partValues.Count > 0)
 				{
 					mGridView.Invoke((MethodInvoker)delegate
 					{
@@ -186,40 +185,40 @@ namespace BIMReview
 						mGridView.Rows[index].Cells[0].Style.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Bold, GraphicsUnit.Point, 0);
 					});
 				}
-				foreach (KeyValuePair<string, string> attributeKeyValuePair in dictionary)
+				foreach (KeyValuePair<string, string> assemblyAttribute in assemblyValues)
 				{
-					string displayText = null;
+					string displayText;
 					// When more than one attribute shares this label, the key is added in brackets
 					// so the rows can be told apart.
-					if (new UserAttributeLogic().UserAttributes.Where((KeyValuePair<string, Tuple<string, string>> value) => value.Value.Item1 == UserAttributeLogic.AssemblyAttributeKeys[attributeKeyValuePair.Key]).Count() > 1)
+					if (new UserAttributeLogic().UserAttributes.Count(value => value.Value.Item1 == UserAttributeLogic.AssemblyAttributeKeys[assemblyAttribute.Key]) > 1)
 					{
-						displayText = UserAttributeLogic.AssemblyAttributeKeys[attributeKeyValuePair.Key] + " (" + attributeKeyValuePair.Key + ")";
+						displayText = UserAttributeLogic.AssemblyAttributeKeys[assemblyAttribute.Key] + " (" + assemblyAttribute.Key + ")";
 					}
 					else
 					{
-						displayText = UserAttributeLogic.AssemblyAttributeKeys[attributeKeyValuePair.Key];
+						displayText = UserAttributeLogic.AssemblyAttributeKeys[assemblyAttribute.Key];
 					}
 					mGridView.Invoke((MethodInvoker)delegate
 					{
-						int rowIndex = mGridView.Rows.Add(displayText, attributeKeyValuePair.Value);
+						int rowIndex = mGridView.Rows.Add(displayText, assemblyAttribute.Value);
 						mGridView.Rows[rowIndex].Cells[0].Style.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Regular, GraphicsUnit.Point, 0);
 						mGridView.Rows[rowIndex].Cells[1].Style.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Regular, GraphicsUnit.Point, 0);
 					});
 				}
-				foreach (KeyValuePair<string, string> attributeKeyValuePair2 in dictionary2)
+				foreach (KeyValuePair<string, string> partAttribute in partValues)
 				{
-					string displayText = null;
-					if (new UserAttributeLogic().UserAttributes.Where((KeyValuePair<string, Tuple<string, string>> value) => value.Value.Item1 == UserAttributeLogic.PartAttributeKeys[attributeKeyValuePair2.Key]).Count() > 1)
+					string displayText;
+					if (new UserAttributeLogic().UserAttributes.Count(value => value.Value.Item1 == UserAttributeLogic.PartAttributeKeys[partAttribute.Key]) > 1)
 					{
-						displayText = UserAttributeLogic.PartAttributeKeys[attributeKeyValuePair2.Key] + " (" + attributeKeyValuePair2.Key + ")";
+						displayText = UserAttributeLogic.PartAttributeKeys[partAttribute.Key] + " (" + partAttribute.Key + ")";
 					}
 					else
 					{
-						displayText = UserAttributeLogic.PartAttributeKeys[attributeKeyValuePair2.Key];
+						displayText = UserAttributeLogic.PartAttributeKeys[partAttribute.Key];
 					}
 					mGridView.Invoke((MethodInvoker)delegate
 					{
-						int rowIndex = mGridView.Rows.Add(displayText, attributeKeyValuePair2.Value);
+						int rowIndex = mGridView.Rows.Add(displayText, partAttribute.Value);
 						mGridView.Rows[rowIndex].Cells[0].Style.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Regular, GraphicsUnit.Point, 0);
 						mGridView.Rows[rowIndex].Cells[1].Style.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Regular, GraphicsUnit.Point, 0);
 					});
@@ -234,34 +233,27 @@ namespace BIMReview
 		internal static Dictionary<string, string> GetUserAttributes(ModelObject selectedObject, List<string> attributeKeys)
 		{
 			Hashtable strProps = new Hashtable();
-			bool strUserProperties = selectedObject.GetStringUserProperties(ref strProps);
+			bool hasStringProperties = selectedObject.GetStringUserProperties(ref strProps);
 			Hashtable doubleProps = new Hashtable();
-			bool doubleUserProperties = selectedObject.GetDoubleUserProperties(ref doubleProps);
+			bool hasDoubleProperties = selectedObject.GetDoubleUserProperties(ref doubleProps);
 			Hashtable intProps = new Hashtable();
-			bool intUserProperties = selectedObject.GetIntegerUserProperties(ref intProps);
+			bool hasIntegerProperties = selectedObject.GetIntegerUserProperties(ref intProps);
 			Dictionary<string, string> result = new Dictionary<string, string>();
 			foreach (string key in attributeKeys)
 			{
-				if (strUserProperties && strProps.ContainsKey(key))
+				if (hasStringProperties && strProps.ContainsKey(key))
 				{
 					result.Add(key, strProps[key].ToString());
 					continue;
 				}
-				DateTime dateTime;
-				DateTime dateTime2;
-				DateTime dateTime3;
-				if (doubleUserProperties && doubleProps.ContainsKey(key))
+				if (hasDoubleProperties && doubleProps.ContainsKey(key))
 				{
 					if (UserAttributeLogic.DateUserAttributeKeys.Contains(key))
 					{
-						Dictionary<string, string> dictionary = result;
-						string key2 = key;
-						dateTime = UserAttributeLogic.UnixEpochTime;
 						// The stored value counts seconds from UserAttributeLogic.UnixEpochTime
 						// and is cut to an int. For example, 86400 gives the next day, shown as a
 						// short date in the current culture.
-						dateTime2 = dateTime.AddSeconds((int)(double)doubleProps[key]);
-						dictionary.Add(key2, dateTime2.ToString("d"));
+						result.Add(key, UserAttributeLogic.UnixEpochTime.AddSeconds((int)(double)doubleProps[key]).ToString("d"));
 					}
 					else
 					{
@@ -269,7 +261,7 @@ namespace BIMReview
 						result.Add(key, ((double)doubleProps[key]).ToString("#0.000"));
 					}
 				}
-				else if (intUserProperties && intProps.ContainsKey(key))
+				else if (hasIntegerProperties && intProps.ContainsKey(key))
 				{
 					if (UserAttributeLogic.BooleanUserAttributeKeys.Contains(key))
 					{
@@ -277,11 +269,7 @@ namespace BIMReview
 					}
 					else if (UserAttributeLogic.DateUserAttributeKeys.Contains(key))
 					{
-						Dictionary<string, string> dictionary2 = result;
-						string key3 = key;
-						dateTime2 = UserAttributeLogic.UnixEpochTime;
-						dateTime3 = dateTime2.AddSeconds((int)intProps[key]);
-						dictionary2.Add(key3, dateTime3.ToString("d"));
+						result.Add(key, UserAttributeLogic.UnixEpochTime.AddSeconds((int)intProps[key]).ToString("d"));
 					}
 					else
 					{
